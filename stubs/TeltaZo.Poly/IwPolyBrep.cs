@@ -99,15 +99,15 @@ namespace TeltaZo.Poly
             m_tolerance = tolerance;
         }
 
-        /// <summary>A copy of source, keeping its ids and element data.</summary>
-        public IwPolyBrep(IwPolyBrep source, bool copyAttributes, bool keepIds)
-            : this(source, null, copyAttributes, keepIds, null)
+        /// <summary>A copy of source with its ids, element data and attributes (the flags are not used).</summary>
+        public IwPolyBrep(IwPolyBrep source, bool flag1, bool flag2)
+            : this(source, null, flag1, flag2, null)
         {
         }
 
-        /// <summary>A copy of source; the maps, when given, receive source element → copy.</summary>
-        public IwPolyBrep(IwPolyBrep source, Dictionary<IwPolyVertex, IwPolyVertex> vertexMap, bool copyAttributes,
-            bool keepIds, Dictionary<IwPolyFace, IwPolyFace> faceMap)
+        /// <summary>As above; the maps, when given, receive source element → copy.</summary>
+        public IwPolyBrep(IwPolyBrep source, Dictionary<IwPolyVertex, IwPolyVertex> vertexMap, bool flag1,
+            bool flag2, Dictionary<IwPolyFace, IwPolyFace> faceMap)
             : this(source.m_tolerance)
         {
             Dictionary<IwPolyVertex, IwPolyVertex> vmap = vertexMap ?? new Dictionary<IwPolyVertex, IwPolyVertex>();

@@ -203,7 +203,7 @@ namespace TeltaZo.Poly
             IsVisible = true;
         }
 
-        public long UserLong1 { get; set; }
+        public int UserLong1 { get; set; }
         public int MaterialID { get; set; }
         public bool IsVisible { get; set; }
 
