@@ -75,8 +75,6 @@ namespace TeltaZo.IwGeometry
         /// <summary>Box of the vertex points (left unchanged when there are none).</summary>
         public void CalculateBoundingBox(ref IwExtent3d box, bool tight = false)
         {
-            if (box == null)
-                box = new IwExtent3d();
             foreach (IwVertex v in m_vertices)
                 box.AddPoint3d(v.Point);
         }

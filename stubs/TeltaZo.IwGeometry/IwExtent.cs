@@ -104,7 +104,7 @@ namespace TeltaZo.IwGeometry
 
     /// <summary>An axis-aligned 3D box; empty after Init (Min above Max).</summary>
     [Serializable]
-    public class IwExtent3d
+    public struct IwExtent3d
     {
         private IwVector3d m_min;
         private IwVector3d m_max;
@@ -154,7 +154,7 @@ namespace TeltaZo.IwGeometry
 
         public void AddExtent3d(IwExtent3d other)
         {
-            if (other == null || other.IsEmpty)
+            if (other.IsEmpty)
                 return;
             AddPoint3d(other.m_min);
             AddPoint3d(other.m_max);
@@ -165,8 +165,6 @@ namespace TeltaZo.IwGeometry
         {
             IwExtent3d u = new IwExtent3d(m_min, m_max);
             u.AddExtent3d(other);
-            if (result == null)
-                result = new IwExtent3d();
             result.m_min = u.m_min;
             result.m_max = u.m_max;
         }

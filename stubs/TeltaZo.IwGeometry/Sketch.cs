@@ -240,8 +240,6 @@ namespace TeltaZo.IwGeometry
         /// <summary>Box of all points (left unchanged when there are none).</summary>
         public void CalculateBoundingBox(ref IwExtent3d box, bool includeConstruction)
         {
-            if (box == null)
-                box = new IwExtent3d();
             var vertices = new IwTArray<IwSketchVertex>();
             GetVertices(vertices, includeConstruction);
             foreach (IwSketchVertex v in vertices)

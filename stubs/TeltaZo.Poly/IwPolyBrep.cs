@@ -208,8 +208,6 @@ namespace TeltaZo.Poly
         /// <summary>Resets box to the extent of the vertices.</summary>
         public void CalculateBoundingBox(ref IwExtent3d box)
         {
-            if (box == null)
-                box = new IwExtent3d();
             box.Init();
             foreach (IwPolyVertex v in m_vertices)
                 box.AddPoint3d(v.Point);

@@ -32,11 +32,7 @@ namespace TeltaZo.Power
             m_pivotPlacement = new IwAxis2Placement(source.m_pivotPlacement);
             m_scale = source.m_scale;
             OldNodeScale = source.OldNodeScale;
-            m_localBoundingBox = new IwExtent3d();
-            if (source.m_localBoundingBox != null && !source.m_localBoundingBox.IsEmpty)
-            {
-                m_localBoundingBox.AddExtent3d(source.m_localBoundingBox);
-            }
+            m_localBoundingBox = source.m_localBoundingBox;
         }
 
         /// <summary>Where the node sits in the world.</summary>
@@ -118,7 +114,7 @@ namespace TeltaZo.Power
             {
                 IwExtent3d worldBox = new IwExtent3d();
                 IwExtent3d localBox = LocalBoundingBox;
-                if (localBox == null || localBox.IsEmpty)
+                if (localBox.IsEmpty)
                 {
                     return worldBox;
                 }
