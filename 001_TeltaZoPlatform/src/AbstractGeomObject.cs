@@ -7,7 +7,6 @@ using TeltaZo.IwGeometry;
 using TeltaZo.Power;
 using TeltaZo.Poly;
 using TeltaZo.SubdivisionLibrary;
-using TeltaZo.SubdivisionLibrary.CommandModes;
 using IWPoint = TeltaZo.IwGeometry.IwPoint;
 
 namespace TeltaZo.Platform

@@ -2,8 +2,6 @@ using System;
 
 using TeltaZo.IwGeometry;
 using TeltaZo.Power;
-using TeltaZo.Power.Display;
-using TeltaZo.Power.Math;
 using TeltaZo.SubdivisionLibrary;
 
 namespace TeltaZo.Platform

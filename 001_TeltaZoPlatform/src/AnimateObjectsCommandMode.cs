@@ -9,7 +9,6 @@ namespace TeltaZo.Platform
     using TeltaZo.Power;
     using TeltaZo.Power.WindowsInterface;
     using TeltaZo.SubdivisionLibrary;
-    using TeltaZo.OpenGL;
 
     /// <summary>
     /// Allows users to select objects and record their movement with the gizmo as animation paths.

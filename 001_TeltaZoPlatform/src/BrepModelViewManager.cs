@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Runtime.Serialization;
 
-using TeltaZo.Brep;
-using TeltaZo.Power.Display;
 using TeltaZo.SubdivisionLibrary;
 
 namespace TeltaZo.Platform

@@ -1,15 +1,11 @@
 using System;
 using TeltaZo.IwGeometry;
-using TeltaZo.IwGeometry.Gdi;
-using TeltaZo.IwGeometry.FileIo;
 using TeltaZo.Power;
-using TeltaZo.Power.Windows;
 using System.Windows.Media;
 using System.Windows.Forms;
 using System.ComponentModel;
 using TeltaZo.Power.WindowsInterface;
 using System.Xml.Serialization;
-using TeltaZo.Utility;
 
 namespace TeltaZo.Platform
 {

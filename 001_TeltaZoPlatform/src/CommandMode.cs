@@ -5,9 +5,7 @@ using System.Windows.Input;
 using System.ComponentModel;
 using TeltaZo.Power;
 using TeltaZo.IwGeometry;
-using OpenGL = TeltaZo.OpenGLInterface.OpenGL;
 using TeltaZo.SubdivisionLibrary;
-using TeltaZo.IwEffects;
 
 
 namespace TeltaZo.Platform

@@ -8,7 +8,6 @@ using System.Reflection;
 using TeltaZo.IwGeometry;
 using TeltaZo.Power;
 using TeltaZo.Power.WindowsInterface;
-using VisualPga;
 
 namespace TeltaZo.Platform
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using TeltaZo.IwGeometry;
-using TeltaZo.OpenGLInterface;
 using TeltaZo.Power;
 using TeltaZo.SubdivisionLibrary.GlobalFramework;
 using Colors = System.Windows.Media.Colors;

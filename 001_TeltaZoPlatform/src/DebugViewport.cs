@@ -11,8 +11,6 @@ using System.Drawing;
 using TeltaZo.Power;
 using TeltaZo.Power.DXControl;
 using TeltaZo.IwGeometry;
-using TeltaZo.IwEffects;
-using TeltaZo.OpenGLInterface;
 using TeltaZo.SubdivisionLibrary;
 
 using SlimDX;

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Threading;
 using TeltaZo.IwGeometry;
-using TeltaZo.IwGraphicsDisplay;
 using SlimDX;
 using SlimDX.Direct3D9;
-using Material = TeltaZo.IwEffects.Material;
 using Color = System.Drawing.Color;
 
 namespace TeltaZo.Platform

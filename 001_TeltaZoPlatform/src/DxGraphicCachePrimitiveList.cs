@@ -304,7 +304,7 @@ namespace TeltaZo.Platform
 						// the black vertices draw in the highlight colour. It is switched back in
 						// the finally block below.
 						device.SetRenderState(RenderState.ColorVertex, false);
-						Material material = new Material();
+						SlimDX.Direct3D9.Material material = new SlimDX.Direct3D9.Material();
 
 						// Selection colour wins over hover colour when both apply.
 						IwColor highlightColor = Global.PlatformSettings.SubObjHighlightColor;
@@ -395,7 +395,7 @@ namespace TeltaZo.Platform
 				if (Global.OpenContext.ObjectExec.IsSelected(graphicNode) || Global.ObjectUnderMouse == graphicNode)
 				{
 					device.SetRenderState(RenderState.ColorVertex, false);
-					Material material = new Material();
+					SlimDX.Direct3D9.Material material = new SlimDX.Direct3D9.Material();
 
 					IwColor highlightColor = Global.PlatformSettings.SubObjHighlightColor;
 					if (!Global.OpenContext.ObjectExec.IsSelected(graphicNode))

@@ -44,6 +44,7 @@ namespace TeltaZo.Platform
   public enum DynamicMode
   {
     Rotating,
-    Panning
+    Panning,
+    None
   }
 }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 
 using TeltaZo.IwGeometry;
-using TeltaZo.Pga.AppHelpers;
 using TeltaZo.Poly;
 using TeltaZo.Power;
 using TeltaZo.SubdivisionLibrary;

@@ -1,12 +1,7 @@
 using System;
-using BET = TeltaZo.Expressions;
-using FUM = TeltaZo.Fyma;
 using ICL = TeltaZo.IwGeometry;
 using IP = TeltaZo.Power;
-using IS = TeltaZo.Shapes;
 using IW = TeltaZo.Platform;
-using IWC = TeltaZo.IwMath.Coefficients;
-using IWM = TeltaZo.Maf;
 using SDX = SlimDX;
 using SW = System.Windows;
 
@@ -57,7 +52,8 @@ namespace TeltaZo.Platform
   {
     CurveOnly,
     MeshOnly,
-    BothCurveAndMesh
+    BothCurveAndMesh,
+    None
   }
 
   [Serializable]
@@ -65,7 +61,8 @@ namespace TeltaZo.Platform
   {
     ControlMesh,
     SubDMesh,
-    SubDCage
+    SubDCage,
+    ControlMeshAndSubD
   }
 
   [System.ComponentModel.TypeConverter(typeof(ICL.EnumTypeConverter))]
@@ -95,7 +92,11 @@ namespace TeltaZo.Platform
   public enum DrawingMode
   {
     Shaded,
-    Wireframe
+    Wireframe,
+    Solid,
+    Polygons,
+    HiddenLine,
+    Hidden
   }
 
   public enum PredefinedViews
@@ -188,7 +189,10 @@ namespace TeltaZo.Platform
   public enum IwSnappingConstraintType
   {
     NoConstraints,
-    AdjacentToPreviousPoint
+    AdjacentToPreviousPoint,
+    ToApproxPlane,
+    ToEdges,
+    SNAP_TYPE_VERTEX
   }
 
   [Serializable]
@@ -233,6 +237,29 @@ namespace TeltaZo.Platform
     MinimumZCenterXY,
     MaximumYCenterYZ,
     MaximumXCenterYZ,
-    MaximumZCenterXY
+    MaximumZCenterXY,
+    NoOffset
+  }
+
+  /// <summary>
+  /// What a selection call does with the current selection. The names that the callers use for
+  /// the same action share its value: the receivers test only PrimaryAction (Select,
+  /// SelectCallbackAddObject), Replace (AnimationContainer) or INITIALIZE (the selection window),
+  /// while the callers pass ClearSelectionListFirst, SelectReplace, AddToSelectionList, SelectAdd
+  /// or Add.
+  /// </summary>
+  [Serializable]
+  public enum SelectAction
+  {
+    /// <summary>Clears the selection first, then selects.</summary>
+    PrimaryAction,
+    ClearSelectionListFirst = PrimaryAction,
+    Replace = PrimaryAction,
+    SelectReplace = PrimaryAction,
+    INITIALIZE = PrimaryAction,
+    /// <summary>Adds to the current selection.</summary>
+    AddToSelectionList,
+    Add = AddToSelectionList,
+    SelectAdd = AddToSelectionList
   }
 }

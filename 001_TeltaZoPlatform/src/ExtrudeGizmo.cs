@@ -9,7 +9,6 @@ using TeltaZo.IwGeometry;
 using TeltaZo.SubdivisionLibrary;
 using TeltaZo.SubdivisionLibrary.GlobalFramework;
 using ND = TeltaZo.SubdivisionLibrary.NativeDelegates;
-using Log = TeltaZo.Power.IwLog;
 
 namespace TeltaZo.Platform{
     public class ExtrudeGizmo : Gizmo
@@ -205,7 +204,7 @@ namespace TeltaZo.Platform{
 
             // Without Control held, a click first clears the selection, so a click off the arrow
             // deselects it. With Control held, an earlier selection survives a click elsewhere.
-            if (!WindowsInterface.NativeMethods.IsKeyDown(WindowsKey.ControlKey))
+            if (!Power.WindowsInterface.NativeMethods.IsKeyDown(WindowsKey.ControlKey))
             {
                 zTransformSelected = false;
             }

@@ -1,6 +1,5 @@
 using TeltaZo.IwGeometry;
 using TeltaZo.Power;
-using VisualPga;
 
 namespace TeltaZo.Platform
 {

@@ -7,7 +7,6 @@ namespace TeltaZo.Platform
     using TeltaZo.IwGeometry;
     using Power = TeltaZo.Power;
     using SubdivisionLibrary;
-    using SlimDX.Direct3D10;
 
     /// <summary>
     /// container for all gizmo objects (could be node based also)
@@ -399,7 +398,7 @@ namespace TeltaZo.Platform
         #region Members
 
         [Category("Display")]
-        [ParamAttribute(Title = "Display Type")]
+        [Power.ParamAttribute(Title = "Display Type")]
         [Description("Indicates how to display Gizmo")]
         public GizmoDisplayType m_eGizmoDisplay = GizmoDisplayType.Polygons;
         

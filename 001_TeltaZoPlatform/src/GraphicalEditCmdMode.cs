@@ -1,11 +1,9 @@
 using System;
-using DS = GeometricApplications;
 using ICL = TeltaZo.IwGeometry;
 using SDX = SlimDX;
 using SW = System.Windows;
 using IW = TeltaZo.Platform;
 using IP = TeltaZo.Power;
-using IShape = TeltaZo.Shapes;
 using SWI = System.Windows.Input;
 
 

@@ -33,7 +33,7 @@ namespace TeltaZo.Platform
 
         public class TAttributeManager<T> : AttributeManager
         {
-            public IwTArray<T> Attributes;
+            public IwTArray<int> Attributes;
             public System.Collections.Generic.Dictionary<T, IwVector3f> Materials;
             private System.Collections.Generic.Dictionary<T, MeshPrimitiveType> mPrimTypes;
 
@@ -78,7 +78,7 @@ namespace TeltaZo.Platform
             public TAttributeManager(IndexedOpenGLMesh Mesh)
                 : base(Mesh)
             {
-                Attributes = new IwTArray<T>();
+                Attributes = new IwTArray<int>();
                 Materials = new System.Collections.Generic.Dictionary<T, IwVector3f>();
                 mPrimTypes = new System.Collections.Generic.Dictionary<T, MeshPrimitiveType>();
             }

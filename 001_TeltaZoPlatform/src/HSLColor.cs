@@ -13,7 +13,6 @@ using TeltaZo.SubdivisionLibrary;
 using TeltaZo.Poly;
 using System.Collections.Generic;
 using System.Threading;
-using TeltaZo.GeometricApplications;
 
 namespace TeltaZo.Platform
 {

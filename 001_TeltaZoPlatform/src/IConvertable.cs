@@ -1,4 +1,3 @@
-using IS = TeltaZo.Shapes;
 using ICL = TeltaZo.IwGeometry;
 using IP = TeltaZo.Power;
 using IW = TeltaZo.Platform;
@@ -19,13 +18,8 @@ using SIT = System.Threading.Tasks;
 using SW = System.Windows;
 using SWM = System.Windows.Media;
 using Media3D = System.Windows.Media.Media3D;
-using FUM = TeltaZo.Fyma;
-using IwUp = TeltaZo.IwGeometry.Update;
 using MS = System.Runtime.Serialization;
-using Triangulate = TeltaZo.Triangulation;
-using Tess = TeltaZo.Tessellation;
 using SUX = System.Xaml;
-using LibTess = TeltaZo.Libtess;
 
 namespace TeltaZo.Platform
 {

@@ -1,6 +1,5 @@
 using System;
 
-using TeltaZo.Brep;
 
 namespace TeltaZo.Platform
 {

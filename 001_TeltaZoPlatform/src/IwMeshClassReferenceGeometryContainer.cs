@@ -50,7 +50,7 @@ public class IwMeshClassReferenceGeometryContainer : IwReferenceGeometryContaine
         VPGASubDObject subdObject = (VPGASubDObject)Global.GetEditObject();
         AbsShadedGraphicsCacheMesh shadedMeshGCM;
         VPGAMeshObject meshObject = (VPGAMeshObject)subdObject.ReferenceGeometry;
-        MeshCollection meshCollection = meshObject.GetMeshCollection((Boolean)subdObject.SubDModelViewManager.m_triangularMesh);
+        MeshCollection meshCollection = meshObject.GetMeshCollection(subdObject.SubDModelViewManager.m_triangularMesh);
 
         shadedMeshGCM = meshCollection.ShadedMeshGCM;
         if (shadedMeshGCM.CacheTree == null)
@@ -60,7 +60,7 @@ public class IwMeshClassReferenceGeometryContainer : IwReferenceGeometryContaine
             // retried once; the tree may still be null afterwards.
             if (shadedMeshGCM.CacheTree == null)
             {
-                meshCollection = meshObject.GetMeshCollection((Boolean)subdObject.SubDModelViewManager.m_triangularMesh);
+                meshCollection = meshObject.GetMeshCollection(subdObject.SubDModelViewManager.m_triangularMesh);
                 shadedMeshGCM = meshCollection.ShadedMeshGCM;
                 shadedMeshGCM.BuildTree(meshObject);
             }
@@ -72,7 +72,7 @@ public class IwMeshClassReferenceGeometryContainer : IwReferenceGeometryContaine
         VPGASubDObject subdObject = (VPGASubDObject)Global.GetEditObject();
         AbsShadedGraphicsCacheMesh shadedMeshGCM;
         VPGAMeshObject meshObject = (VPGAMeshObject)subdObject.ReferenceGeometry;
-        MeshCollection meshCollection = meshObject.GetMeshCollection((Boolean)subdObject.SubDModelViewManager.m_triangularMesh);
+        MeshCollection meshCollection = meshObject.GetMeshCollection(subdObject.SubDModelViewManager.m_triangularMesh);
 
         shadedMeshGCM = meshCollection.ShadedMeshGCM;
         // Only a given cache that has no tree is built; the retry builds the shaded cache, not the
@@ -82,7 +82,7 @@ public class IwMeshClassReferenceGeometryContainer : IwReferenceGeometryContaine
             inputGCM.BuildTree(meshObject);
             if (inputGCM.CacheTree == null)
             {
-                meshCollection = meshObject.GetMeshCollection((Boolean)subdObject.SubDModelViewManager.m_triangularMesh);
+                meshCollection = meshObject.GetMeshCollection(subdObject.SubDModelViewManager.m_triangularMesh);
                 shadedMeshGCM = meshCollection.ShadedMeshGCM;
                 shadedMeshGCM.BuildTree(meshObject);
             }
@@ -110,7 +110,7 @@ public class IwMeshClassReferenceGeometryContainer : IwReferenceGeometryContaine
 
         PrepareCacheTree();
 
-        MeshCollection meshCollection = meshObject.GetMeshCollection((Boolean)subdObject.SubDModelViewManager.m_triangularMesh);
+        MeshCollection meshCollection = meshObject.GetMeshCollection(subdObject.SubDModelViewManager.m_triangularMesh);
         AbsShadedGraphicsCacheMesh shadedMeshGCM = meshCollection.ShadedMeshGCM;
 
         CacheVertexPrimitive initialPointVertex = new CacheVertexPrimitive(null, planePt);
@@ -162,7 +162,7 @@ public class IwMeshClassReferenceGeometryContainer : IwReferenceGeometryContaine
 
         PrepareCacheTree();
 
-        MeshCollection meshCollection = meshObject.GetMeshCollection((Boolean)subdObject.SubDModelViewManager.m_triangularMesh);
+        MeshCollection meshCollection = meshObject.GetMeshCollection(subdObject.SubDModelViewManager.m_triangularMesh);
         AbsShadedGraphicsCacheMesh shadedMeshGCM = meshCollection.ShadedMeshGCM; //always get the ShadedMeshGCM, we don't need to take into account something else here
 
         IwSolutionArray solnArray = new IwSolutionArray(4);
@@ -235,7 +235,7 @@ public class IwMeshClassReferenceGeometryContainer : IwReferenceGeometryContaine
         CacheVertexPrimitive initialPointVertex = new CacheVertexPrimitive(null, initialPoint);
 
 
-        MeshCollection meshCollection = meshObject.GetMeshCollection((Boolean)subdObject.SubDModelViewManager.m_triangularMesh);
+        MeshCollection meshCollection = meshObject.GetMeshCollection(subdObject.SubDModelViewManager.m_triangularMesh);
         shadedMeshGCM = meshCollection.ShadedMeshGCM; //always get the ShadedMeshGCM, we don't need to take into account something else here
 
         IwSolutionArray solnArray = new IwSolutionArray(4);
@@ -302,7 +302,7 @@ public class IwMeshClassReferenceGeometryContainer : IwReferenceGeometryContaine
         VPGASubDObject subdObject = (VPGASubDObject)Global.GetEditObject();
         VPGAMeshObject meshObject = (VPGAMeshObject)subdObject.ReferenceGeometry;
 
-        MeshCollection meshCollection = meshObject.GetMeshCollection((Boolean)subdObject.SubDModelViewManager.m_triangularMesh);
+        MeshCollection meshCollection = meshObject.GetMeshCollection(subdObject.SubDModelViewManager.m_triangularMesh);
         AbsGraphicsCacheMesh shadedMeshGCM = meshCollection.ShadedMeshGCM; //always get the ShadedMeshGCM, we don't need to take into account something else here
         //use these optConstraintTypes to determine what child object to use the CacheTree of
         if (optConstraintType != null)

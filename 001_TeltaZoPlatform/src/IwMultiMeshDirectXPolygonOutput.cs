@@ -1,6 +1,7 @@
 namespace TeltaZo.Platform
 {
 
+    using System;
     using System.Windows;
     using System.Windows.Media;
     using System.Collections.Generic;

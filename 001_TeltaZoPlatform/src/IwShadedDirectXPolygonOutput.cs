@@ -9,7 +9,6 @@ using SlimDX;
 using SlimDX.Direct3D9;
 using System.Threading;
 using System.Threading.Tasks;
-using SlimDX.Windows;
 
 namespace TeltaZo.Platform
 {

@@ -1,6 +1,5 @@
 using System;
 using TeltaZo.IwGeometry;
-using PGACSEngine;
 
 namespace TeltaZo.Platform
 {

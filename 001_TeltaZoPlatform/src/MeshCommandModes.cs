@@ -8,8 +8,6 @@ using System.Windows;
 using System.Xml.Serialization;
 
 using TeltaZo.IwGeometry;
-using TeltaZo.IwEffects;
-using TeltaZo.OpenGLInterface;
 using TeltaZo.Power;
 using TeltaZo.Power.DXControl;
 using TeltaZo.SubdivisionLibrary;

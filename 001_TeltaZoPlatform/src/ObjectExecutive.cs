@@ -4,10 +4,8 @@ using System.Linq;
 using System.Runtime.Serialization;
 using TeltaZo.IwGeometry;
 using TeltaZo.Power;
-using TeltaZo.Power.Serialization;
 using TeltaZo.Power.WindowsInterface;
 using TeltaZo.SubdivisionLibrary;
-using TeltaZo.VisualGasCore;
 
 namespace TeltaZo.Platform
 {
@@ -145,7 +143,7 @@ namespace TeltaZo.Platform
             // ResetSelection replaces the selection created just above, so the null check here has
             // no effect on the result.
             ResetSelection();
-            List<GraphicNode> nodes = Global.OpenContext.GraphicObjContainer.GetAllObjects();
+            var nodes = Global.OpenContext.GraphicObjContainer.GetAllObjects();
             foreach (GraphicNode node in nodes)
             {
                 node.SelectionOn(SelectAction.AddToSelectionList);
@@ -159,7 +157,7 @@ namespace TeltaZo.Platform
         /// </summary>
         public void InvertSelection()
         {
-            List<GraphicNode> nodes = Global.OpenContext.GraphicObjContainer.GetAllObjects();
+            var nodes = Global.OpenContext.GraphicObjContainer.GetAllObjects();
 
             foreach (GraphicNode node in nodes)
             {
@@ -197,7 +195,7 @@ namespace TeltaZo.Platform
         /// </summary>
         public void UnhideAll()
         {
-            List<GraphicNode> nodes = Global.OpenContext.GraphicObjContainer.GetAllObjects();
+            var nodes = Global.OpenContext.GraphicObjContainer.GetAllObjects();
 
             foreach (GraphicNode node in nodes)
             {

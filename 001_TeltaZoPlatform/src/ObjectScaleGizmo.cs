@@ -198,7 +198,7 @@ namespace TeltaZo.Platform
 
             // With Ctrl held, earlier selections are kept, so clicking a second handle adds it to
             // the selection for multi-axis scaling.
-            if (!WindowsInterface.NativeMethods.IsKeyDown(WindowsInterface.WindowsKey.ControlKey))
+            if (!Power.WindowsInterface.NativeMethods.IsKeyDown(Power.WindowsInterface.WindowsKey.ControlKey))
             {
                 xScaleSelected = false;
                 yScaleSelected = false;

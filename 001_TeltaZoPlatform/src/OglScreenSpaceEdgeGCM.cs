@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using TeltaZo.SubdivisionLibrary;
 using TeltaZo.Poly;
+using static TeltaZo.Platform.GraphicsCacheMeshXX;
 
 namespace TeltaZo.Platform
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using TeltaZo.IwGeometry;
 using TeltaZo.SubdivisionLibrary;
 using TeltaZo.Poly;
+using static TeltaZo.Platform.GraphicsCacheMeshXX;
 
 namespace TeltaZo.Platform
 {

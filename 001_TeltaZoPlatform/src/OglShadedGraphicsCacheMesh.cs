@@ -5,6 +5,7 @@ using System.Windows.Media;
 using TeltaZo.IwGeometry;
 using TeltaZo.Poly;
 using TeltaZo.SubdivisionLibrary;
+using static TeltaZo.Platform.GraphicsCacheMeshXX;
 
 namespace TeltaZo.Platform
 {
@@ -14,6 +15,8 @@ namespace TeltaZo.Platform
     /// </summary>
     public class OglShadedGraphicsCacheMesh : AbsShadedGraphicsCacheMesh
     {
+        // The mesh's primitive index for triangles, the one TAttributeManager passes as MeshTriangle.
+        enum PrimitiveType { Triangles = (int)MeshPrimitiveType.MeshTriangle }
         OglCommon m_gl;
         /// <summary>
         /// Triangle index list, three ints per face. SetAttributes reads it to rebuild the

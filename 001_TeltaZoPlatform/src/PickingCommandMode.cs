@@ -232,11 +232,11 @@ namespace TeltaZo.Platform
                     GraphicObject editNode = existingSelection[0] as GraphicObject;
                     if (editNode.GetType() == typeof(VPGABrepObject))
                     {
-                        (editNode as VPGABrepObject).LoadNodeContextMenu(pt.X, pt.Y);
+                        (editNode as VPGABrepObject).LoadNodeContextMenu(pt.X, pt.Y, null);
                     }
                     else if (editNode.GetType() == typeof(VPGASubDObject))
                     {
-                        (editNode as VPGASubDObject).LoadNodeContextMenu(pt.X, pt.Y);
+                        (editNode as VPGASubDObject).LoadNodeContextMenu(pt.X, pt.Y, null);
                     }
                 }
                 else

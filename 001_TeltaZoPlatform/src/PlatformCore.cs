@@ -2,10 +2,8 @@ using System;
 using System.Text;
 using TeltaZo.IwGeometry;
 using System.Windows;
-using Orientation3DPlatform;
 using SlimDX;
 using SlimDX.Direct3D9;
-using GeometricApplications;
 
 namespace TeltaZo.Platform
 {
@@ -485,6 +483,11 @@ namespace TeltaZo.Platform
 		
 		public static VertexFormat Format { get { return VertexFormat.Texture1; } }
 		public static int StrideSize { get { return 4; } }
+		/// <summary>
+		/// Attribute of a hidden cylinder: no EdgeSubMaterialType has it, and it stays equal to itself
+		/// when read back as an int.
+		/// </summary>
+		public static float FlagValue { get { return -1; } }
 		
 		public override int GetHashCode()
 		{

@@ -470,7 +470,7 @@ namespace TeltaZo.Platform
                   SubDExec.CurrentSelection = edgeSelection;
               }
               SubDExec.OnMeshModified(GeomOperationTypes.ALL);
-              SubDObject.Invalidate(ValidationTypes.SURFACE_VERTICES);
+              SubDObject.Invalidate(Power.ValidationTypes.SURFACE_VERTICES);
               Global.RepaintAllViews();
         }
         /// <summary>
@@ -498,7 +498,7 @@ namespace TeltaZo.Platform
                     }
                 }
             }
-            SubDObject.Invalidate(ValidationTypes.SURFACE_VERTICES);
+            SubDObject.Invalidate(Power.ValidationTypes.SURFACE_VERTICES);
             Global.RepaintAllViews();
         }
 
@@ -513,7 +513,7 @@ namespace TeltaZo.Platform
             {
                 f.IsVisible = true;
             }
-            SubDObject.Invalidate(ValidationTypes.SURFACE_VERTICES);
+            SubDObject.Invalidate(Power.ValidationTypes.SURFACE_VERTICES);
             Global.RepaintAllViews();
         }
         /// <summary>
@@ -556,7 +556,7 @@ namespace TeltaZo.Platform
             TeltaZo.SubdivisionLibrary.GlobalFramework.UICallback.SetPropertyGridObject(null, null, false);
             SubDObject.CanBePicked = true;
             SubDExec.OnMeshModified(GeomOperationTypes.ALL);
-            SubDObject.Invalidate(ValidationTypes.SURFACE_VERTICES);
+            SubDObject.Invalidate(Power.ValidationTypes.SURFACE_VERTICES);
             m_numErrors = 0;
             m_topToCheck = TopologyToCheck.NONE;
         }

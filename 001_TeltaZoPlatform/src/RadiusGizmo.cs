@@ -1,13 +1,9 @@
 using System;
 using TeltaZo.IwGeometry;
-using TeltaZo.IwGeometry.Gdi;
 using TeltaZo.Power;
-using TeltaZo.Power.Windows;
 using System.Windows.Media;
 using TeltaZo.Power.WindowsInterface;
 using System.Xml.Serialization;
-using TeltaZo.IwGeometry.FileIo;
-using TeltaZo.Utility;
 
 namespace TeltaZo.Platform
 {

@@ -1,13 +1,11 @@
 using System;
 using TeltaZo.IwGeometry;
 using SlimDX;
-using SlimDX.Direct3D11;
 using System.Windows;
 using System.Windows.Media;
-using SlimDX.D3DCompiler;
 using TeltaZo.Power;
 using TeltaZo.SubdivisionLibrary;
-using G = TeltaZo.Power.Global;
+using G = TeltaZo.Platform.Global;
 using GlobalFramework = TeltaZo.SubdivisionLibrary.GlobalFramework;
 using ScreenApprox = TeltaZo.SubdivisionLibrary.ScreenApprox;
 

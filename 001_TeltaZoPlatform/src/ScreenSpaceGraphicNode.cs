@@ -1,10 +1,8 @@
 namespace TeltaZo.Platform
 {
     using System;
-    using OpenGLInterface;
 
     using Power = TeltaZo.Power;
-    using SlimDX.Direct3D10;
 
     /// <summary>
     /// This is a graphic node that renders itself in a screen space coordinates. That is to say 

@@ -2,15 +2,10 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 
-using TeltaZo.Geometry;
-using TeltaZo.Graphics;
 using TeltaZo.IwGeometry;
 using TeltaZo.Power;
-using DimDrawUtilLib;
-using TeltaZo.Python;
 using TeltaZo.Poly;
 using TeltaZo.SubdivisionLibrary;
-using DialogsLib;
 
 namespace TeltaZo.Platform
 {

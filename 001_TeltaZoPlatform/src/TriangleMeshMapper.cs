@@ -12,9 +12,7 @@ namespace TeltaZo.Platform
 			MeshIdToUniqueId = new IwTArray<int>(nFaces);
 			for (int i = 0; i < nFaces; i++)
 			{
-				// Each entry holds its own index; GetCorrespondingUniqueID then returns 0 for
-				// index 0.
-				MeshIdToUniqueId.Add(i);
+				MeshIdToUniqueId.Add(i + 1);
 			}
 		}
 

@@ -8,7 +8,6 @@ using TeltaZo.IwGeometry;
 using TeltaZo.Power;
 using SlimDX;
 using SlimDX.Direct3D9;
-using Viewport = TeltaZo.Power.Viewport;
 using TeltaZo.Power.WindowsInterface;
 
 namespace TeltaZo.Platform

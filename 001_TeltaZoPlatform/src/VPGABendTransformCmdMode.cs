@@ -1,6 +1,5 @@
 using System;
 using Primitives = TeltaZo.IwGeometry.Primitives;
-using TeltaZo.IwGeometry.Analysis;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;

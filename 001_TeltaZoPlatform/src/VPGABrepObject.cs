@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
-using TeltaZo.IwEffects;
 using TeltaZo.IwGeometry;
 using TeltaZo.Poly;
 using TeltaZo.Power;
 using TeltaZo.SubdivisionLibrary;
-using TeltaZo.UI;
 
 using GlobalFramework = TeltaZo.SubdivisionLibrary.GlobalFramework;
 

@@ -1,14 +1,11 @@
 using System;
 using TeltaZo.SubdivisionLibrary;
-using TeltaZo.SubdivisionLibrary.UI;
 using TeltaZo.IwGeometry;
 using System.Drawing;
 using SlimDX.Direct3D9;
 using System.Windows.Input;
 using System.ComponentModel;
-using TeltaZo.UIManager;
 using TeltaZo.Power;
-using TeltaZo.Power.PropertyGridTools;
 using TeltaZo.Power.WindowsInterface;
 
 namespace TeltaZo.Platform

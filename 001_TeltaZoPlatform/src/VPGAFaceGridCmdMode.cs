@@ -6,7 +6,6 @@ using System.Windows.Input;
 using TeltaZo.IwGeometry;
 using TeltaZo.Power;
 using TeltaZo.SubdivisionLibrary;
-using TeltaZo.Presentation.Controls;
 using TeltaZo.Power.WindowsInterface;
 using PLib = TeltaZo.Poly;
 
@@ -49,7 +48,7 @@ namespace TeltaZo.Platform
         int lSampleNum = 50;
         protected bool createFaces = false;
         bool makingStraightLines = false;
-        protected IwPolyBrep brepToCreate = null;
+        protected PLib.IwPolyBrep brepToCreate = null;
         protected IwBSplineCurve currentCurve = null;
         /// <summary>
         /// Merge radius for network points. A new point closer than this to an existing one reuses
@@ -217,7 +216,7 @@ namespace TeltaZo.Platform
             // BeginMode has just set brepToCreate to null above, so a new brep is always made
             // here.
             if (brepToCreate == null)
-                brepToCreate = new IwPolyBrep(IwMath.EffectiveZero);
+                brepToCreate = new PLib.IwPolyBrep(IwMath.EffectiveZero);
 
             Global.RepaintAllViews();
 

@@ -484,7 +484,7 @@ namespace TeltaZo.Platform
 				{
 					// Pick objects or parts of objects from the view window.
 					IwSelectionType selType = IwSelectionType.IW_ST_POINT;
-					IwSelectedPoint selectedPoint = this.Selection.PickPoint(mouseEventInfo.X, mouseEventInfo.Y, IwSubObjectFilterType.IW_SO_FACE | IwSubObjectFilterType.IW_SO_EDGE | IwSubObjectFilterType.IW_SO_VERTEX, selType, Global.ActiveViewport);
+					IwSelectedPoint selectedPoint = Selection.PickPoint(mouseEventInfo.X, mouseEventInfo.Y, IwSubObjectFilterType.IW_SO_FACE | IwSubObjectFilterType.IW_SO_EDGE | IwSubObjectFilterType.IW_SO_VERTEX, selType, Global.ActiveViewport);
 					// A single entry is the hover point added by MouseMove. This first click
 					// appends the second point, and later clicks insert before the trailing
 					// preview point.

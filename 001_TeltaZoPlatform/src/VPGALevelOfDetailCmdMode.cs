@@ -7,12 +7,8 @@ using SlimDX.Direct3D9;
 using IW = TeltaZo;
 using TeltaZo.Power;
 using TeltaZo.IwGeometry;
-using TeltaZo.NurbsLibrary.NurbsGeometry;
-using TeltaZo.OpenGLInterface.OpenGLGeometry;
 using TeltaZo.Poly;
 using TeltaZo.SubdivisionLibrary;
-using TeltaZo.IwEffectClasses;
-using TeltaZo.GeometricApplications;
 
 namespace TeltaZo.Platform
 {

@@ -174,7 +174,7 @@ namespace TeltaZo.Platform
             this.SubDObject.DisplayMode = DisplayMode.ControlMesh;
             this.SubDObject.SubdivisionLevel = 0;
             this.SubDObject.HighlightSubDMesh = false;
-            this.SubDObject.Invalidate(ValidationTypes.ALLTYPES);
+            this.SubDObject.Invalidate(Power.ValidationTypes.ALLTYPES);
             this.SelectedPoints.ReSet();
             SubDObject.CommandModeManager.PopCommandMode();
             Global.RepaintAllViews();
@@ -310,7 +310,7 @@ namespace TeltaZo.Platform
                 {
                     ClearAlternateSelections(SubDObject);
                     SendCommand();
-                    this.SubDObject.Invalidate(ValidationTypes.ALLTYPES);
+                    this.SubDObject.Invalidate(Power.ValidationTypes.ALLTYPES);
                     SubDModelViewManager.MeshUpdateOptions opts = new SubDModelViewManager.MeshUpdateOptions();
                     opts.ForceFullUpdate = true;
                     opts.UpdateSubdivisionMeshes = false;

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Input;
 using TeltaZo.SubdivisionLibrary;
-using VisualPga;
 using TeltaZo.IwGeometry;
 using TeltaZo.Poly;
 using TeltaZo.Power;

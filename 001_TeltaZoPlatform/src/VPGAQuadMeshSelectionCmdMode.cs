@@ -1,7 +1,6 @@
 using System.Windows.Input;
 using TeltaZo.Power;
 using TeltaZo.SubdivisionLibrary;
-using DialogsLib;
 
 namespace TeltaZo.Platform
 {

@@ -278,7 +278,7 @@ namespace TeltaZo.Platform
             polyElement.CreateWireEdgesOnLaminas();
 
             // This object will manage it's own memory once it is added below.
-            VPGASubDObject subDObject = Global.OpenContext.AddSubDObjectFromPolyBrep(polyElement);
+            VPGASubDObject subDObject = Global.OpenContext.AddSubDObjectFromPolyBrep(polyElement, true, false);
             return subDObject;
         }
         public void ConvertToPolyBrep(double chordHeight, double angleTol, double maxEdgeLeng, out IwPolyBrep result)

@@ -182,9 +182,9 @@ namespace TeltaZo.Platform
         public void CreateTaperDeformerAttributes()
         {
             bBox = SubDObject.LocalBoundingBox;
-            Mesh controlMesh = SubDExec.ControlMesh;
+            TeltaZo.Poly.IwPolyBrep controlMesh = SubDExec.ControlMesh;
             // The control mesh and vertex list are fetched here but not read in this method.
-            List<Point> vertices = controlMesh.GetPolyVertices();
+            IwTArray<TeltaZo.Poly.IwPolyVertex> vertices = controlMesh.GetPolyVertices();
 
             // For the X axis, the start is at the minimum x, centred in y and z. The axis length
             // is the box width in x. For example, a box spanning x from -1 to 3 gives a start at

@@ -1,10 +1,8 @@
-using TeltaZo.IwEffects;
 using TeltaZo.IwGeometry;
 using TeltaZo.Power;
 using TeltaZo.SubdivisionLibrary;
 using TeltaZo.SubdivisionLibrary.CommandStack;
 using TeltaZo.SubdivisionLibrary.GlobalFramework;
-using TeltaZo.NurbsLibrary.RenderDevice;
 using SlimDX.Direct3D9;
 using System.ComponentModel;
 using System.Windows.Input;

@@ -571,7 +571,7 @@ namespace TeltaZo.Platform
                 // not added.
                 if (SelectedPoints.Size > 1)
                 {
-                    pixelSize = this.Global.ActiveViewport.GetOnePixelSizeInWorldSpace(SelectedPoints[0].point);
+                    pixelSize = Global.ActiveViewport.GetOnePixelSizeInWorldSpace(SelectedPoints[0].point);
                     SelectedPoints.RemoveLast();
                 }
                 SelectedPoints.Add(point);

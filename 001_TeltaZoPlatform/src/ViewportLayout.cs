@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Forms;
 
 using TeltaZo.Power;
-using TeltaZo.Power.Direct3D9;
 using TeltaZo.Power.DXControl;
 using TeltaZo.IwGeometry;
 

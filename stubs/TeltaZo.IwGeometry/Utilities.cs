@@ -307,6 +307,15 @@ namespace TeltaZo.IwGeometry
         public static void DrawPolyLine(IwTArray<IwVector3d> points) => DrawPolyLineEvent?.Invoke(points, CurrentColor);
     }
 
+    /// <summary>Short names for debug drawing: e erases and s shows the debug window, red and black set the colour.</summary>
+    public static class g
+    {
+        public static void e() => Gfx.EraseDebugWindowEvent?.Invoke();
+        public static void s() => Gfx.ShowDebugWindowEvent?.Invoke(false);
+        public static void red() => Gfx.Red();
+        public static void black() => Gfx.SetColor(Color.Black);
+    }
+
     /// <summary>Immediate-mode graphics interface. There is no graphics context here: drawing and state
     /// calls do nothing, queries answer for the default state, and projection is computed.</summary>
     public static class IwgfxInterface

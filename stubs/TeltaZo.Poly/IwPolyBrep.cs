@@ -205,6 +205,17 @@ namespace TeltaZo.Poly
             }
         }
 
+        /// <summary>The wire half-edges (those with no face).</summary>
+        public void GetWirePolyEdges(IwTArray<IwPolyEdge> edges)
+        {
+            edges.ReSet();
+            foreach (IwPolyEdge e in m_edges)
+            {
+                if (e.IsWire())
+                    edges.Add(e);
+            }
+        }
+
         /// <summary>Resets box to the extent of the vertices.</summary>
         public void CalculateBoundingBox(ref IwExtent3d box)
         {

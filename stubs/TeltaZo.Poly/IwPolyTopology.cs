@@ -233,6 +233,13 @@ namespace TeltaZo.Poly
                 edges.Add(e);
         }
 
+        public IwTArray<IwPolyEdge> GetPolyEdges()
+        {
+            IwTArray<IwPolyEdge> a = new IwTArray<IwPolyEdge>();
+            GetPolyEdges(a);
+            return a;
+        }
+
         public void GetPolyVertices(IwTArray<IwPolyVertex> vertices)
         {
             vertices.ReSet();

@@ -121,6 +121,12 @@ namespace TeltaZo.SubdivisionLibrary
             ControlMesh = controlMesh;
         }
 
+        /// <summary>Invalidates everything held for the control mesh.</summary>
+        public void Invalidate()
+        {
+            Invalidate(ValidationTypes.All);
+        }
+
         /// <summary>The current selection of control-mesh elements.</summary>
         public new AbstractPolySelection CurrentSelection
         {

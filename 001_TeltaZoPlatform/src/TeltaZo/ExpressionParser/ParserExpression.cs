@@ -58,10 +58,8 @@ namespace TeltaZo.ExpressionParser
                 // Only each tail node's factor is used here; its operator is read on the next loop
                 // pass.
                 double next = node.m_expression.m_factor.Evaluate(tokenizer);
-                if (node.m_lookAheadOp == Token.Plus)
-                    val += next;
-                else
-                    val -= next;
+                // The operand after a minus is already negated (ParserOperand), so both add.
+                val += next;
                 node = node.m_expression;
             }
             return val;
