@@ -1,5 +1,4 @@
 using System.Windows.Controls.Primitives;
-using TeltaZo.Custom;
 using TeltaZo.Poly;
 using TeltaZo.SubdivisionLibrary;
 using TeltaZo.IwGeometry;

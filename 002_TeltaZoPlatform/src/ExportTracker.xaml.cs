@@ -11,10 +11,8 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
-using TeltaZo.IwEffects;
 using TeltaZo.IwGeometry;
 using TeltaZo.Power;
-using CybeLix.GridCore;
 using TeltaZo.TranslatorInfo;
 
 namespace TeltaZo.Platform
@@ -138,7 +136,7 @@ namespace TeltaZo.Platform
 				return new Uri("pack://application:,,,/Resources/box_16.png");
 			else if (child.GetType() == typeof(VPGASubDObject))
 				return new Uri("pack://application:,,,/Resources/box_16.png");
-			else if (child.GetType() == typeof(TeltaZo.Power.GraphicObjContainer))
+			else if (child.GetType() == typeof(GraphicObjContainer))
 				return new Uri("pack://application:,,,/Resources/box_16.png");
 
 			return new Uri("pack://application:,,,/Resources/box_16.png");

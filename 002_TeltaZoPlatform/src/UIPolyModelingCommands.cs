@@ -173,7 +173,7 @@ namespace TeltaZo.Platform
             var SubDObject = brep.ConvertAndAddSubdObject(faces);
             // The source brep is hidden, not removed, after conversion.
             brep.IsVisible = false;
-            Global.OpenContext.ObjectExec.Select(SubDObject);
+            Global.OpenContext.ObjectExec.Select(SubDObject, SelectAction.Replace);
         }
 
         #endregion
@@ -410,7 +410,7 @@ namespace TeltaZo.Platform
 
             // The setup below switches to wireframe, makes edges, vertices and faces visible and
             // pickable, and snaps to an approximate plane before the edge-drawing mode is pushed.
-            subDObj.DisplayMode = DisplayMode.Wireframe;
+            subDObj.DisplayMode = DisplayMode.ControlMesh;
             // The UI hooks run after the display and visibility properties they follow have been
             // changed.
             GlobalFramework.UICallback.ConnectDuplicateUI(Power.Platform.Resources.Strings.CommandLabels.DisplayControlMesh);
@@ -468,7 +468,7 @@ namespace TeltaZo.Platform
         {
             var subDObj = Global.GetEditObject() as VPGASubDObject;
 
-            subDObj.DisplayMode = DisplayMode.Wireframe;
+            subDObj.DisplayMode = DisplayMode.ControlMesh;
             GlobalFramework.UICallback.ConnectDuplicateUI(Power.Platform.Resources.Strings.CommandLabels.DisplayControlMesh);
             subDObj.HighlightSubDMesh = false;
 
@@ -780,7 +780,7 @@ namespace TeltaZo.Platform
             // on the subD. Reversing the order would leave nothing to copy.
             refObj.Mesh.AddToMesh(faces);
 
-            refObj.Invalidate();
+            refObj.Invalidate(ValidationTypes.All);
             // The delete command runs on the subD executive after the copy. The subD is then
             // invalidated so the removal is drawn.
             var cmd = new TopoDeleteCmd(subDObj.SubDExec);
@@ -842,7 +842,7 @@ namespace TeltaZo.Platform
         {
             var subDObj = Global.GetEditObject() as VPGASubDObject;
 
-            subDObj.DisplayMode = DisplayMode.Wireframe;
+            subDObj.DisplayMode = DisplayMode.ControlMesh;
             GlobalFramework.UICallback.ConnectDuplicateUI(Power.Platform.Resources.Strings.CommandLabels.DisplayControlMesh);
             subDObj.HighlightSubDMesh = false;
 
@@ -895,7 +895,7 @@ namespace TeltaZo.Platform
 
             // Unlike the edge and face tools, this only shows edges. It leaves face and vertex
             // visibility and the UI hooks untouched.
-            subDObj.DisplayMode = DisplayMode.Wireframe;
+            subDObj.DisplayMode = DisplayMode.ControlMesh;
             subDObj.HighlightSubDMesh = false;
             subDObj.HideEdges = false;
             subDObj.CanBePicked = true;
@@ -976,7 +976,7 @@ namespace TeltaZo.Platform
         {
             var subDObj = Global.GetEditObject() as VPGASubDObject;
 
-            subDObj.DisplayMode = DisplayMode.Wireframe;
+            subDObj.DisplayMode = DisplayMode.ControlMesh;
             GlobalFramework.UICallback.ConnectDuplicateUI(Power.Platform.Resources.Strings.CommandLabels.DisplayControlMesh);
 
             subDObj.HideEdges = false;

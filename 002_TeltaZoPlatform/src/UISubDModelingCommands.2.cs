@@ -1,6 +1,3 @@
-using TeltaZo.MeshClassification;
-using TeltaZo.Platform.Sculpting;
-using IwGeometry;
 using System.Speech.Synthesis;
 using System.Windows.Input;
 

@@ -11,11 +11,9 @@ using ActiproSoftware.Windows.Controls.Docking.Auxiliary;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls;
 using ActiproSoftware.Windows.Controls.Ribbon;
 
-using TeltaZo.VisualPGA;
 using TeltaZo.IwGeometry;
 using TeltaZo.Poly;
 using TeltaZo.SubdivisionLibrary;
-using TeltaZo.Iw3dMath;
 
 namespace TeltaZo.Platform
 {

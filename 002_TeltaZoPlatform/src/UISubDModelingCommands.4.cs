@@ -8,7 +8,7 @@ using TeltaZo.IwGeometry;
 using TeltaZo.SubdivisionLibrary;
 using TeltaZo.SubdivisionLibrary.Properties;
 using TeltaZo.SubdivisionLibrary.Resources.Strings;
-using TeltaZo.Platform.SubDCommandModes;
+using static TeltaZo.Platform.SubDCommandModes;
 using TeltaZo.Power.Platform.Resources.Strings;
 
 namespace TeltaZo.Platform

@@ -20,7 +20,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The subD quick connect command
 		/// </summary>
-		private static RibbonCommand subDQuickConnectCommand;
 		/// <summary>
 		/// command used to merge two half edges together
 		/// </summary>
@@ -56,7 +55,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The curve selected command
 		/// </summary>
-		private static RibbonCommand curveSelectedCommand;
 		/// <summary>
 		/// command used to curve the selected faces
 		/// </summary>
@@ -92,7 +90,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The subD subdivide command
 		/// </summary>
-		private static RibbonCommand subDSubdivideSelectedCommand;
 		/// <summary>
 		/// command used to subdivide the selected faces by specified number of levels
 		/// </summary>
@@ -127,7 +124,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The subD subdivide all command
 		/// </summary>
-		private static RibbonCommand subDSubdivideAllCommand;
 		/// <summary>
 		/// command used to subdivide all faces by specified number of levels
 		/// </summary>
@@ -170,7 +166,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The geom delete command
 		/// </summary>
-		private static RibbonCommand geomDeleteCommand;
 		/// <summary>
 		/// Command used to delete
 		/// </summary>
@@ -214,7 +209,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The geom face group with angle command
 		/// </summary>
-		private static RibbonCommand geomFaceGroupWithAngleCommand;
 		/// <summary>
 		/// Command used to extract a face group with an angle
 		/// </summary>
@@ -247,7 +241,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The geom extract command
 		/// </summary>
-		private static RibbonCommand geomExtractCommand;
 
 		/// <summary>
 		/// Command used to extract a merged patch section
@@ -295,7 +288,7 @@ namespace TeltaZo.Platform
 				if (curObj != null)
 				{
 					curObj.NodePlacement = objectPlacement;
-					Global.OpenContext.ObjectExec.Select(curObj);
+					Global.OpenContext.ObjectExec.Select(curObj, SelectAction.Add);
 				}
 			}
 
@@ -309,7 +302,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The geom extract and delete command
 		/// </summary>
-		private static RibbonCommand geomExtractAndDeleteCommand;
 
 		/// <summary>
 		/// Command used to extract a merged patch section and delete faces
@@ -360,7 +352,7 @@ namespace TeltaZo.Platform
 				if (curObj != null)
 				{
 					curObj.NodePlacement = objectPlacement;
-					Global.OpenContext.ObjectExec.Select(curObj);
+					Global.OpenContext.ObjectExec.Select(curObj, SelectAction.Add);
 				}
 			}
 
@@ -374,7 +366,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The geom twist command
 		/// </summary>
-		private static RibbonCommand geomTwistCommand;
 
 		/// <summary>
 		/// Command used to execute the twist transformation
@@ -408,7 +399,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The geom bend command
 		/// </summary>
-		private static RibbonCommand geomBendCommand;
 
 		/// <summary>
 		/// Command used to execute the bend transformation
@@ -441,7 +431,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The geom taper command
 		/// </summary>
-		private static RibbonCommand geomTaperCommand;
 
 		/// <summary>
 		/// Command used to execute the taper transformation
@@ -473,7 +462,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The LevelOfDetailGroupCommand
 		/// </summary>
-		private static RibbonCommand levelOfDetailGroupCommand;
 
 		/// <summary>
 		/// Command used to denote the lod command group label
@@ -491,7 +479,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The LevelOfDetailOffCommand
 		/// </summary>
-		private static RibbonCommand levelOfDetailOffCommand;
 
 		/// <summary>
 		/// Command used to denote the lod for 0
@@ -521,7 +508,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The LevelOfDetailOneCommand
 		/// </summary>
-		private static RibbonCommand levelOfDetailOneCommand;
 
 		/// <summary>
 		/// Command used to denote the lod for 1
@@ -555,7 +541,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The LevelOfDetailTwoCommand
 		/// </summary>
-		private static RibbonCommand levelOfDetailTwoCommand;
 
 		/// <summary>
 		/// Command used to denote the lod for 2
@@ -586,7 +571,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The LevelOfDetailThreeCommand
 		/// </summary>
-		private static RibbonCommand levelOfDetailThreeCommand;
 
 		/// <summary>
 		/// Command used to denote the lod for 3
@@ -616,7 +600,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The LevelOfDetailFourCommand
 		/// </summary>
-		private static RibbonCommand levelOfDetailFourCommand;
 
 		/// <summary>
 		/// Command used to denote the lod for 4
@@ -646,7 +629,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The LevelOfDetailRemoveAllCommand
 		/// </summary>
-		private static RibbonCommand levelOfDetailRemoveAllCommand;
 
 		/// <summary>
 		/// Command used to denote the lod for removing all the current lod tweaks
@@ -690,7 +672,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The LevelOfDetailClearCurrentLevelCommand
 		/// </summary>
-		private static RibbonCommand levelOfDetailClearCurrentLevelCommand;
 
 		/// <summary>
 		/// Command used to denote the lod for clearing all the current lod tweaks
@@ -743,7 +724,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The LevelOfDetailSubdivideToCurrentLevelCommand
 		/// </summary>
-		private static RibbonCommand levelOfDetailSubdivideToCurrentLevelCommand;
 
 		/// <summary>
 		/// Command used to subdivide the object to the current lod level
@@ -796,7 +776,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// The LevelOfDetailRemoveFromSelectedCommand
 		/// </summary>
-		private static RibbonCommand levelOfDetailRemoveFromSelectedCommand;
 
 		/// <summary>
 		/// Command used to denote the lod for removing the lod tweaks of the selected objects
@@ -847,7 +826,6 @@ namespace TeltaZo.Platform
 		/// <summary>
 		/// Command to execute the polygon mesh checks
 		/// </summary>
-		private static RibbonCommand polyCheckCommandMode;
 		/// <summary>
 		/// Command used to execute polygon mesh checks
 		/// </summary>

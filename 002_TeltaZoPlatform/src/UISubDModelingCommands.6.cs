@@ -5,7 +5,6 @@ using TeltaZo.Power.Platform.Resources;
 using TeltaZo.Power.Platform.Resources.Strings;
 using TeltaZo.IwGeometry;
 using TeltaZo.Poly;
-using PoseTransformation;
 using ActiproSoftware.Windows.Controls.Ribbon;
 using ActiproSoftware.Windows.Controls.Ribbon.Input;
 using TeltaZo.SubdivisionLibrary;

@@ -4,7 +4,6 @@ namespace TeltaZo.Platform
     using TeltaZo.IwGeometry;
     using TeltaZo.Power;
     using TeltaZo.Power.Platform;
-    using TeltaZo.Power.Platform.Resources.Dialogs.Wpf;
     using TeltaZo.Power.Platform.Resources.Strings;
     using TeltaZo.SubdivisionLibrary;
     using SlimDX;
@@ -336,7 +335,7 @@ namespace TeltaZo.Platform
                 GetUpdateSurfaceMap(selectedConstraintGeometry, subdObject.SubDExec.GetAllBrepConstraints(),
                     out oldSurfaceIdToUpdateSurfaceMap);
 
-                IwTArray<IvPoint2> polyVertices = subdObject.SubDExec.ControlMesh.GetPolyVertices();
+                IwTArray<TeltaZo.Poly.IwPolyVertex> polyVertices = subdObject.SubDExec.ControlMesh.GetPolyVertices();
 
                 IwBrep oldConstraintBrep = subdObject.SubDExec.ConstraintBrep;
                 // With no constraint brep, no faces are changed. The restore and the edit command

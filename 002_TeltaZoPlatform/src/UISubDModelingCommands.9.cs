@@ -51,7 +51,6 @@ namespace TeltaZo.Platform
             GlobalFramework.UICallback.RepaintMainWindow();
         }
         
-        private static RibbonCommand subDAddToSymmetryCommand;
         /// <summary>
         /// Created on first read and reused after that, so every ribbon element bound to it shares
         /// one command instance. The same pattern holds for every command property below.
@@ -83,7 +82,6 @@ namespace TeltaZo.Platform
             SubdObject.CommandModeManager.PushCommandMode<SubDCommandModes.VPGASetAttributesCmdMode>();
         }
         
-        private static RibbonCommand subDSetPropertiesCommand;
         public static RibbonCommand SubDSetPropertiesCommand
         {
             get
@@ -117,7 +115,6 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
         
-        private static RibbonCommand subDMakeXPlanarCommand;
         public static RibbonCommand SubDMakeXPlanarCommand
         {
             get
@@ -141,7 +138,6 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
         
-        private static RibbonCommand subDMakeYPlanarCommand;
         public static RibbonCommand SubDMakeYPlanarCommand
         {
             get
@@ -165,7 +161,6 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
         
-        private static RibbonCommand subDMakeZPlanarCommand;
         public static RibbonCommand SubDMakeZPlanarCommand
         {
             get
@@ -202,7 +197,6 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
         
-        private static RibbonCommand subDMakeLinearAlignCommand;
         public static RibbonCommand SubDMakeLinearAlignCommand
         {
             get
@@ -230,7 +224,6 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
         
-        private static RibbonCommand subDMakeParallelAlignCommand;
         public static RibbonCommand SubDMakeParallelAlignCommand
         {
             get
@@ -258,7 +251,6 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
         
-        private static RibbonCommand subDMakePerpendicularAlignCommand;
         public static RibbonCommand SubDMakePerpendicularAlignCommand
         {
             get
@@ -286,7 +278,6 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
         
-        private static RibbonCommand subDMakeEqualLengthAlignCommand;
         public static RibbonCommand SubDMakeEqualLengthAlignCommand
         {
             get
@@ -313,7 +304,6 @@ namespace TeltaZo.Platform
             SubdObject.CommandModeManager.PushCommandMode<SubDCommandModes.VPGASetAngleAlignCmdMode>();
         }
 
-        private static RibbonCommand subDSetAngleAlignCommand;
         public static RibbonCommand SubDSetAngleAlignCommand
         {
             get
@@ -341,7 +331,6 @@ namespace TeltaZo.Platform
             SubdObject.CommandModeManager.PushCommandMode<SubDCommandModes.VPGASetLengthDistCmdMode>();
         }
 
-        private static RibbonCommand subDSetLengthDistCommand;
         public static RibbonCommand SubDSetLengthDistCommand
         {
             get
@@ -371,7 +360,6 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
         
-        private static RibbonCommand subDMakeCoPlanarAlignCommand;
         public static RibbonCommand SubDMakeCoPlanarAlignCommand
         {
             get
@@ -399,7 +387,6 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
         
-        private static RibbonCommand subDMakeXAxisAlignCommand;
         public static RibbonCommand SubDMakeXAxisAlignCommand
         {
             get
@@ -427,7 +414,6 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
         
-        private static RibbonCommand subDMakeYAxisAlignCommand;
         public static RibbonCommand SubDMakeYAxisAlignCommand
         {
             get
@@ -455,7 +441,6 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
         
-        private static RibbonCommand subDMakeZAxisAlignCommand;
         public static RibbonCommand SubDMakeZAxisAlignCommand
         {
             get
@@ -479,7 +464,6 @@ namespace TeltaZo.Platform
         /// Unlike the subdivision commands, erase works on the generic geometry object and
         /// executive, so it can apply beyond subdivision objects.
         /// </summary>
-        private static RibbonCommand geomRemoveCommand;
         public static RibbonCommand GeomRemoveCommand
         {
             get
@@ -574,7 +558,6 @@ namespace TeltaZo.Platform
 
         #region GlueEdgeGroups 
 
-        private static RibbonCommand glueEdgesCommand;
         public static RibbonCommand SubdGlueEdgeGroups
         {
             get
@@ -606,7 +589,6 @@ namespace TeltaZo.Platform
 
         #region MergeVertices
 
-        private static RibbonCommand subDMergeVerticesCommand;
         public static RibbonCommand SubDMergeVerticesCommand
         {
             get
@@ -640,7 +622,6 @@ namespace TeltaZo.Platform
 
         #region MakeConical
 
-        private static RibbonCommand subDMakeConicalCommand;
         public static RibbonCommand SubDMakeConicalCommand
         {
             get
@@ -668,7 +649,6 @@ namespace TeltaZo.Platform
 
         #region MakeCircular
 
-        private static RibbonCommand subDMakeCircularCommand;
         public static RibbonCommand SubDMakeCircularCommand
         {
             get
@@ -696,7 +676,6 @@ namespace TeltaZo.Platform
 
         #region MakeLinear
 
-        private static RibbonCommand subDMakeLinearCommand;
         public static RibbonCommand SubDMakeLinearCommand
         {
             get
@@ -725,7 +704,6 @@ namespace TeltaZo.Platform
 
         #region SetMaterialIds
 
-        private static RibbonCommand setMaterialIdsCommand;
         public static RibbonCommand SetMaterialIdsCommand
         {
             get

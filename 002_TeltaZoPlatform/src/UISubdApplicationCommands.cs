@@ -1578,12 +1578,12 @@ namespace TeltaZo.Platform
         private static void geomOrientRibbonCmd_CanExecute(
             object sender, CanExecuteRoutedEventArgs e)
         {
-            CanExecuteGizmoOrientCmd( e, GizmoOrientation.Geometry );
+            CanExecuteGizmoOrientCmd( e, GizmoOrientation.ToGeometry );
         }
         private static void geomOrientRibbonCmd_Execute(
             object sender, ExecutedRoutedEventArgs e )
         {
-            OrientGizmos( GizmoOrientation.Geometry );
+            OrientGizmos( GizmoOrientation.ToGeometry );
         }
         private static void screenOrientRibbonCmd_CanExecute(
             object sender, CanExecuteRoutedEventArgs e)
@@ -1804,7 +1804,7 @@ namespace TeltaZo.Platform
                 }
                 else if (e.Command == DisplaySubdCageRibbonCmd)
                 {
-                    tempObject.DisplayMode = DisplayMode.HideControlMesh;
+                    tempObject.DisplayMode = DisplayMode.SubDCage;
                     tempObject.HighlightSubDMesh = false;
                     tempObject.HideEdges = false;
                     Global.ActiveViewport.DisplayWireframe = false;
@@ -1880,7 +1880,7 @@ namespace TeltaZo.Platform
                         }
                         else if (e.Command == DisplaySubdCageRibbonCmd)
                         {
-                            parameter.IsChecked = (mode == DisplayMode.HideControlMesh);
+                            parameter.IsChecked = (mode == DisplayMode.SubDCage);
                         }
                     }
                     else

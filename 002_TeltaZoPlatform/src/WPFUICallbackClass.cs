@@ -847,8 +847,8 @@ namespace TeltaZo.Platform
 
                 // Both sizes come from the same platform setting: vsize sizes the toolbar groups
                 // and buttonSize sizes each button.
-                VariantSize vsize = Global.PlatformSettings.ContextMenuSize;
-                VariantSize buttonSize = Global.PlatformSettings.ContextMenuSize;
+                VariantSize vsize = (VariantSize)Global.PlatformSettings.ContextMenuSize;
+                VariantSize buttonSize = (VariantSize)Global.PlatformSettings.ContextMenuSize;
                 List<ActiproSoftware.Windows.Controls.Ribbon.Controls.Button> contextButtons =
                     new List<ActiproSoftware.Windows.Controls.Ribbon.Controls.Button>();
                 ActiproSoftware.Windows.Controls.Ribbon.Controls.Button stopButton =
@@ -1281,6 +1281,7 @@ namespace TeltaZo.Platform
             win.Device = Global.Device;
             win.PresentParameters = Global.PresentParams;
             win.RenderEngine = new MyRenderEngine();
+            ViewportInput.Attach(win);
             Keyboard.Focus(win);
             return win;
         }
@@ -1379,7 +1380,7 @@ namespace TeltaZo.Platform
             center = new IwVector3d();
             dimension = 0;
             dimensionVector = new IwVector3d(0, 0, 0);
-            if (subd == null || subd.DisplayMode != TeltaZo.Power.DisplayMode.Control)
+            if (subd == null || subd.DisplayMode != DisplayMode.ControlMesh)
                 return false;
             IwTArray<IwPolyVertex> vertexSelection = ((AbstractTopologySelection)(subd.SubDExec.CurrentSelection)).GetPolyVertices();
             IwTArray<IwVector3d> vertices = new IwTArray<IwVector3d>();

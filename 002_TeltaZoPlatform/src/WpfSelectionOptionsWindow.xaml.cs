@@ -37,7 +37,7 @@ namespace TeltaZo.Platform
     {
       //if we successfully got the selection command mode
       if (SelectionMode != null)
-        SelectionMode.EdgeFilter = EdgeSelectionFilter.KeepCoplanar;
+        SelectionMode.EdgeFilter = EdgeSelectionFilter.KeepCoplanarEdges;
     }
 
     /// <summary>
@@ -49,7 +49,7 @@ namespace TeltaZo.Platform
     {
       //if we successfully got the selection command mode
       if (SelectionMode != null)
-        SelectionMode.EdgeFilter = EdgeSelectionFilter.RemoveCoplanar;
+        SelectionMode.EdgeFilter = EdgeSelectionFilter.RemoveCoplanarEdges;
     }
 
     /// <summary>
@@ -61,20 +61,20 @@ namespace TeltaZo.Platform
     {
       //if we successfully got the selection command mode
       if (SelectionMode != null)
-        SelectionMode.EdgeFilter = EdgeSelectionFilter.KeepAll;
+        SelectionMode.EdgeFilter = EdgeSelectionFilter.KeepAllCreaseEdges;
     }
     private void KeepFull(object sender, RoutedEventArgs e)
     {
       //if we successfully got the selection command mode
       if (SelectionMode != null)
-        SelectionMode.EdgeFilter = EdgeSelectionFilter.KeepFull;
+        SelectionMode.EdgeFilter = EdgeSelectionFilter.KeepFullCreaseEdges;
     }
 
     private void KeepPartial(object sender, RoutedEventArgs e)
     {
       //if we successfully got the selection command mode
       if (SelectionMode != null)
-        SelectionMode.EdgeFilter = EdgeSelectionFilter.KeepPartial;
+        SelectionMode.EdgeFilter = EdgeSelectionFilter.KeepPartialCreaseEdges;
     }
 
     /// <summary>

@@ -40,7 +40,6 @@ using TeltaZo.Power;
 using TeltaZo.Poly;
 using TeltaZo.Platform;
 using TeltaZo.SubdivisionLibrary;
-using TeltaZo.NurbsLibrary;
 using TeltaZo.UtilityToolkit;
 using System.Xml.Serialization;
 
@@ -120,7 +119,7 @@ namespace TeltaZo.Platform
       GlobalUI.RibbonWindowArtToPart = this;
       GlobalUI.EditPanel = new EditPanel(GlobalUI.Docksite, null, null);
 
-      TeltaZo.SubdivisionLibrary.GlobalFramework.UICallback = new WPFUICallbackClass();
+      GlobalFramework.UICallback = new WPFUICallbackClass();
       TeltaZo.SubdivisionLibrary.GlobalLibrary.GlobalCallback = new GlobalCallbackClassImplementation();
       if (TeltaZo.IwGeometry.Gfx.ShowDebugWindowEvent == null)
         TeltaZo.IwGeometry.Gfx.ShowDebugWindowEvent += new Gfx.ShowDebugWindowCallback(GlobalUI.ShowDebugWindow);
