@@ -3,7 +3,9 @@
 // CommandStack. The geometric operation itself is plain: it leaves the mesh as it is. Commands
 // that change the selection (SelectionCmd, select all/invert) do so and restore it on undo.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using TeltaZo.IwGeometry;
 
 namespace TeltaZo.SubdivisionLibrary
@@ -19,12 +21,17 @@ namespace TeltaZo.SubdivisionLibrary
         /// <summary>The executive the command works on.</summary>
         protected AbstractExecutive Executive { get; private set; }
 
-        // The parameters are plain auto-properties (set by the platform, which then calls Update());
-        // nothing raises this event here, the platform only subscribes to it.
-#pragma warning disable CS0414
+        // Raised when a parameter is set, so that the mode editing the command updates it.
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
-#pragma warning restore CS0414
+
+        /// <summary>Sets a parameter and raises PropertyChanged when its value changes.</summary>
+        protected void Set<T>(ref T field, T value, [CallerMemberName] string name = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value)) return;
+            field = value;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        }
 
         /// <summary>Applies the command and puts it on the executive's command stack.</summary>
         public virtual GeomOperationTypes Send()
