@@ -45,28 +45,15 @@ namespace TeltaZo.Platform
         /// Its Name is the one the Delete key asks the UI for (AbstractTopLevelCommandMode), when
         /// no sub-object delete can run.
         /// </summary>
-        public static RibbonCommand DeleteSelectedObjectsRibbonCmd { get { return Create(ref deleteSelectedObjectsRibbonCmd, "DeleteSelectedObjectsCommand", CommandLabels.Delete, "delete_24.png"); } }
-        public static RibbonCommand EditSelectedObjectRibbonCmd { get { return Create(ref editSelectedObjectRibbonCmd, "EditSelectedObjectCommand", "Edit", "Edit_Selection_24.png"); } }
-        public static RibbonCommand HideSelectedObjectsRibbonCmd { get { return Create(ref hideSelectedObjectsRibbonCmd, "HideSelectedObjectsCommand", CommandLabels.Hide, "hide_selected_24.png"); } }
-        public static RibbonCommand HideUnselectedObjectsRibbonCmd { get { return Create(ref hideUnselectedObjectsRibbonCmd, "HideUnselectedObjectsCommand", "Hide Unselected", "hide_selected_24.png"); } }
-        public static RibbonCommand UnhideAllObjectsRibbonCmd { get { return Create(ref unhideAllObjectsRibbonCmd, "UnhideAllObjectsCommand", CommandLabels.Unhide, "unhide_all_24.png"); } }
-        public static RibbonCommand TransparencyToggleRibbonCmd { get { return Create(ref transparencyToggleRibbonCmd, "TransparencyToggleCommand", "Transparency", "face_visibility_24.png"); } }
-        public static RibbonCommand CloneObjectsRibbonCmd { get { return Create(ref cloneObjectsRibbonCmd, "CloneObjectsCommand", "Clone", null); } }
-        public static RibbonCommand AnimateObjectsRibbonCmd { get { return Create(ref animateObjectsRibbonCmd, "AnimateObjectsCommand", "Animate", null); } }
-        public static RibbonCommand VoiceInputToggleRibbonCmd { get { return Create(ref voiceInputToggleRibbonCmd, "VoiceInputToggleCommand", "Voice Input", null); } }
-
-        /// <summary>
-        /// Creates the command in its field on first use; image is a file in Resources, or null.
-        /// </summary>
-        private static RibbonCommand Create(ref RibbonCommand command, string name, string label, string image)
-        {
-            if (command == null)
-            {
-                string uri = image == null ? null : "/Platform;component/Resources/" + image;
-                command = new RibbonCommand(name, typeof(Ribbon), label, uri, uri, "");
-            }
-            return command;
-        }
+        public static RibbonCommand DeleteSelectedObjectsRibbonCmd { get { return UIPrimitiveCommands.Create(ref deleteSelectedObjectsRibbonCmd, "DeleteSelectedObjectsCommand", CommandLabels.Delete, "delete_24.png"); } }
+        public static RibbonCommand EditSelectedObjectRibbonCmd { get { return UIPrimitiveCommands.Create(ref editSelectedObjectRibbonCmd, "EditSelectedObjectCommand", "Edit", "Edit_Selection_24.png"); } }
+        public static RibbonCommand HideSelectedObjectsRibbonCmd { get { return UIPrimitiveCommands.Create(ref hideSelectedObjectsRibbonCmd, "HideSelectedObjectsCommand", CommandLabels.Hide, "hide_selected_24.png"); } }
+        public static RibbonCommand HideUnselectedObjectsRibbonCmd { get { return UIPrimitiveCommands.Create(ref hideUnselectedObjectsRibbonCmd, "HideUnselectedObjectsCommand", "Hide Unselected", "hide_selected_24.png"); } }
+        public static RibbonCommand UnhideAllObjectsRibbonCmd { get { return UIPrimitiveCommands.Create(ref unhideAllObjectsRibbonCmd, "UnhideAllObjectsCommand", CommandLabels.Unhide, "unhide_all_24.png"); } }
+        public static RibbonCommand TransparencyToggleRibbonCmd { get { return UIPrimitiveCommands.Create(ref transparencyToggleRibbonCmd, "TransparencyToggleCommand", "Transparency", "face_visibility_24.png"); } }
+        public static RibbonCommand CloneObjectsRibbonCmd { get { return UIPrimitiveCommands.Create(ref cloneObjectsRibbonCmd, "CloneObjectsCommand", "Clone", null); } }
+        public static RibbonCommand AnimateObjectsRibbonCmd { get { return UIPrimitiveCommands.Create(ref animateObjectsRibbonCmd, "AnimateObjectsCommand", "Animate", null); } }
+        public static RibbonCommand VoiceInputToggleRibbonCmd { get { return UIPrimitiveCommands.Create(ref voiceInputToggleRibbonCmd, "VoiceInputToggleCommand", "Voice Input", null); } }
 
         #endregion
 

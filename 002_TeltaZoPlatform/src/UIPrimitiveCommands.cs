@@ -99,7 +99,7 @@ namespace TeltaZo.Platform
         /// <summary>
         /// Creates the command in its field on first use; image is a file in Resources, or null.
         /// </summary>
-        private static RibbonCommand Create(ref RibbonCommand command, string name, string label, string image)
+        internal static RibbonCommand Create(ref RibbonCommand command, string name, string label, string image)
         {
             if (command == null)
             {
