@@ -17,11 +17,6 @@ namespace TeltaZo.Platform
             m_gl.CacheType = cacheType;
         }
 
-        public IndexedOpenGLMesh Mesh
-        {
-            get { return m_gl.Mesh; }
-        }
-
         /// <summary>Like the DirectX wireframe, it reports no points.</summary>
         public override IwTArray<IwVector3d> GetPoints()
         {

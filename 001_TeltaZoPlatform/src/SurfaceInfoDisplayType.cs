@@ -11,7 +11,7 @@ namespace TeltaZo.Platform
     /// that have none get values of their own, outside the CurveDisplayType names.
     /// </summary>
     [Serializable]
-    public struct SurfaceInfoDisplayType : IEquatable<SurfaceInfoDisplayType>
+    public struct SurfaceInfoDisplayType
     {
         private readonly CurveDisplayType m_value;
 
@@ -49,14 +49,9 @@ namespace TeltaZo.Platform
             return a.m_value != b.m_value;
         }
 
-        public bool Equals(SurfaceInfoDisplayType other)
-        {
-            return m_value == other.m_value;
-        }
-
         public override bool Equals(object obj)
         {
-            return obj is SurfaceInfoDisplayType && Equals((SurfaceInfoDisplayType)obj);
+            return obj is SurfaceInfoDisplayType && ((SurfaceInfoDisplayType)obj).m_value == m_value;
         }
 
         public override int GetHashCode()

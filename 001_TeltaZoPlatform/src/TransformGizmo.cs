@@ -437,25 +437,10 @@ namespace TeltaZo.Platform
             }
         }
 
+        /// <summary>The handles are drawn the same way in every drawing mode.</summary>
         public override void Render(Viewport viewport, DrawingMode drawingMode)
         {
-            if (!GizmoCommandMode.DisplayTransformGizmos)
-            {
-                return;
-            }
-            GizmoDisplayType oldDisplayType = m_eGizmoDisplay;
-            if (drawingMode == DrawingMode.Wireframe)
-            {
-                m_eGizmoDisplay = GizmoDisplayType.Wireframe;
-            }
-            try
-            {
-                Render(viewport);
-            }
-            finally
-            {
-                m_eGizmoDisplay = oldDisplayType;
-            }
+            Render(viewport);
         }
 
         public override void Render(Viewport viewport)

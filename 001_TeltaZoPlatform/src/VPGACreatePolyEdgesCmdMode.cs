@@ -67,8 +67,8 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
 
-        /// <summary>What is under the cursor, snapped with the object's snapping settings.</summary>
-        protected IwSelectedPoint PickPoint(IwMouseData mouseData)
+        /// <summary>What is under the cursor, snapped with the mode object's snapping settings.</summary>
+        internal static IwSelectedPoint PickPoint(VPGAPointCollectionCmdMode mode, IwMouseData mouseData)
         {
             Global.ClearSelectionHits();
             Selection selection = new Selection(mouseData.X, mouseData.Y, IwProjectionPlaneType.NONE,
@@ -76,13 +76,13 @@ namespace TeltaZo.Platform
             {
                 SubObjPickingFilter = IwSubObjectFilterType.VERTICES | IwSubObjectFilterType.EDGES | IwSubObjectFilterType.FACES
             };
-            return selection.PickAndSnap(SubDObject.SnappingParameters, SelectedPoints);
+            return selection.PickAndSnap(mode.SubDObject.SnappingParameters, mode.SelectedPoints);
         }
 
         /// <summary>Fixes the point under the cursor and sends the edge it ends.</summary>
         protected void FixPoint(IwMouseData mouseData)
         {
-            IwSelectedPoint point = PickPoint(mouseData);
+            IwSelectedPoint point = PickPoint(this, mouseData);
             if (SelectedPoints.Size == 0)
             {
                 SelectedPoints.Add(point);
@@ -93,7 +93,7 @@ namespace TeltaZo.Platform
             SendCommand();
         }
 
-        protected bool IsRightButton(IwMouseData mouseData)
+        internal static bool IsRightButton(IwMouseData mouseData)
         {
             return (mouseData.Event != null && mouseData.Event.RightButton == System.Windows.Input.MouseButtonState.Pressed) ||
                 mouseData.RightButton;
@@ -162,7 +162,7 @@ namespace TeltaZo.Platform
                 ProcessMouseMoveInMoveMode(mouseData);
                 return;
             }
-            IwSelectedPoint point = PickPoint(mouseData);
+            IwSelectedPoint point = PickPoint(this, mouseData);
             if (point.objectHit == null)
             {
                 ClearAlternateSelections(SubDObject);

@@ -39,17 +39,6 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
 
-        private IwSelectedPoint PickPoint(IwMouseData mouseData)
-        {
-            Global.ClearSelectionHits();
-            Selection selection = new Selection(mouseData.X, mouseData.Y, IwProjectionPlaneType.NONE,
-                IwSelectionType.NORMAL, Global.ActiveViewport)
-            {
-                SubObjPickingFilter = IwSubObjectFilterType.VERTICES | IwSubObjectFilterType.EDGES | IwSubObjectFilterType.FACES
-            };
-            return selection.PickAndSnap(SubDObject.SnappingParameters, SelectedPoints);
-        }
-
         public override void BeginMode(AbstractCommand workingCommand)
         {
             base.BeginMode(workingCommand);
@@ -65,15 +54,14 @@ namespace TeltaZo.Platform
         public override void MouseDown(object platformData)
         {
             IwMouseData mouseData = platformData as IwMouseData;
-            if ((mouseData.Event != null && mouseData.Event.RightButton == System.Windows.Input.MouseButtonState.Pressed) ||
-                mouseData.RightButton)
+            if (VPGACreatePolyEdgesCmdMode.IsRightButton(mouseData))
             {
                 Excape();
                 return;
             }
             MouseIsDown = true;
             SelectedPoints.ReSet();
-            SelectedPoints.Add(PickPoint(mouseData));
+            SelectedPoints.Add(VPGACreatePolyEdgesCmdMode.PickPoint(this, mouseData));
             SendCommand();
         }
 
@@ -84,7 +72,7 @@ namespace TeltaZo.Platform
 
         public override void MouseMove(object platformData)
         {
-            IwSelectedPoint point = PickPoint(platformData as IwMouseData);
+            IwSelectedPoint point = VPGACreatePolyEdgesCmdMode.PickPoint(this, platformData as IwMouseData);
             if (SelectedPoints.Size == 0)
             {
                 SelectedPoints.Add(point);

@@ -12,11 +12,10 @@ namespace TeltaZo.Platform
     public class VPGADrawPolyEdgesCmdMode : VPGACreatePolyEdgesCmdMode
     {
         /// <summary>Screen distance the cursor must travel before the next point is placed.</summary>
-        public int MinimumEdgePixels { get; set; }
+        private const int MinimumEdgePixels = 20;
 
         public VPGADrawPolyEdgesCmdMode()
         {
-            MinimumEdgePixels = 20;
             zeroSelectedPointsPrompt = "Draw Edges:\nPress and Drag to Draw an Edge String";
             oneSelectedPointsPrompt = null;
             twoSelectedPointsPrompt = null;

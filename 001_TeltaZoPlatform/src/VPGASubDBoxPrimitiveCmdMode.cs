@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Windows.Input;
 using System.Windows.Media;
 using TeltaZo.IwGeometry;
 using TeltaZo.Poly;
@@ -162,7 +161,7 @@ namespace TeltaZo.Platform
         public override void MouseDown(object platformData)
         {
             IwMouseData mouseData = platformData as IwMouseData;
-            if ((mouseData.Event != null && mouseData.Event.RightButton == MouseButtonState.Pressed) || mouseData.RightButton)
+            if (VPGACreatePolyEdgesCmdMode.IsRightButton(mouseData))
             {
                 Excape();
                 return;

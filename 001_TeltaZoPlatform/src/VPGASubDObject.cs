@@ -218,28 +218,6 @@ namespace TeltaZo.Platform
         }
 
         /// <summary>
-        /// A world space point in the object's own space: the inverse of PointInWorldSpace.
-        /// </summary>
-        public IwVector3d PointInNodeSpace(IwVector3d point)
-        {
-            return Unscaled(NodePlacement.InvertPoint3d(point));
-        }
-
-        /// <summary>
-        /// A world space direction in the object's own space: the inverse of VectorInWorldSpace.
-        /// </summary>
-        public IwVector3d VectorInNodeSpace(IwVector3d vector)
-        {
-            return Unscaled(NodePlacement.Invert().TransformVector(vector));
-        }
-
-        private IwVector3d Unscaled(IwVector3d v)
-        {
-            IwVector3d scale = NodeScale;
-            return new IwVector3d(v.x / scale.x, v.y / scale.y, v.z / scale.z);
-        }
-
-        /// <summary>
         /// Returns true when the subdivision mesh, not only the control mesh, is shown.
         /// </summary>
         public bool IsSubDMeshDisplayed()
@@ -472,16 +450,9 @@ namespace TeltaZo.Platform
                 return;
             }
 
-            PolyEdgeSelection edgeSelection = SubDExec.CurrentSelection as PolyEdgeSelection;
-            HashSet<int> selectedEdgeIds = null;
-            if (edgeSelection != null)
-            {
-                selectedEdgeIds = new HashSet<int>(edgeSelection.GetSelectedIds());
-            }
-
             collection.ScreenMeshEdgeGCM.SetAttributes(
                 SubDExec.ControlMesh,
-                selectedEdgeIds,
+                SelectedIds(SubDExec.CurrentSelection as PolyEdgeSelection),
                 GetSubObjectIdsUnderCursor(typeof(IwPolyEdge)),
                 Global.OpenContext.ObjectExec.IsSelected(UniqueId),
                 Global.OpenContext.GraphicObjContainer.EditObject == this,
@@ -499,18 +470,17 @@ namespace TeltaZo.Platform
                 return;
             }
 
-            PolyVertexSelection vertexSelection = SubDExec.CurrentSelection as PolyVertexSelection;
-            HashSet<int> selectedVertexIds = null;
-            if (vertexSelection != null)
-            {
-                selectedVertexIds = new HashSet<int>(vertexSelection.GetSelectedIds());
-            }
-
             collection.ScreenMeshPointGCM.SetAttributes(
                 SubDExec.ControlMesh,
-                selectedVertexIds,
+                SelectedIds(SubDExec.CurrentSelection as PolyVertexSelection),
                 GetSubObjectIdsUnderCursor(typeof(IwPolyVertex)),
                 SubDModelViewManager.HasVertexBrepConstraint(SubDExec.ControlMesh));
+        }
+
+        /// <summary>The ids of the selection, or null when the selection is of another kind.</summary>
+        private static HashSet<int> SelectedIds(AbstractTopologySelection selection)
+        {
+            return selection == null ? null : new HashSet<int>(selection.GetSelectedIds());
         }
 
         /// <summary>

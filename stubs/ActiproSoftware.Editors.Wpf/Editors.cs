@@ -6,19 +6,12 @@ using System.Windows.Controls;
 
 namespace ActiproSoftware.Windows.Controls.Editors
 {
-    /// <summary>A text box whose TextChanged reports the old and new text.</summary>
+    /// <summary>A text box whose TextChanged carries the library's string-change arguments.</summary>
     public class MaskedTextBox : TextBox
     {
-        private string lastText = string.Empty;
-
         public MaskedTextBox()
         {
-            base.TextChanged += (sender, e) =>
-            {
-                string old = lastText;
-                lastText = Text;
-                TextChanged?.Invoke(this, new StringPropertyChangedRoutedEventArgs(old, lastText));
-            };
+            base.TextChanged += (sender, e) => TextChanged?.Invoke(this, new StringPropertyChangedRoutedEventArgs());
         }
 
         public new event EventHandler<StringPropertyChangedRoutedEventArgs> TextChanged;

@@ -14,9 +14,6 @@ namespace ActiproSoftware.Windows.Controls.Docking
     public enum Direction
     {
         Left,
-        Top,
-        Right,
-        Bottom,
     }
 
     public enum TabOverflowBehavior
@@ -53,9 +50,6 @@ namespace ActiproSoftware.Windows.Controls.Docking
     /// <summary>A dockable window that belongs to a dock site; Dock, Float and AutoHide only open it.</summary>
     public class ToolWindow : ContentControl
     {
-        public static readonly DependencyProperty TitleProperty =
-            DependencyProperty.Register(nameof(Title), typeof(string), typeof(ToolWindow));
-
         /// <summary>For the XAML compiler, which needs a default constructor on a XAML root.</summary>
         public ToolWindow()
         {
@@ -76,11 +70,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
             Content = content;
         }
 
-        public string Title
-        {
-            get { return (string)GetValue(TitleProperty); }
-            set { SetValue(TitleProperty, value); }
-        }
+        public string Title { get; set; }
 
         public DockSite DockSite { get; private set; }
         public bool IsOpen { get; private set; }

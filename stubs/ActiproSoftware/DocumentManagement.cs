@@ -30,11 +30,6 @@ namespace ActiproSoftware.Windows.DocumentManagement
     {
         private readonly List<IDocumentReference> documents = new List<IDocumentReference>();
 
-        public IList<IDocumentReference> Documents
-        {
-            get { return documents.AsReadOnly(); }
-        }
-
         /// <summary>Puts the document at the top of the list (moving it there if already listed).</summary>
         public void NotifyDocumentOpened(Uri location)
         {

@@ -10,14 +10,7 @@ namespace ActiproSoftware.Windows.Controls.PropertyGrid
 {
     public class PropertyGrid : ItemsControl
     {
-        public static readonly DependencyProperty SelectedObjectProperty =
-            DependencyProperty.Register(nameof(SelectedObject), typeof(object), typeof(PropertyGrid));
-
-        public object SelectedObject
-        {
-            get { return GetValue(SelectedObjectProperty); }
-            set { SetValue(SelectedObjectProperty, value); }
-        }
+        public object SelectedObject { get; set; }
 
         /// <summary>The sort order of the property rows.</summary>
         public SortDescriptionCollection SortDescriptions
@@ -31,11 +24,6 @@ namespace ActiproSoftware.Windows.Controls.PropertyGrid
 
     public class PropertyDataAccessorChangedRoutedEventArgs : RoutedEventArgs
     {
-        public PropertyDataAccessorChangedRoutedEventArgs(IPropertyDataAccessor propertyDataAccessor)
-        {
-            PropertyDataAccessor = propertyDataAccessor;
-        }
-
         public IPropertyDataAccessor PropertyDataAccessor { get; }
     }
 }

@@ -24,48 +24,21 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
     {
     }
 
-    /// <summary>Label shared by the ribbon controls.</summary>
-    internal static class RibbonLabel
-    {
-        public static DependencyProperty Register(Type owner)
-        {
-            return DependencyProperty.Register("Label", typeof(string), owner);
-        }
-    }
-
     /// <summary>A ribbon tab: a list of groups.</summary>
     public class Tab : WpfControls.ItemsControl
     {
-        public static readonly DependencyProperty LabelProperty = RibbonLabel.Register(typeof(Tab));
-
-        public string Label
-        {
-            get { return (string)GetValue(LabelProperty); }
-            set { SetValue(LabelProperty, value); }
-        }
+        public string Label { get; set; }
     }
 
     /// <summary>A group of controls on a tab.</summary>
     public class Group : WpfControls.ItemsControl
     {
-        public static readonly DependencyProperty LabelProperty = RibbonLabel.Register(typeof(Group));
-
-        public string Label
-        {
-            get { return (string)GetValue(LabelProperty); }
-            set { SetValue(LabelProperty, value); }
-        }
+        public string Label { get; set; }
     }
 
     /// <summary>A ribbon button, usually bound to a RibbonCommand.</summary>
     public class Button : WpfControls.Button
     {
-        public static readonly DependencyProperty LabelProperty = RibbonLabel.Register(typeof(Button));
-
-        public static readonly DependencyProperty VariantSizeProperty =
-            DependencyProperty.Register(nameof(VariantSize), typeof(VariantSize), typeof(Button),
-                new PropertyMetadata(VariantSize.Large));
-
         public Button()
         {
             base.Click += (sender, e) => Click?.Invoke(this, new ExecuteRoutedEventArgs());
@@ -79,17 +52,9 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
         /// <summary>Raised when the button is clicked (it also runs its Command).</summary>
         public new event EventHandler<ExecuteRoutedEventArgs> Click;
 
-        public string Label
-        {
-            get { return (string)GetValue(LabelProperty); }
-            set { SetValue(LabelProperty, value); }
-        }
+        public string Label { get; set; }
 
-        public VariantSize VariantSize
-        {
-            get { return (VariantSize)GetValue(VariantSizeProperty); }
-            set { SetValue(VariantSizeProperty, value); }
-        }
+        public VariantSize VariantSize { get; set; } = VariantSize.Large;
 
         public Size ImageSourceSmallSize { get; set; }
         public string ScreenTipHeader { get; set; }
@@ -99,13 +64,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
     /// <summary>A button that opens a menu; the menu is its content.</summary>
     public class PopupButton : WpfControls.Button
     {
-        public static readonly DependencyProperty LabelProperty = RibbonLabel.Register(typeof(PopupButton));
-
-        public string Label
-        {
-            get { return (string)GetValue(LabelProperty); }
-            set { SetValue(LabelProperty, value); }
-        }
+        public string Label { get; set; }
     }
 
     /// <summary>The menu inside a PopupButton.</summary>
@@ -115,38 +74,18 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 
     public class RadioButton : WpfControls.RadioButton
     {
-        public static readonly DependencyProperty LabelProperty = RibbonLabel.Register(typeof(RadioButton));
-
-        public string Label
-        {
-            get { return (string)GetValue(LabelProperty); }
-            set { SetValue(LabelProperty, value); }
-        }
+        public string Label { get; set; }
     }
 
     public class CheckBox : WpfControls.CheckBox
     {
-        public static readonly DependencyProperty LabelProperty = RibbonLabel.Register(typeof(CheckBox));
-
-        public string Label
-        {
-            get { return (string)GetValue(LabelProperty); }
-            set { SetValue(LabelProperty, value); }
-        }
+        public string Label { get; set; }
     }
 
     /// <summary>A row of buttons (and other small controls) shown together.</summary>
     public class ButtonGroup : WpfControls.ItemsControl
     {
-        public static readonly DependencyProperty VariantSizeProperty =
-            DependencyProperty.Register(nameof(VariantSize), typeof(VariantSize), typeof(ButtonGroup),
-                new PropertyMetadata(VariantSize.Large));
-
-        public VariantSize VariantSize
-        {
-            get { return (VariantSize)GetValue(VariantSizeProperty); }
-            set { SetValue(VariantSizeProperty, value); }
-        }
+        public VariantSize VariantSize { get; set; } = VariantSize.Large;
     }
 
     public class Separator : WpfControls.Separator
@@ -156,15 +95,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
     /// <summary>A small toolbar shown near the pointer.</summary>
     public class MiniToolBar : WpfControls.ToolBar
     {
-        public static readonly DependencyProperty VariantSizeProperty =
-            DependencyProperty.Register(nameof(VariantSize), typeof(VariantSize), typeof(MiniToolBar),
-                new PropertyMetadata(VariantSize.Large));
-
-        public VariantSize VariantSize
-        {
-            get { return (VariantSize)GetValue(VariantSizeProperty); }
-            set { SetValue(VariantSizeProperty, value); }
-        }
+        public VariantSize VariantSize { get; set; } = VariantSize.Large;
     }
 
     /// <summary>A context menu that may carry a mini toolbar.</summary>

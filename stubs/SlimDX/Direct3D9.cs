@@ -22,8 +22,6 @@ namespace SlimDX
         public string Name { get { return m_name ?? "S_OK"; } }
 
         public static Result Last { get; internal set; }
-
-        public override string ToString() { return Name; }
     }
 }
 
@@ -139,7 +137,6 @@ namespace SlimDX.Direct3D9
         public VertexFormat VertexFormat { get; set; }
         public VertexDeclaration VertexDeclaration { get; set; }
         public Viewport Viewport { get; set; }
-        public void SetRenderState(RenderState state, int value) { }
         public void SetRenderState(RenderState state, bool value) { }
         public void SetRenderState(RenderState state, float value) { }
         public void SetRenderState<T>(RenderState state, T value) where T : struct { }
@@ -187,21 +184,13 @@ namespace SlimDX.Direct3D9
 
     public struct Viewport
     {
-        public int X { get; set; }
-        public int Y { get; set; }
         public int Width { get; set; }
         public int Height { get; set; }
-        public float MinZ { get; set; }
-        public float MaxZ { get; set; }
 
         public Viewport(int x, int y, int width, int height, float minZ, float maxZ) : this()
         {
-            X = x;
-            Y = y;
             Width = width;
             Height = height;
-            MinZ = minZ;
-            MaxZ = maxZ;
         }
     }
 

@@ -11,18 +11,14 @@ namespace SlimDX.Direct3D9
         public short Stream;
         public short Offset;
         public DeclarationType Type;
-        public DeclarationMethod Method;
         public DeclarationUsage Usage;
-        public byte UsageIndex;
 
         public VertexElement(short stream, short offset, DeclarationType declarationType, DeclarationMethod declarationMethod, DeclarationUsage declarationUsage, byte usageIndex)
         {
             Stream = stream;
             Offset = offset;
             Type = declarationType;
-            Method = declarationMethod;
             Usage = declarationUsage;
-            UsageIndex = usageIndex;
         }
 
         /// <summary>Closes a declaration.</summary>
@@ -83,18 +79,17 @@ namespace SlimDX.Direct3D9
         }
 
         public Device Device { get; private set; }
-        public bool Disposed { get; private set; }
 
         /// <summary>A size of 0 locks from offset to the end.</summary>
         public DataStream Lock(int offset, int size, LockFlags flags)
         {
             if (size == 0) size = Data.Length - offset;
-            return new DataStream(Data, offset, size, true, (flags & LockFlags.ReadOnly) == 0);
+            return new DataStream(Data, offset, size, (flags & LockFlags.ReadOnly) == 0);
         }
 
         public void Unlock() { }
 
-        public void Dispose() { Disposed = true; }
+        public void Dispose() { }
     }
 
     public class VertexBuffer : Resource
@@ -116,8 +111,6 @@ namespace SlimDX.Direct3D9
     public struct IntersectInformation
     {
         public int FaceIndex;
-        public float U;
-        public float V;
         public float Distance;
     }
 
@@ -178,7 +171,7 @@ namespace SlimDX.Direct3D9
 
         private static DataStream Open(byte[] data, LockFlags flags)
         {
-            return new DataStream(data, 0, data.Length, true, (flags & LockFlags.ReadOnly) == 0);
+            return new DataStream(data, 0, data.Length, (flags & LockFlags.ReadOnly) == 0);
         }
 
         public void DrawSubset(int attributeId) { }
@@ -209,7 +202,7 @@ namespace SlimDX.Direct3D9
                 if (v < 0 || u + v > 1) continue;
                 float t = Vector3.Dot(e2, q) / det;
                 if (t < 0) continue;
-                hits.Add(new IntersectInformation { FaceIndex = f, U = u, V = v, Distance = t });
+                hits.Add(new IntersectInformation { FaceIndex = f, Distance = t });
             }
             distance = 0;
             faceIndex = 0;

@@ -13,8 +13,6 @@ namespace SlimDX.Direct3D9
         public string Name { get; private set; }
 
         public static implicit operator EffectHandle(string name) { return name == null ? null : new EffectHandle(name); }
-
-        public override string ToString() { return Name; }
     }
 
     public struct EffectDescription
@@ -36,7 +34,6 @@ namespace SlimDX.Direct3D9
         private readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
 
         public EffectHandle Technique { get; set; }
-        public bool Disposed { get; private set; }
 
         public EffectDescription Description
         {
@@ -97,7 +94,7 @@ namespace SlimDX.Direct3D9
         public void EndPass() { }
         public void End() { }
         public void CommitChanges() { }
-        public void Dispose() { Disposed = true; }
+        public void Dispose() { }
 
         private void Store(EffectHandle parameter, object value)
         {

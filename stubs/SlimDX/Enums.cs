@@ -7,7 +7,6 @@ namespace SlimDX.Direct3D9
     [Flags]
     public enum VertexFormat
     {
-        None = 0,
         Position = 0x002,
         Normal = 0x010,
         Diffuse = 0x040,
@@ -43,7 +42,7 @@ namespace SlimDX.Direct3D9
     public enum DeviceCaps { PureDevice = 0x100000, HardwareTransformAndLight = 0x10000 }
 
     [Flags]
-    public enum PresentFlags { None = 0, LockableBackBuffer = 0x1, DiscardDepthStencil = 0x2 }
+    public enum PresentFlags { LockableBackBuffer = 0x1, DiscardDepthStencil = 0x2 }
 
     [Flags]
     public enum FX { None = 0 }

@@ -36,12 +36,11 @@ namespace SlimDX
 
         public static Vector3 UnitX { get { return new Vector3(1, 0, 0); } }
 
-        public float Length() { return (float)Math.Sqrt(LengthSquared()); }
         public float LengthSquared() { return X * X + Y * Y + Z * Z; }
 
         public void Normalize()
         {
-            float len = Length();
+            float len = (float)Math.Sqrt(LengthSquared());
             if (len == 0) return;
             X /= len;
             Y /= len;
@@ -65,14 +64,6 @@ namespace SlimDX
                 v.X * m.M14 + v.Y * m.M24 + v.Z * m.M34 + m.M44);
         }
 
-        /// <summary>(x, y, z, 1) * m, divided by the resulting w.</summary>
-        public static Vector3 TransformCoordinate(Vector3 v, Matrix m)
-        {
-            Vector4 r = Transform(v, m);
-            float w = r.W == 0 ? 1 : r.W;
-            return new Vector3(r.X / w, r.Y / w, r.Z / w);
-        }
-
         /// <summary>Maps a screen point (pixels, depth in minZ..maxZ) back through the inverse of worldViewProjection.</summary>
         public static Vector3 Unproject(Vector3 v, float x, float y, float width, float height, float minZ, float maxZ, Matrix worldViewProjection)
         {
@@ -80,7 +71,9 @@ namespace SlimDX
                 (v.X - x) / width * 2 - 1,
                 1 - (v.Y - y) / height * 2,
                 (v.Z - minZ) / (maxZ - minZ));
-            return TransformCoordinate(ndc, Matrix.Invert(worldViewProjection));
+            Vector4 r = Transform(ndc, Matrix.Invert(worldViewProjection));
+            float w = r.W == 0 ? 1 : r.W;
+            return new Vector3(r.X / w, r.Y / w, r.Z / w);
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }

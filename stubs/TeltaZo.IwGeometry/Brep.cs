@@ -1,30 +1,24 @@
 // Stand-in for TeltaZo.IwGeometry (outside geometry kernel): boundary representation. A brep keeps
-// the faces, edges, vertices and attributes it is given and answers queries from them. File input
-// and output, trimming and brep solving are not done: they leave results empty.
+// the attributes it is given; it has no faces, edges or vertices here. File input and output,
+// trimming and brep solving are not done: they leave results empty.
 using System;
 using System.IO;
 
 namespace TeltaZo.IwGeometry
 {
+    /// <summary>Nothing here gives a brep faces, edges or vertices: its element queries give empty results.</summary>
     [Serializable]
     public class IwBrep : IwTopology
     {
-        private readonly IwTArray<IwFace> m_faces = new IwTArray<IwFace>();
-        private readonly IwTArray<IwEdge> m_edges = new IwTArray<IwEdge>();
-        private readonly IwTArray<IwVertex> m_vertices = new IwTArray<IwVertex>();
-
         public bool m_bEditingEnabled;
 
         public IwBrep() { }
 
-        /// <summary>Copy: the new brep lists the same faces, edges, vertices and attributes.</summary>
+        /// <summary>Copy: the new brep has the same attributes.</summary>
         public IwBrep(IwBrep other)
         {
             if (other == null)
                 return;
-            m_faces.Append(other.m_faces);
-            m_edges.Append(other.m_edges);
-            m_vertices.Append(other.m_vertices);
             var attributes = new IwTArray<IwAttribute>();
             other.GetAttributes(attributes);
             foreach (IwAttribute a in attributes)
@@ -32,121 +26,39 @@ namespace TeltaZo.IwGeometry
             m_bEditingEnabled = other.m_bEditingEnabled;
         }
 
-        public void GetFaces(IwTArray<IwFace> faces) => Copy(m_faces, faces);
-        public void GetEdges(IwTArray<IwEdge> edges) => Copy(m_edges, edges);
-        public void GetVertices(IwTArray<IwVertex> vertices) => Copy(m_vertices, vertices);
+        public void GetFaces(IwTArray<IwFace> faces) => faces.ReSet();
+        public void GetEdges(IwTArray<IwEdge> edges) => edges.ReSet();
+        public void GetVertices(IwTArray<IwVertex> vertices) => vertices.ReSet();
+        public void GetWireEdges(IwTArray<IwEdge> edges) => edges.ReSet();
+        public void GetLaminaEdges(IwTArray<IwEdge> edges) => edges.ReSet();
+        public void GetSurfaces(IwTArray<IwSurface> surfaces) => surfaces.ReSet();
+        public void GetCurves(IwTArray<IwCurve> curves) => curves.ReSet();
 
-        public void GetWireEdges(IwTArray<IwEdge> edges)
-        {
-            edges.ReSet();
-            foreach (IwEdge e in m_edges)
-                if (e.IsWire())
-                    edges.Add(e);
-        }
+        public IwFace GetFaceFromID(int id) => null;
+        public IwEdge GetEdgeFromID(int id) => null;
+        public IwVertex GetVertexFromID(int id) => null;
 
-        public void GetLaminaEdges(IwTArray<IwEdge> edges)
-        {
-            edges.ReSet();
-            foreach (IwEdge e in m_edges)
-                if (e.IsLamina())
-                    edges.Add(e);
-        }
-
-        public void GetSurfaces(IwTArray<IwSurface> surfaces)
-        {
-            surfaces.ReSet();
-            foreach (IwFace f in m_faces)
-                if (f.GetSurface() != null)
-                    surfaces.Add(f.GetSurface());
-        }
-
-        public void GetCurves(IwTArray<IwCurve> curves)
-        {
-            curves.ReSet();
-            foreach (IwEdge e in m_edges)
-                if (e.GetCurve() != null)
-                    curves.Add(e.GetCurve());
-        }
-
-        public IwFace GetFaceFromID(int id) => FindById(m_faces, id);
-        public IwEdge GetEdgeFromID(int id) => FindById(m_edges, id);
-        public IwVertex GetVertexFromID(int id) => FindById(m_vertices, id);
-
-        /// <summary>Box of the vertex points (left unchanged when there are none).</summary>
-        public void CalculateBoundingBox(ref IwExtent3d box, bool tight = false)
-        {
-            foreach (IwVertex v in m_vertices)
-                box.AddPoint3d(v.Point);
-        }
+        /// <summary>No vertices: the box is left unchanged.</summary>
+        public void CalculateBoundingBox(ref IwExtent3d box, bool tight = false) { }
 
         public bool IsCompressed() => false;
 
         public void Decompress() { }
 
-        /// <summary>Numbers faces, edges and vertices 1, 2, 3... within each kind.</summary>
-        public void IDMappersGenerateUniqueIDs()
-        {
-            for (int i = 0; i < m_faces.Size; i++) m_faces[i].UniqueId = i + 1;
-            for (int i = 0; i < m_edges.Size; i++) m_edges[i].UniqueId = i + 1;
-            for (int i = 0; i < m_vertices.Size; i++) m_vertices[i].UniqueId = i + 1;
-        }
+        public void IDMappersGenerateUniqueIDs() { }
 
-        /// <summary>Keeps the ids already on the elements; only elements without one (id 0) get a new id.</summary>
-        public void IDMappersGenerateUsingExistingUniqueIDs() => IDMappersAssignIDsToNewTopology();
+        public void IDMappersGenerateUsingExistingUniqueIDs() { }
 
-        /// <summary>Gives ids to the elements that have none yet (id 0).</summary>
-        public void IDMappersAssignIDsToNewTopology()
-        {
-            AssignNew(m_faces);
-            AssignNew(m_edges);
-            AssignNew(m_vertices);
-        }
+        public void IDMappersAssignIDsToNewTopology() { }
 
-        public void DeleteFacesAndSurroundingWireEdgesVertices(IwTArray<IwFace> faces)
-        {
-            foreach (IwFace f in faces)
-                m_faces.RemoveElement(f);
-        }
+        public void DeleteFacesAndSurroundingWireEdgesVertices(IwTArray<IwFace> faces) { }
 
-        /// <summary>Moves vertices, edge curves and face surfaces: p -> placement(scale * p).</summary>
-        public void Transform(IwAxis2Placement placement, IwVector3d scale)
-        {
-            foreach (IwVertex v in m_vertices)
-                v.Point = placement.TransformPoint(new IwVector3d(v.Point.x * scale.x, v.Point.y * scale.y, v.Point.z * scale.z));
-            foreach (IwEdge e in m_edges)
-                e.GetCurve()?.Transform(placement, scale);
-            foreach (IwFace f in m_faces)
-                f.GetSurface()?.Transform(placement, scale);
-        }
+        public void Transform(IwAxis2Placement placement, IwVector3d scale) { }
 
         /// <summary>File input is not done here: the brep stays as it is.</summary>
         public void ReadFromFile(string fileName, IwFileType fileType, bool readAttributes) { }
 
         public void Draw(int flags) { }
-
-        private static void Copy<T>(IwTArray<T> source, IwTArray<T> target)
-        {
-            target.ReSet();
-            target.Append(source);
-        }
-
-        private static T FindById<T>(IwTArray<T> items, int id) where T : class, IIdentifiable
-        {
-            foreach (T item in items)
-                if (item.UniqueId == id)
-                    return item;
-            return null;
-        }
-
-        private static void AssignNew<T>(IwTArray<T> items) where T : IwTopologyElement
-        {
-            int max = 0;
-            foreach (T item in items)
-                max = Math.Max(max, item.UniqueId);
-            foreach (T item in items)
-                if (item.UniqueId == 0)
-                    item.UniqueId = ++max;
-        }
     }
 
     /// <summary>Common base of faces, edges and vertices: an element with an id.</summary>
@@ -156,26 +68,13 @@ namespace TeltaZo.IwGeometry
         public virtual int UniqueId { get; set; }
     }
 
+    /// <summary>Nothing here makes faces: a face has no surface and no edges.</summary>
     [Serializable]
     public class IwFace : IwTopologyElement
     {
-        private readonly IwSurface m_surface;
-        private readonly IwTArray<IwEdge> m_edges = new IwTArray<IwEdge>();
+        public IwSurface GetSurface() => null;
 
-        public IwFace(IwSurface surface = null)
-        {
-            m_surface = surface;
-            if (surface != null && surface.Owner == null)
-                surface.Owner = this;
-        }
-
-        public IwSurface GetSurface() => m_surface;
-
-        public void GetEdges(IwTArray<IwEdge> edges)
-        {
-            edges.ReSet();
-            edges.Append(m_edges);
-        }
+        public void GetEdges(IwTArray<IwEdge> edges) => edges.ReSet();
 
         /// <summary>Hatching is a tessellation: not done here, the outputs stay empty.</summary>
         public void CreateXHatch(DisplayParameters parameters, IwTArray<int> pointCounts, IwTArray<IwVector3d> points)
@@ -185,43 +84,24 @@ namespace TeltaZo.IwGeometry
         }
     }
 
-    /// <summary>Compound face: a face made of several faces.</summary>
+    /// <summary>Compound face: a face made of several faces (none here).</summary>
     [Serializable]
     public class IwCFace : IwAObject
     {
-        private readonly IwTArray<IwFace> m_faces = new IwTArray<IwFace>();
-
-        public void GetFaces(IwTArray<IwFace> faces)
-        {
-            faces.ReSet();
-            faces.Append(m_faces);
-        }
+        public void GetFaces(IwTArray<IwFace> faces) => faces.ReSet();
     }
 
+    /// <summary>Only sketch edges are made here: an edge has no vertices, and no curve unless a sketch edge gives one.</summary>
     [Serializable]
     public class IwEdge : IwTopologyElement
     {
-        private readonly IwCurve m_curve;
-        private readonly IwExtent1d m_interval;
-        private readonly IwVertex m_start, m_end;
-
-        public IwEdge(IwCurve curve = null, IwExtent1d interval = null, IwVertex start = null, IwVertex end = null)
-        {
-            m_curve = curve;
-            m_interval = interval ?? curve?.NaturalInterval ?? new IwExtent1d(0.0, 0.0);
-            m_start = start;
-            m_end = end;
-        }
-
         /// <summary>Number of faces that use the edge: 0 for a wire edge, 1 for a lamina edge.</summary>
         public int FaceCount { get; set; }
 
-        public virtual IwCurve GetCurve() => m_curve;
-        public IwExtent1d GetInterval() => new IwExtent1d(m_interval.Min, m_interval.Max);
-        public IwVertex StartVertex => m_start;
-        public IwVertex EndVertex => m_end;
-        public IwVertex GetStartVertex() => m_start;
-        public IwVertex GetEndVertex() => m_end;
+        public virtual IwCurve GetCurve() => null;
+        public IwExtent1d GetInterval() => new IwExtent1d(0.0, 0.0);
+        public IwVertex StartVertex => null;
+        public IwVertex EndVertex => null;
         public bool IsWire() => FaceCount == 0;
         public bool IsLamina() => FaceCount == 1;
     }
@@ -281,15 +161,10 @@ namespace TeltaZo.IwGeometry
         }
     }
 
-    /// <summary>Limits of the kernel's brep cache.</summary>
+    /// <summary>Limits of the kernel's brep cache (there is no cache here).</summary>
     public class IwCacheMgrBrep
     {
-        private readonly int[] m_limits;
-
-        public IwCacheMgrBrep(int maxBreps, int maxFaces, int maxEdges, int maxVertices)
-        {
-            m_limits = new[] { maxBreps, maxFaces, maxEdges, maxVertices };
-        }
+        public IwCacheMgrBrep(int maxBreps, int maxFaces, int maxEdges, int maxVertices) { }
     }
 
     /// <summary>Trim-curve repair is not done here.</summary>

@@ -1,5 +1,6 @@
 // Stand-in for TeltaZo.IwGeometry (outside geometry kernel): camera definition (placement, target
-// distance, clip planes, aspect ratio, field of view) and material definitions. All are kept as given.
+// distance, clip planes, aspect ratio, field of view), kept as given, and material definitions (their
+// colour).
 using System;
 
 namespace TeltaZo.IwGeometry
@@ -46,17 +47,13 @@ namespace TeltaZo.IwGeometry
     [Serializable]
     public class IwMaterialDefinition
     {
-        public IwMaterialDefinition(string name)
-        {
-            Name = name;
-        }
+        public IwMaterialDefinition(string name) { }
 
         public IwMaterialDefinition(string name, IwVector3d diffuseColor) : this(name)
         {
             DiffuseColor = diffuseColor;
         }
 
-        public string Name { get; set; }
         public IwVector3d? DiffuseColor { get; set; }
     }
 }

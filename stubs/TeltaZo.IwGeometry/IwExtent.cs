@@ -150,8 +150,6 @@ namespace TeltaZo.IwGeometry
             m_max = new IwVector3d(Math.Max(m_max.x, p.x), Math.Max(m_max.y, p.y), Math.Max(m_max.z, p.z));
         }
 
-        public void AddPoint3d(IwVector3f p) => AddPoint3d(p.GetVector3d());
-
         public void AddExtent3d(IwExtent3d other)
         {
             if (other.IsEmpty)
@@ -174,13 +172,6 @@ namespace TeltaZo.IwGeometry
             !other.IsEmpty &&
             other.m_min.x >= m_min.x && other.m_min.y >= m_min.y && other.m_min.z >= m_min.z &&
             other.m_max.x <= m_max.x && other.m_max.y <= m_max.y && other.m_max.z <= m_max.z;
-
-        /// <summary>True when the two boxes share at least one point.</summary>
-        internal bool Overlaps(IwExtent3d other) =>
-            !IsEmpty && !other.IsEmpty &&
-            other.m_min.x <= m_max.x && other.m_max.x >= m_min.x &&
-            other.m_min.y <= m_max.y && other.m_max.y >= m_min.y &&
-            other.m_min.z <= m_max.z && other.m_max.z >= m_min.z;
 
         /// <summary>Grows each side by distance.</summary>
         public void ExpandAbsolute(double distance)

@@ -93,15 +93,6 @@ namespace TeltaZo.IwGeometry
             m_size += n;
         }
 
-        /// <summary>Appends the elements of an array of another element type, converting each one.</summary>
-        public void Append<U>(IwTArray<U> other)
-        {
-            Func<U, T> convert = IwTArrayConverter<U, T>.Convert;
-            EnsureCapacity(m_size + other.Size);
-            for (int i = 0; i < other.Size; i++)
-                m_data[m_size++] = convert(other[i]);
-        }
-
         public void InsertAt(int index, T item)
         {
             if (index < 0 || index > m_size)
@@ -287,31 +278,12 @@ namespace TeltaZo.IwGeometry
             Array.Copy(items, array.GetDataArray(), items.Length);
             return array;
         }
-    }
 
-    /// <summary>
-    /// Element conversion U -> T for IwTArray: the user-defined conversion operator of either type
-    /// when there is one, otherwise a plain cast (which also covers enum <-> underlying integer).
-    /// </summary>
-    internal static class IwTArrayConverter<U, T>
-    {
-        internal static readonly Func<U, T> Convert = Create();
-
-        private static Func<U, T> Create()
+        /// <summary>Appends double-precision points, converting each one.</summary>
+        public static void Append(this IwTArray<IwVector3f> array, IwTArray<IwVector3d> other)
         {
-            foreach (Type owner in new[] { typeof(U), typeof(T) })
-            {
-                foreach (System.Reflection.MethodInfo m in owner.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
-                {
-                    if ((m.Name == "op_Implicit" || m.Name == "op_Explicit") && m.ReturnType == typeof(T))
-                    {
-                        System.Reflection.ParameterInfo[] ps = m.GetParameters();
-                        if (ps.Length == 1 && ps[0].ParameterType == typeof(U))
-                            return (Func<U, T>)Delegate.CreateDelegate(typeof(Func<U, T>), m);
-                    }
-                }
-            }
-            return u => (T)(object)u;
+            foreach (IwVector3d v in other)
+                array.Add(v);
         }
     }
 }

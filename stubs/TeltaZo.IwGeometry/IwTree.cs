@@ -94,22 +94,6 @@ namespace TeltaZo.IwGeometry
                 }
             }
         }
-
-        internal void Find(IwExtent3d box, IwTArray<T> found)
-        {
-            if (!Extent.Overlaps(box) && Parent != null)
-                return;
-            for (int i = 0; i < Elements.Size; i++)
-            {
-                if (ElementExtents[i].Overlaps(box))
-                    found.Add(Elements[i]);
-            }
-            if (Children != null)
-            {
-                foreach (IwTreeNode<T> child in Children)
-                    child.Find(box, found);
-            }
-        }
     }
 
     public class IwTree<T> : IDisposable
@@ -150,12 +134,6 @@ namespace TeltaZo.IwGeometry
             while (start.Parent != null && !start.Extent.ContainsExtent(extent))
                 start = start.Parent;
             node = start.Insert(new IwExtent3d(extent.Min, extent.Max), element);
-        }
-
-        /// <summary>Adds to found every element whose box overlaps the given box.</summary>
-        public void FindElements(IwExtent3d box, IwTArray<T> found)
-        {
-            Root.Find(box, found);
         }
 
         public void Dispose()

@@ -30,11 +30,9 @@ namespace TeltaZo.IwGeometry
     {
         public IwMeshFace(IwMesh mesh, int index)
         {
-            Mesh = mesh;
             Index = index;
         }
 
-        public IwMesh Mesh { get; }
         public int Index { get; }
         public int UniqueId => Index + 1;
     }

@@ -53,9 +53,6 @@ namespace TeltaZo.IwGeometry
             return null;
         }
 
-        /// <summary>Lookup by an attribute-id enum of a library that builds on this one.</summary>
-        public IwAttribute FindAttribute(Enum attributeType) => FindAttribute(Convert.ToInt32(attributeType));
-
         public void GetAttributes(IwTArray<IwAttribute> attributes)
         {
             attributes.ReSet();
@@ -72,11 +69,9 @@ namespace TeltaZo.IwGeometry
         public IwAttribute(int attributeId, IwAttributeBehaviorType behavior)
         {
             AttributeID = attributeId;
-            Behavior = behavior;
         }
 
         public int AttributeID { get; protected set; }
-        public IwAttributeBehaviorType Behavior { get; protected set; }
     }
 
     [Serializable]
@@ -99,47 +94,23 @@ namespace TeltaZo.IwGeometry
     {
     }
 
+    /// <summary>Nothing here makes assemblies (file input reads none): no name, no components.</summary>
     [Serializable]
     public class IwAssembly : IwTopology
     {
-        private readonly string m_name;
-        private readonly IwTArray<IwTopology> m_components;
+        public string GetName() => null;
 
-        public IwAssembly(string name, IwTArray<IwTopology> components)
-        {
-            m_name = name;
-            m_components = components ?? new IwTArray<IwTopology>();
-        }
-
-        public string GetName() => m_name;
-
-        public void GetComponents(IwTArray<IwTopology> components)
-        {
-            components.ReSet();
-            components.Append(m_components);
-        }
+        public void GetComponents(IwTArray<IwTopology> components) => components.ReSet();
     }
 
+    /// <summary>Nothing here makes assembly instances (file input reads none): the getters give empty results.</summary>
     [Serializable]
     public class IwAssemblyInstance : IwTopology
     {
-        private readonly IwAssembly m_assembly;
-        private readonly IwAxis2Placement m_placement;
-        private readonly IwVector3d m_scale;
-        private readonly string m_name;
-
-        public IwAssemblyInstance(IwAssembly assembly, IwAxis2Placement placement, IwVector3d scale, string name = null)
-        {
-            m_assembly = assembly;
-            m_placement = placement ?? new IwAxis2Placement();
-            m_scale = scale;
-            m_name = name;
-        }
-
-        public IwAssembly GetAssembly() => m_assembly;
-        public IwAxis2Placement GetPlacement() => m_placement;
-        public IwVector3d GetScale() => m_scale;
-        public string GetName() => m_name;
+        public IwAssembly GetAssembly() => null;
+        public IwAxis2Placement GetPlacement() => null;
+        public IwVector3d GetScale() => default(IwVector3d);
+        public string GetName() => null;
     }
 
     /// <summary>Base of the selection sets of libraries that build on the kernel.</summary>
@@ -171,14 +142,9 @@ namespace TeltaZo.IwGeometry
     /// <summary>Progress tracker for a BackgroundWorker (no operation here reports progress).</summary>
     public class IwProgressPrinter : IwProgressTracker
     {
-        private readonly BackgroundWorker m_worker;
-
         public IwProgressPrinter() { }
 
-        public IwProgressPrinter(BackgroundWorker worker)
-        {
-            m_worker = worker;
-        }
+        public IwProgressPrinter(BackgroundWorker worker) { }
     }
 
     /// <summary>Kernel assertions: failures are reported on the trace output and do not stop the caller.</summary>

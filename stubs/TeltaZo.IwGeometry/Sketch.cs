@@ -1,6 +1,7 @@
 // Stand-in for TeltaZo.IwGeometry (outside geometry kernel): sketches. A sketch keeps its edges and
 // their points, plus the edge under construction and the rubber-band point that follows the
-// cursor. An edge's curve is the polyline through its points; curve fitting is not done.
+// cursor. An edge's curve is the polyline through its points; curve fitting is not done, so edge and
+// point kinds and derivatives are not kept.
 using System;
 
 namespace TeltaZo.IwGeometry
@@ -11,17 +12,11 @@ namespace TeltaZo.IwGeometry
         public IwSketchVertex(IwVector3d point, IwSketchVertexType type, IwSketchVertex previous)
             : base(point)
         {
-            VertexType = type;
             Previous = previous;
         }
 
-        internal IwSketchVertexType VertexType { get; set; }
-
         /// <summary>The point before this one on its edge, or null.</summary>
         internal IwSketchVertex Previous { get; set; }
-
-        /// <summary>Derivative set at this point (Bezier-type edges), if any.</summary>
-        internal IwVector3d? Derivative { get; set; }
 
         public IwSketchVertex GetPreviousSketchPoint() => Previous;
     }
@@ -31,18 +26,7 @@ namespace TeltaZo.IwGeometry
     {
         private readonly IwTArray<IwSketchVertex> m_points = new IwTArray<IwSketchVertex>();
 
-        public IwSketchEdge(IwSketchEdgeType type, IwSKCClassType classType, IwTArray<int> intData, IwTArray<double> doubleData)
-        {
-            EdgeType = type;
-            ClassType = classType;
-            IntData = intData != null ? new IwTArray<int>(intData) : new IwTArray<int>();
-            DoubleData = doubleData != null ? new IwTArray<double>(doubleData) : new IwTArray<double>();
-        }
-
-        internal IwSketchEdgeType EdgeType { get; }
-        internal IwSKCClassType ClassType { get; }
-        internal IwTArray<int> IntData { get; }
-        internal IwTArray<double> DoubleData { get; }
+        public IwSketchEdge(IwSketchEdgeType type, IwSKCClassType classType, IwTArray<int> intData, IwTArray<double> doubleData) { }
 
         /// <summary>Surface swept along the edge, when the sketch has one (none here).</summary>
         public IwSurface DerivativeSurface { get; set; }
@@ -64,13 +48,12 @@ namespace TeltaZo.IwGeometry
             m_points.Add(vertex);
         }
 
-        /// <summary>Sets the point (and derivatives) of a vertex of this edge.</summary>
+        /// <summary>Sets the point of a vertex of this edge (the derivatives are not used here).</summary>
         public void InsertPoint(IwVector3d point, int index, IwVector3d? derivative, IwVector3d? secondDerivative, IwSketchVertex vertex)
         {
             if (vertex == null)
                 return;
             vertex.Point = point;
-            vertex.Derivative = derivative;
         }
 
         /// <summary>The polyline through the edge's points.</summary>
@@ -106,9 +89,9 @@ namespace TeltaZo.IwGeometry
 
         private static IwSketchEdge CopyEdge(IwSketchEdge e)
         {
-            var copy = new IwSketchEdge(e.EdgeType, e.ClassType, e.IntData, e.DoubleData) { UniqueId = e.UniqueId };
+            var copy = new IwSketchEdge(default, default, null, null) { UniqueId = e.UniqueId };
             foreach (IwSketchVertex v in e.Points)
-                copy.AppendPoint(new IwSketchVertex(v.Point, v.VertexType, null) { UniqueId = v.UniqueId, Derivative = v.Derivative });
+                copy.AppendPoint(new IwSketchVertex(v.Point, default, null) { UniqueId = v.UniqueId });
             return copy;
         }
 
@@ -131,7 +114,6 @@ namespace TeltaZo.IwGeometry
             if (m_constructionPoint != null)
             {
                 m_constructionPoint.Point = point;
-                m_constructionPoint.VertexType = type;
                 return;
             }
             if (m_construction == null)

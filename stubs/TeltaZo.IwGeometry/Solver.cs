@@ -1,21 +1,16 @@
 // Stand-in for TeltaZo.IwGeometry (outside geometry kernel): solver results, the primitives kept in
 // graphics-cache search trees, the graphics-cache solver and reference geometry. The primitives keep
-// what they are given; tree solving (ray, plane, closest point) is not done and finds nothing.
+// their points and ids; tree solving (ray, plane, closest point) is not done and finds nothing.
 using System;
 
 namespace TeltaZo.IwGeometry
 {
-    /// <summary>One end of a solution: the solution value and the parameters at that end.</summary>
+    /// <summary>One end of a solution: the solution value and the parameters at that end. No solver
+    /// here finds solutions, so none is made.</summary>
     [Serializable]
     public class IwSolutionEnd
     {
-        private readonly double[] m_parameters;
-
-        public IwSolutionEnd(double solutionValue, params double[] parameters)
-        {
-            m_dSolutionValue = solutionValue;
-            m_parameters = parameters ?? new double[0];
-        }
+        private readonly double[] m_parameters = new double[0];
 
         public double m_dSolutionValue;
 
@@ -25,12 +20,6 @@ namespace TeltaZo.IwGeometry
     [Serializable]
     public class IwSolution
     {
-        public IwSolution(IwSolutionEnd start, IwTArray<IwAObject> objects)
-        {
-            m_vStart = start;
-            m_apObjects = objects ?? new IwTArray<IwAObject>();
-        }
-
         public IwSolutionEnd m_vStart;
         public IwTArray<IwAObject> m_apObjects;
     }
@@ -38,8 +27,6 @@ namespace TeltaZo.IwGeometry
     [Serializable]
     public class IwSolutionArray : IwTArray<IwSolution>
     {
-        public IwSolutionArray() { }
-
         public IwSolutionArray(int capacity) : base(capacity) { }
     }
 
@@ -48,11 +35,9 @@ namespace TeltaZo.IwGeometry
     {
         protected CachePrimitive(SolverCacheBase owner, int meshId)
         {
-            Owner = owner;
             MeshID = meshId;
         }
 
-        public SolverCacheBase Owner { get; }
         public int MeshID { get; }
         public int UniqueID { get; set; }
     }
@@ -87,17 +72,10 @@ namespace TeltaZo.IwGeometry
         }
     }
 
-    /// <summary>Triangle of a shaded cache: its three point indices into the owner's points.</summary>
+    /// <summary>Triangle of a shaded cache (nothing here solves on it, so only its id is kept).</summary>
     public class CacheFacePrimitive : CachePrimitive
     {
-        public CacheFacePrimitive(SolverCacheBase owner, int[] triangleIndices, int meshId, double maxDistanceSquared) : base(owner, meshId)
-        {
-            m_triangleIndices = triangleIndices;
-            m_maxDistanceSquared = maxDistanceSquared;
-        }
-
-        private readonly int[] m_triangleIndices;
-        private readonly double m_maxDistanceSquared;
+        public CacheFacePrimitive(SolverCacheBase owner, int[] triangleIndices, int meshId, double maxDistanceSquared) : base(owner, meshId) { }
     }
 
     /// <summary>Search tree of a graphics cache with the points and attributes its primitives refer to.</summary>
@@ -133,16 +111,7 @@ namespace TeltaZo.IwGeometry
     public class IwGraphicsCacheSolver
     {
         public IwGraphicsCacheSolver(IwSolverOperationType operation, IwSolutionRequestedType requested, double minimum,
-            double maximum, IwVector3d[] geometry, IwSolutionArray solutions)
-        {
-            m_operation = operation;
-            m_requested = requested;
-            m_solutions = solutions;
-        }
-
-        private readonly IwSolverOperationType m_operation;
-        private readonly IwSolutionRequestedType m_requested;
-        private readonly IwSolutionArray m_solutions;
+            double maximum, IwVector3d[] geometry, IwSolutionArray solutions) { }
 
         public bool checkBothSides { get; set; }
         public IwTArray<FaceIntersectionSegment> FaceIntersections { get; set; }
@@ -158,15 +127,9 @@ namespace TeltaZo.IwGeometry
     /// <summary>Local solver for one kind of primitive, started from a point.</summary>
     public class IwGCLSPoint
     {
-        public IwGCLSPoint(IwGraphicsCacheSolver solver, bool flag = false)
-        {
-            m_solver = solver;
-        }
+        public IwGCLSPoint(IwGraphicsCacheSolver solver, bool flag = false) { }
 
-        private readonly IwGraphicsCacheSolver m_solver;
-        private IwVector3d m_point;
-
-        public void SetPoint(IwVector3d point) => m_point = point;
+        public void SetPoint(IwVector3d point) { }
     }
 
     public class IwGCLSPointFace : IwGCLSPoint

@@ -107,19 +107,12 @@ namespace TeltaZo.IwGeometry
     }
 
     /// <summary>Cone around the placement's z axis: u is the angle in degrees, v the height along z;
-    /// the radius runs linearly from BottomRadius at the domain's lowest v to TopRadius at its highest.</summary>
+    /// the radius runs linearly from BottomRadius at the domain's lowest v to TopRadius at its highest.
+    /// Nothing here makes a cone.</summary>
     [Serializable]
     public class IwCone : IwSurface
     {
-        private IwAxis2Placement m_placement;
-
-        public IwCone(IwAxis2Placement placement, double bottomRadius, double topRadius, double height)
-        {
-            m_placement = new IwAxis2Placement(placement);
-            BottomRadius = bottomRadius;
-            TopRadius = topRadius;
-            m_uvDomain = new IwExtent2d(new IwVector2d(0.0, 0.0), new IwVector2d(360.0, height));
-        }
+        private IwAxis2Placement m_placement = new IwAxis2Placement();
 
         public double BottomRadius { get; set; }
         public double TopRadius { get; set; }

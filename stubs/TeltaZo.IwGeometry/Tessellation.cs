@@ -1,7 +1,7 @@
-// Stand-in for TeltaZo.IwGeometry (outside geometry kernel): tessellation. The tessellator and its
-// drivers keep their settings, but no polygons are made: faces are reported as done with nothing
-// output. Polygon-output callbacks, per-face graphics caches and the display parameters keep what
-// they are given. Mesh file output writes nothing.
+// Stand-in for TeltaZo.IwGeometry (outside geometry kernel): tessellation. No polygons are made, so
+// the tessellator and its drivers keep no settings: faces are reported as done with nothing
+// output. Per-face graphics caches and the display parameters keep what they are given. Mesh file
+// output writes nothing.
 using System;
 using System.Threading.Tasks;
 
@@ -15,27 +15,12 @@ namespace TeltaZo.IwGeometry
     /// <summary>Receives the polygons of tessellated faces.</summary>
     public class IwPolygonOutputCallback
     {
-        private IwPolygonOutputType m_outputType;
-        private readonly bool[] m_graphicsFlags = new bool[3];
+        public void SetOutputType(IwPolygonOutputType type) { }
 
-        /// <summary>The brep whose faces are being output (set by the tessellator).</summary>
-        internal IwBrep TessellatedBrep { get; set; }
+        public void SetGraphicsFlags(bool flag0, bool flag1, bool flag2) { }
 
-        public void SetOutputType(IwPolygonOutputType type) => m_outputType = type;
-
-        public void SetGraphicsFlags(bool flag0, bool flag1, bool flag2)
-        {
-            m_graphicsFlags[0] = flag0;
-            m_graphicsFlags[1] = flag1;
-            m_graphicsFlags[2] = flag2;
-        }
-
-        /// <summary>The wire edges of the brep being output (none when there is no brep).</summary>
-        public void originalBrepWireEdges(IwTArray<IwEdge> wireEdges)
-        {
-            wireEdges.ReSet();
-            TessellatedBrep?.GetWireEdges(wireEdges);
-        }
+        /// <summary>The wire edges of the brep being output (a brep has no edges here).</summary>
+        public void originalBrepWireEdges(IwTArray<IwEdge> wireEdges) => wireEdges.ReSet();
 
         public virtual void OutputPolygon(int lPolygonType, int lNumPoints, IwVector3d[] aPolygonPoints, IwVector3d[] aPolygonNormals,
             IwVector2d[] aPolygonUVPoints, IwSurface pSurface) { }
@@ -53,60 +38,34 @@ namespace TeltaZo.IwGeometry
     /// <summary>Curve approximation settings.</summary>
     public class IwCurveTessDriver
     {
-        private readonly double m_chordHeight, m_angleToleranceDeg, m_maxEdgeLength;
-
         public IwCurveTessDriver(int flags, double chordHeight, double angleToleranceDeg, double maxEdgeLength, double parameterTolerance,
-            bool advancingFront)
-        {
-            m_chordHeight = chordHeight;
-            m_angleToleranceDeg = angleToleranceDeg;
-            m_maxEdgeLength = maxEdgeLength;
-        }
+            bool advancingFront) { }
     }
 
     /// <summary>Surface approximation settings.</summary>
     public class IwSurfaceTessDriver
     {
-        private readonly double m_chordHeight, m_angleToleranceDeg, m_maxEdgeLength;
-
         public IwSurfaceTessDriver(double chordHeight, double angleToleranceDeg, double maxEdgeLength, double minEdgeLength,
-            double maxAspectRatio, double parameterTolerance)
-        {
-            m_chordHeight = chordHeight;
-            m_angleToleranceDeg = angleToleranceDeg;
-            m_maxEdgeLength = maxEdgeLength;
-        }
+            double maxAspectRatio, double parameterTolerance) { }
     }
 
     /// <summary>Brep face tessellator. No polygons are made here: every phase succeeds with no output.</summary>
     public class IwTess : IDisposable
     {
-        private readonly IwCurveTessDriver m_curveDriver;
-        private readonly IwSurfaceTessDriver m_surfaceDriver;
-        private IwBrep m_brep;
+        public IwTess(IwCurveTessDriver curveDriver, IwSurfaceTessDriver surfaceDriver) { }
 
-        public IwTess(IwCurveTessDriver curveDriver, IwSurfaceTessDriver surfaceDriver)
-        {
-            m_curveDriver = curveDriver;
-            m_surfaceDriver = surfaceDriver;
-        }
         public IwTessAlgorithmType TessellationAlgorithm { get; set; }
         public IwTessPerformanceType TessellationPerformance { get; set; }
         public int NumberThreads => Environment.ProcessorCount;
 
         public void Phase1SetupBrepMT(IwBrep brep, ParallelOptions options, out bool failedFaces, IwTArray<IwFace> faces)
         {
-            m_brep = brep;
             failedFaces = false;
         }
 
         public IwStatus Phase2CreateFacePolygons(IwFace face) => IwStatus.IW_SUCCESS;
 
-        public IwStatus OutputFacePolygons(IwFace face, IwPolygonOutputCallback output)
-        {
-            output.TessellatedBrep = m_brep;
-            return IwStatus.IW_SUCCESS;
-        }
+        public IwStatus OutputFacePolygons(IwFace face, IwPolygonOutputCallback output) => IwStatus.IW_SUCCESS;
 
         public void Phase3DeleteFacePolygons(IwFace face) { }
 

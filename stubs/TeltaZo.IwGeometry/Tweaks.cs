@@ -1,5 +1,6 @@
 // Stand-in for TeltaZo.IwGeometry (outside geometry kernel): subdivision tweak tables. A table keeps
-// the offsets it is given, each for a control element and the subdivision history below it.
+// an entry for each tweak it is given: the control element and the subdivision history below it
+// (nothing here applies the offsets, so they are not kept).
 using System;
 using System.Collections.Generic;
 
@@ -13,7 +14,6 @@ namespace TeltaZo.IwGeometry
         {
             public IIdentifiable Parent;
             public int[] History;
-            public IwVector3d Offset;
         }
 
         private readonly List<Tweak> m_tweaks = new List<Tweak>();
@@ -32,7 +32,7 @@ namespace TeltaZo.IwGeometry
         /// <summary>Adds an offset for the element reached from 'parent' through the subdivision history.</summary>
         public void AddTweakInLocalCoordinates(IIdentifiable parent, IwTArray<int> history, IwVector3d offset)
         {
-            m_tweaks.Add(new Tweak { Parent = parent, History = history != null ? history.CreateArrayCopy() : new int[0], Offset = offset });
+            m_tweaks.Add(new Tweak { Parent = parent, History = history != null ? history.CreateArrayCopy() : new int[0] });
         }
 
         public void ClearTweaks() => m_tweaks.Clear();

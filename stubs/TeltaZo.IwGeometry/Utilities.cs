@@ -368,40 +368,20 @@ namespace TeltaZo.IwGeometry
         }
     }
 
-    /// <summary>Taper deformation settings, kept as given.</summary>
+    /// <summary>Taper deformation settings (nothing here reads them).</summary>
     public class IwTaperDeformer
     {
         public IwTaperDeformer() { }
 
         public IwTaperDeformer(IwAxis2Placement placement, IwVector3d axis, IwAxis2Placement gizmoPlacement, IwVector3d center,
-            double amount, double curveAmount, IwTaperAxisToggle axisToggle, IwCurveType curveType)
-        {
-            m_placement = placement;
-            m_axis = axis;
-            m_gizmoPlacement = gizmoPlacement;
-            m_center = center;
-            m_amount = amount;
-            m_curveAmount = curveAmount;
-            m_axisToggle = axisToggle;
-            m_curveType = curveType;
-        }
-
-        private readonly IwAxis2Placement m_placement, m_gizmoPlacement;
-        private readonly IwVector3d m_axis, m_center;
-        private readonly double m_amount, m_curveAmount;
-        private readonly IwTaperAxisToggle m_axisToggle;
-        private readonly IwCurveType m_curveType;
+            double amount, double curveAmount, IwTaperAxisToggle axisToggle, IwCurveType curveType) { }
     }
 
-    /// <summary>How vertices are to be moved by an extrusion, kept as given.</summary>
+    /// <summary>How vertices are to be moved by an extrusion.</summary>
     public class IwVertexMovementDescription
     {
-        public IwVertexMovementDescription(IwMovementType movementType)
-        {
-            m_movementType = movementType;
-        }
+        public IwVertexMovementDescription(IwMovementType movementType) { }
 
-        private readonly IwMovementType m_movementType;
         public IwNormalComputationType NormalType { get; set; }
         public double FirstMovementDistance { get; set; }
         public IwMagnitudeType MagnitudeType { get; set; }

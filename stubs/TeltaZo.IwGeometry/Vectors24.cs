@@ -26,7 +26,6 @@ namespace TeltaZo.IwGeometry
         public static IwVector2d operator +(IwVector2d a, IwVector2d b) => new IwVector2d(a.x + b.x, a.y + b.y);
         public static IwVector2d operator -(IwVector2d a, IwVector2d b) => new IwVector2d(a.x - b.x, a.y - b.y);
         public static IwVector2d operator *(double s, IwVector2d a) => new IwVector2d(s * a.x, s * a.y);
-        public static IwVector2d operator *(IwVector2d a, double s) => new IwVector2d(s * a.x, s * a.y);
 
         public static bool operator ==(IwVector2d a, IwVector2d b) => a.x == b.x && a.y == b.y;
         public static bool operator !=(IwVector2d a, IwVector2d b) => !(a == b);

@@ -114,8 +114,7 @@ namespace TeltaZo.IwGeometry
             double l = Length() * v.Length();
             if (l <= 0.0)
                 return 0.0;
-            double c = Math.Max(-1.0, Math.Min(1.0, Dot(v) / l));
-            return IwMath.RadiansToDegrees(Math.Acos(c));
+            return IwMath.RadiansToDegrees(IwMath.ArcCosine(Dot(v) / l));
         }
 
         /// <summary>Signed angle (-180..180] from 'from' to 'to', counter-clockwise about this vector.</summary>
@@ -223,7 +222,7 @@ namespace TeltaZo.IwGeometry
         public override string ToString() => "(" + x + ", " + y + ", " + z + ")";
     }
 
-    /// <summary>A 3D point; converts freely to and from IwVector3d, which does the arithmetic.</summary>
+    /// <summary>A 3D point; an IwVector3d converts to it.</summary>
     [Serializable]
     public struct IwPoint3d
     {
@@ -238,9 +237,6 @@ namespace TeltaZo.IwGeometry
             this.z = z;
         }
 
-        public double DistanceBetween(IwVector3d v) => ((IwVector3d)this).DistanceBetween(v);
-
-        public static implicit operator IwVector3d(IwPoint3d p) => new IwVector3d(p.x, p.y, p.z);
         public static implicit operator IwPoint3d(IwVector3d v) => new IwPoint3d(v.x, v.y, v.z);
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for TeltaZo.OpenGLInterface (outside OpenGL renderer): meshes handed to the renderer.
-// No OpenGL is drawn here; a mesh keeps the vertices, indices, materials and settings it is given
-// so that they can be read back, and meshes are found by handle as the renderer's are.
+// No OpenGL is drawn here; an indexed mesh keeps the vertices, indices and material visibility it
+// is given so that they can be read back, and meshes are found by handle as the renderer's are.
 using System;
 using System.Collections.Generic;
 
@@ -323,16 +323,12 @@ namespace TeltaZo.IwGeometry
         public void Draw(bool forPicking) { }
     }
 
-    /// <summary>A list of coloured points and edges handed to the renderer.</summary>
+    /// <summary>A list of coloured points and edges handed to the renderer; only its model-view matrix is kept.</summary>
     public class OpenGLMesh
     {
         private static readonly Dictionary<int, OpenGLMesh> s_lists = new Dictionary<int, OpenGLMesh>();
         private static int s_lastHandle;
 
-        private readonly List<IwVector3f> m_points = new List<IwVector3f>();
-        private readonly List<IwVector3f> m_pointColors = new List<IwVector3f>();
-        private readonly List<IwVector3f> m_edgePoints = new List<IwVector3f>();
-        private readonly List<IwVector3f> m_edgeColors = new List<IwVector3f>();
         private float[] m_modelView = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
 
         public OpenGLMesh()
@@ -354,28 +350,13 @@ namespace TeltaZo.IwGeometry
             }
         }
 
-        public void AddVertex(IwVector3f position, IwVector3f color, bool isTemporary)
-        {
-            m_points.Add(position);
-            m_pointColors.Add(color);
-        }
+        // Points and edges only matter to drawing, and nothing is drawn here.
 
-        public void AddEdge(IwVector3f start, IwVector3f end, IwVector3f startColor, IwVector3f endColor, bool isTemporary)
-        {
-            m_edgePoints.Add(start);
-            m_edgePoints.Add(end);
-            m_edgeColors.Add(startColor);
-            m_edgeColors.Add(endColor);
-        }
+        public void AddVertex(IwVector3f position, IwVector3f color, bool isTemporary) { }
 
-        /// <summary>Empties the list; the capacity hint is not needed here.</summary>
-        public void Reset(int capacity)
-        {
-            m_points.Clear();
-            m_pointColors.Clear();
-            m_edgePoints.Clear();
-            m_edgeColors.Clear();
-        }
+        public void AddEdge(IwVector3f start, IwVector3f end, IwVector3f startColor, IwVector3f endColor, bool isTemporary) { }
+
+        public void Reset(int capacity) { }
 
         public void SetModelViewMatrix(float[] matrix)
         {

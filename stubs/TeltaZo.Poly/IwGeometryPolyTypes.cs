@@ -200,9 +200,6 @@ namespace TeltaZo.IwGeometry
     /// <summary>Mesh checker. This stand-in finds no problems: every list is empty, every count 0.</summary>
     public class IwTriangularMeshProblemFinder
     {
-        private readonly IwPolyBrep m_brep;
-        private TopologyToCheck m_toCheck;
-
         public int numLamins;
         public int numDegenEdges;
         public int numDegenFaces;
@@ -210,13 +207,9 @@ namespace TeltaZo.IwGeometry
         public int numEdgesWithOverlappingFaces;
         public int numBadTopology;
 
-        public IwTriangularMeshProblemFinder(IwPolyBrep brep, TopologyToCheck toCheck)
-        {
-            m_brep = brep;
-            m_toCheck = toCheck;
-        }
+        public IwTriangularMeshProblemFinder(IwPolyBrep brep, TopologyToCheck toCheck) { }
 
-        public void UpdateTopologyToCheck(TopologyToCheck toCheck) => m_toCheck = toCheck;
+        public void UpdateTopologyToCheck(TopologyToCheck toCheck) { }
 
         public void ExecuteMeshChecker() { }
 

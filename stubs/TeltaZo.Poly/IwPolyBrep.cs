@@ -66,14 +66,11 @@ namespace TeltaZo.Poly
         }
     }
 
-    /// <summary>Mesh data read from a database: points and faces given as point indices.</summary>
+    /// <summary>Mesh data read from a database (none here: the data holds no mesh).</summary>
     [Serializable]
     public class IwPolyBrepData
     {
         public static int CurrentVersion => 1;
-
-        internal readonly List<IwVector3d> m_points = new List<IwVector3d>();
-        internal readonly List<int[]> m_faces = new List<int[]>();
 
         /// <summary>This stand-in reads no database: data becomes an empty mesh.</summary>
         public static void ReadFromDB(int version, IwTArray<IwAttribute> attributes, ref IwPolyBrepData data,
@@ -345,7 +342,7 @@ namespace TeltaZo.Poly
 
         public IwPolyShell CreateEmptyShell()
         {
-            IwPolyShell shell = new IwPolyShell(this);
+            IwPolyShell shell = new IwPolyShell();
             m_shells.Add(shell);
             return shell;
         }
@@ -427,7 +424,6 @@ namespace TeltaZo.Poly
                 Glue(loop[i]);
             }
             face.m_first = loop[0];
-            shell.m_faces.Add(face);
             m_faces.Add(face);
             FaceIdMapper.Add(face);
             return face;
@@ -467,21 +463,8 @@ namespace TeltaZo.Poly
             return face;
         }
 
-        /// <summary>Builds the mesh held by data: its points, then one face per index list.</summary>
-        public void MakeTopologyFromData(IwPolyBrepData data, IwTArray<IwAttribute> attributes)
-        {
-            if (data == null)
-                return;
-            List<IwPolyVertex> verts = new List<IwPolyVertex>();
-            foreach (IwVector3d p in data.m_points)
-            {
-                MakeStandalonePolyVertex(p, m_tolerance, out IwPolyVertex v);
-                verts.Add(v);
-            }
-            IwPolyShell shell = CreateEmptyShell();
-            foreach (int[] face in data.m_faces)
-                AddFace(shell, Array.ConvertAll(face, i => verts[i]));
-        }
+        /// <summary>The data holds no mesh here: nothing is built.</summary>
+        public void MakeTopologyFromData(IwPolyBrepData data, IwTArray<IwAttribute> attributes) { }
 
         /// <summary>A box from the placement's origin to (dx, dy, dz) along its axes, faces outward.</summary>
         public static void CreateBox(double tolerance, double dx, double dy, double dz, IwAxis2Placement placement,
@@ -651,7 +634,6 @@ namespace TeltaZo.Poly
             foreach (IwPolyEdge e in face.Loop())
                 RemoveEdge(e);
             face.m_first = null;
-            face.m_shell.m_faces.Remove(face);
             m_faces.Remove(face);
             FaceIdMapper.Remove(face);
         }
@@ -742,7 +724,6 @@ namespace TeltaZo.Poly
                 if (t > 0)
                 {
                     f = new IwPolyFace(this, shell) { UserLong1 = face.UserLong1, MaterialID = face.MaterialID, IsVisible = face.IsVisible };
-                    shell.m_faces.Add(f);
                     m_faces.Add(f);
                     FaceIdMapper.Add(f);
                     newFaces.Add(f);

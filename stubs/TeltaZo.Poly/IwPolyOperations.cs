@@ -33,20 +33,9 @@ namespace TeltaZo.Poly
     /// <summary>Boolean of two meshes by merging coincident faces. This stand-in changes neither mesh.</summary>
     public class IwPolyCoincidentMerge
     {
-        private Operation m_operation;
-        private double m_tolerance;
+        public IwPolyCoincidentMerge(IwPolyBrep brepA, IwPolyBrep brepB, Operation operation, double tolerance) { }
 
-        public IwPolyCoincidentMerge(IwPolyBrep brepA, IwPolyBrep brepB, Operation operation, double tolerance)
-        {
-            m_operation = operation;
-            m_tolerance = tolerance;
-        }
-
-        public void UpdateBooleanOperationAndTolerance(Operation operation, double tolerance)
-        {
-            m_operation = operation;
-            m_tolerance = tolerance;
-        }
+        public void UpdateBooleanOperationAndTolerance(Operation operation, double tolerance) { }
 
         public void TestFunction() { }
     }

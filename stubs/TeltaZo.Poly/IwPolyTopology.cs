@@ -293,16 +293,9 @@ namespace TeltaZo.Poly
         public void Draw() { }
     }
 
-    /// <summary>A group of faces of a brep.</summary>
+    /// <summary>A group of faces of a brep: a face knows its shell (the shell does not list its faces).</summary>
     [Serializable]
     public class IwPolyShell
     {
-        internal readonly IwPolyBrep m_brep;
-        internal readonly List<IwPolyFace> m_faces = new List<IwPolyFace>();
-
-        internal IwPolyShell(IwPolyBrep brep)
-        {
-            m_brep = brep;
-        }
     }
 }

@@ -23,10 +23,6 @@ namespace TeltaZo.Power
 
         protected bool disposed;
 
-        public Node() : this((Node)null)
-        {
-        }
-
         public Node(Node parent)
         {
             NodeNumber = Interlocked.Increment(ref s_lastNodeNumber);
@@ -37,11 +33,6 @@ namespace TeltaZo.Power
             {
                 container.AddChild(this);
             }
-        }
-
-        public Node(string name, Node parent) : this(parent)
-        {
-            Name = name;
         }
 
         public string Name { get; set; }
@@ -86,10 +77,6 @@ namespace TeltaZo.Power
             {
                 return;
             }
-            if (m_children == null)
-            {
-                m_children = new ArrayList();
-            }
             if (child != this)
             {
                 child.m_parent = this;
@@ -105,7 +92,7 @@ namespace TeltaZo.Power
         /// <summary>Removes a child; a removed active child stops being active.</summary>
         public void RemoveChild(Node child)
         {
-            if (child == null || m_children == null || !m_children.Contains(child))
+            if (child == null || !m_children.Contains(child))
             {
                 return;
             }
@@ -142,10 +129,6 @@ namespace TeltaZo.Power
         /// <summary>Appends every child to the given array.</summary>
         public void GetArrayOfChildren(IwTArray<Node> children)
         {
-            if (m_children == null)
-            {
-                return;
-            }
             foreach (Node child in m_children)
             {
                 children.Add(child);
@@ -155,10 +138,6 @@ namespace TeltaZo.Power
         /// <summary>Removes and disposes every child.</summary>
         public virtual void DeleteAllChildren()
         {
-            if (m_children == null)
-            {
-                return;
-            }
             foreach (Node child in m_children.ToArray())
             {
                 RemoveChild(child);
@@ -218,17 +197,14 @@ namespace TeltaZo.Power
             if (disposing && !disposed)
             {
                 disposed = true;
-                if (m_children != null)
+                foreach (Node child in m_children.ToArray())
                 {
-                    foreach (Node child in m_children.ToArray())
+                    if (child != this)
                     {
-                        if (child != this)
-                        {
-                            child.Dispose();
-                        }
+                        child.Dispose();
                     }
-                    m_children.Clear();
                 }
+                m_children.Clear();
                 RemoveFromGraph();
             }
             disposed = true;
@@ -289,10 +265,6 @@ namespace TeltaZo.Power
         /// <summary>The child whose UniqueId is the given id, or null.</summary>
         public Node GetChildById(int id)
         {
-            if (Children == null)
-            {
-                return null;
-            }
             foreach (Node child in Children)
             {
                 if (child != null && child.UniqueId == id)
@@ -375,12 +347,10 @@ namespace TeltaZo.Power
     [Flags]
     public enum CopyConstructorFlags
     {
-        None = 0
     }
 
     /// <summary>An object that handles events sent from the interface.</summary>
     public interface IUIEventReceiver
     {
-        void UIEventHandler(object sender, EventArgs e);
     }
 }

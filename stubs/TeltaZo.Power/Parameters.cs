@@ -1,31 +1,28 @@
-// Stand-in for TeltaZo.Power (outside scene-graph framework): named parameters with defaults and limits.
+// Stand-in for TeltaZo.Power (outside scene-graph framework): named parameters with defaults (limits are taken but not kept).
 using System;
 using System.Collections.Generic;
 
 namespace TeltaZo.Power
 {
     /// <summary>
-    /// The description of a parameter that objects of one type carry: name, owner type and the
-    /// registered default. Templates are registered once per owner type and found by name.
+    /// The description of a parameter that objects of one type carry: name and the registered
+    /// default. Templates are registered once per owner type and found by name.
     /// </summary>
     public abstract class ParameterTemplate
     {
         private static readonly Dictionary<Type, List<ParameterTemplate>> s_registry =
             new Dictionary<Type, List<ParameterTemplate>>();
 
-        protected ParameterTemplate(string name, Type ownerType)
+        protected ParameterTemplate(string name)
         {
             Name = name;
-            OwnerType = ownerType;
         }
 
         public string Name { get; private set; }
 
-        public Type OwnerType { get; private set; }
-
         public static ParameterTemplate<T> Register<T>(string name, Type ownerType, T defaultValue, T min, T max, T increment)
         {
-            ParameterTemplate<T> template = new ParameterTemplate<T>(name, ownerType, defaultValue, min, max, increment);
+            ParameterTemplate<T> template = new ParameterTemplate<T>(name, defaultValue);
             lock (s_registry)
             {
                 List<ParameterTemplate> templates;
@@ -70,22 +67,12 @@ namespace TeltaZo.Power
 
     public sealed class ParameterTemplate<T> : ParameterTemplate
     {
-        internal ParameterTemplate(string name, Type ownerType, T defaultValue, T min, T max, T increment)
-            : base(name, ownerType)
+        internal ParameterTemplate(string name, T defaultValue) : base(name)
         {
             Default = defaultValue;
-            Min = min;
-            Max = max;
-            Increment = increment;
         }
 
         public T Default { get; private set; }
-
-        public T Min { get; private set; }
-
-        public T Max { get; private set; }
-
-        public T Increment { get; private set; }
 
         internal override object DefaultObject
         {

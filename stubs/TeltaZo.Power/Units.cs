@@ -48,26 +48,15 @@ namespace TeltaZo.Power
             m_value = value;
         }
 
+        /// <summary>The length in millimetres: both units are the millimetre.</summary>
         public double InUniversal()
         {
-            return m_value * UniversalPerUnit(m_unit);
+            return m_value;
         }
 
         public static explicit operator Distance(double universalValue)
         {
             return new Distance(universalValue);
-        }
-
-        private static double UniversalPerUnit(DistanceUnits unit)
-        {
-            switch (unit)
-            {
-                case DistanceUnits.Universal:
-                case DistanceUnits.Millimeter:
-                    return 1.0;
-                default:
-                    throw new ArgumentOutOfRangeException("unit");
-            }
         }
     }
 

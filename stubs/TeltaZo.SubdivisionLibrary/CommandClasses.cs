@@ -192,8 +192,7 @@ namespace TeltaZo.SubdivisionLibrary
     [Serializable]
     public class TransformSelectedIndividuallyCmd : TransformSelectedCmd
     {
-        private readonly int m_vertexId;
-        public TransformSelectedIndividuallyCmd(AbstractExecutive executive, int vertexId) : base(executive) { m_vertexId = vertexId; }
+        public TransformSelectedIndividuallyCmd(AbstractExecutive executive, int vertexId) : base(executive) { }
     }
 
     [Serializable]
@@ -219,8 +218,7 @@ namespace TeltaZo.SubdivisionLibrary
         private int m_snapAngleDeg = 15;
         public int SnapAngleDeg { get => m_snapAngleDeg; set => Set(ref m_snapAngleDeg, value); }
         public BendDeformParameters BendDeform { get; } = new BendDeformParameters();
-        private IwTArray<IwVector3d> m_bendPoints;
-        public void SetBend(IwTArray<IwVector3d> points) { m_bendPoints = points; }
+        public void SetBend(IwTArray<IwVector3d> points) { }
         public void TessellateArc(IwTArray<IwVector3d> points) { }
     }
 
@@ -524,11 +522,8 @@ namespace TeltaZo.SubdivisionLibrary
         [Serializable]
         public class SelectionGroup
         {
-            private readonly IwVector3d m_normal;
-            private readonly IwTArray<IwPolyFace> m_faces = new IwTArray<IwPolyFace>();
-            private readonly bool m_add;
-            public SelectionGroup(IwVector3d normal, IwPolyFace face, bool add) { m_normal = normal; m_faces.Add(face); m_add = add; }
-            public SelectionGroup(IwVector3d normal, IwTArray<IwPolyFace> faces, bool add) { m_normal = normal; m_faces = faces; m_add = add; }
+            public SelectionGroup(IwVector3d normal, IwPolyFace face, bool add) { }
+            public SelectionGroup(IwVector3d normal, IwTArray<IwPolyFace> faces, bool add) { }
         }
 
         public FaceGroupWithAngleCmd(AbstractExecutive executive) : base(executive) { }
@@ -614,15 +609,13 @@ namespace TeltaZo.SubdivisionLibrary
     [Serializable]
     public class TopoInsertCmd : AbstractCommand
     {
-        private readonly IwPolyBrep m_meshToInsert;
-        public TopoInsertCmd(AbstractExecutive executive, IwPolyBrep meshToInsert) : base(executive) { m_meshToInsert = meshToInsert; }
+        public TopoInsertCmd(AbstractExecutive executive, IwPolyBrep meshToInsert) : base(executive) { }
     }
 
     [Serializable]
     public class TopoMoveVerticesCmd : AbstractCommand
     {
-        private readonly Dictionary<int, IwVector3d> m_deltas;
-        public TopoMoveVerticesCmd(AbstractExecutive executive, Dictionary<int, IwVector3d> deltas) : base(executive) { m_deltas = deltas; }
+        public TopoMoveVerticesCmd(AbstractExecutive executive, Dictionary<int, IwVector3d> deltas) : base(executive) { }
     }
 
     // ---- one-shot commands: new X(executive).Send() ----

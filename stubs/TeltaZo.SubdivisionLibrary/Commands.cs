@@ -21,7 +21,8 @@ namespace TeltaZo.SubdivisionLibrary
         /// <summary>The executive the command works on.</summary>
         protected AbstractExecutive Executive { get; private set; }
 
-        // Raised when a parameter is set, so that the mode editing the command updates it.
+        // Raised when a parameter is set (asking for a command update), so that the mode editing
+        // the command updates it.
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -30,7 +31,7 @@ namespace TeltaZo.SubdivisionLibrary
         {
             if (EqualityComparer<T>.Default.Equals(field, value)) return;
             field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+            PropertyChanged?.Invoke(this, new IwPropertyChangedEventArgs(name, true));
         }
 
         /// <summary>Applies the command and puts it on the executive's command stack.</summary>

@@ -73,12 +73,11 @@ namespace TeltaZo.SubdivisionLibrary
 
     public enum SubObjectType
     {
-        Object, Vertex, Edge, Face, AllTypes, Element,
+        Object, Vertex, Edge, Face, AllTypes, ElementType,
         eObject = Object, OBJECT_LEVEL = Object,
         VERTEX = Vertex, VertexType = Vertex,
         EDGE = Edge, EdgeType = Edge, POLYEDGE = Edge, PiEdge = Edge,
         FACE = Face, FaceType = Face, PiFace = Face,
-        ElementType = Element,
     }
 
     public enum TopologyType

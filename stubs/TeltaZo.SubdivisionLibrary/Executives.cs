@@ -88,18 +88,13 @@ namespace TeltaZo.SubdivisionLibrary
             SetConstraintBrepEvent?.Invoke();
         }
 
-        private bool m_softSelectionEnabled;
-        private float m_softSelectionRings;
-
+        // Soft selection only weights how a plain operation moves the mesh, so nothing is kept.
         public void SetSoftSelectionOnCurrentSelection(bool enabled, float rings)
         {
-            m_softSelectionEnabled = enabled;
-            m_softSelectionRings = rings;
         }
 
         public void ClearSoftSelection()
         {
-            m_softSelectionEnabled = false;
         }
 
         public void Undo(CmdStack.StackChangeType changeType = CmdStack.StackChangeType.Undo_Action_Normal)

@@ -510,12 +510,11 @@ namespace TeltaZo.SubdivisionLibrary
         public double Weight { get; }
     }
 
-    /// <summary>A set of picked ids (the selected faces as a surface boundary set).</summary>
+    /// <summary>A set of picked ids (the selected faces as a surface boundary set); nothing reads it back.</summary>
     [Serializable]
     public class PickIdSet
     {
-        private readonly IwTArray<IwPolyFace> m_faces;
-        private PickIdSet(IwTArray<IwPolyFace> faces) { m_faces = faces; }
-        public static implicit operator PickIdSet(IwTArray<IwPolyFace> faces) { return new PickIdSet(faces); }
+        private PickIdSet() { }
+        public static implicit operator PickIdSet(IwTArray<IwPolyFace> faces) { return new PickIdSet(); }
     }
 }

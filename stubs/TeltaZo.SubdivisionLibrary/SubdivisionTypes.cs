@@ -13,11 +13,8 @@ namespace TeltaZo.SubdivisionLibrary
     [Serializable]
     public class PlatformMeshId
     {
-        private readonly int m_id;
-
         public PlatformMeshId(int id, MeshTypes meshType = MeshTypes.SubD)
         {
-            m_id = id;
             eMeshType = meshType;
         }
 
@@ -115,20 +112,11 @@ namespace TeltaZo.SubdivisionLibrary
             foreach (IwSSEdge edge in m_edges) edges.Add(edge);
         }
 
-        /// <summary>Unit normal (Newell's method over the face's vertices).</summary>
+        /// <summary>Unit normal: that of the control face, which this face is at level 0 (+z when degenerate).</summary>
         public IwVector3d CalculateNormal()
         {
-            double x = 0, y = 0, z = 0;
-            for (int i = 0; i < m_edges.Count; i++)
-            {
-                IwVector3d a = m_edges[i].m_vertex.m_point;
-                IwVector3d b = m_edges[(i + 1) % m_edges.Count].m_vertex.m_point;
-                x += (a.y - b.y) * (a.z + b.z);
-                y += (a.z - b.z) * (a.x + b.x);
-                z += (a.x - b.x) * (a.y + b.y);
-            }
-            double length = Math.Sqrt(x * x + y * y + z * z);
-            return length > 0 ? new IwVector3d(x / length, y / length, z / length) : new IwVector3d(0, 0, 1);
+            IwVector3d normal = Parent.GetNormal(true);
+            return normal.IsZeroVector() ? new IwVector3d(0, 0, 1) : normal;
         }
     }
 
@@ -197,7 +185,7 @@ namespace TeltaZo.SubdivisionLibrary
     /// <summary>Entry points of the subdivision kernel.</summary>
     public static class IwSSExec
     {
-        public enum SubDQuality { Low, Medium, High, VeryHigh }
+        public enum SubDQuality { }
 
         public static IwSSBrep SubdivideControlMesh(int level, IwSubdivisionSurfaceType surfaceType, IwPolyBrep controlMesh,
             IwAxis2Placement symmetryPlane, bool keepControlFaces, IwTArray<IwPolyFace> facesFaced,
@@ -237,9 +225,10 @@ namespace TeltaZo.SubdivisionLibrary
         {
         }
 
+        /// <summary>The subdivision level the cage's edge angles call for: 0, as subdivision is plain here.</summary>
         public static int DetermineSubdivisionLevelByEdgeAngles(IwPolyBrep controlMesh)
         {
-            return 2;
+            return 0;
         }
     }
 
@@ -280,11 +269,9 @@ namespace TeltaZo.SubdivisionLibrary
         public BrepConstraintAttribute(ConstraintType constraintType, OneOffConstraintType oneOffType)
             : base(AttributeType.BrepConstraint, IwAttributeBehaviorType.NoFlags)
         {
-            TypeOfConstraint = constraintType;
             TypeOfOneOffConstraint = oneOffType;
         }
 
-        public ConstraintType TypeOfConstraint { get; }
         public OneOffConstraintType TypeOfOneOffConstraint { get; set; }
         public IwCurve CurveConstraint { get; set; }
         public IwSurface SurfaceConstraint { get; set; }
@@ -362,7 +349,7 @@ namespace TeltaZo.SubdivisionLibrary
     }
 
     /// <summary>Where an element lies relative to a closed boundary.</summary>
-    public enum TopologyOutsideOrInsideClassification { Unknown, Inside, Outside, On }
+    public enum TopologyOutsideOrInsideClassification { }
 
     /// <summary>Screen-space approximation helpers (named by the platform's usings only).</summary>
     public static class ScreenApprox

@@ -5,12 +5,9 @@ using SlimDX.Direct3D9;
 
 namespace TeltaZo.UtilityToolkit
 {
-    /// <summary>Implemented by a window that creates a device, to accept devices and adjust settings.</summary>
+    /// <summary>Implemented by a window that creates a device; with no adapters the enumeration asks it nothing.</summary>
     public interface IDeviceCreation
     {
-        bool IsDeviceAcceptable(Capabilities caps, Format adapterFormat, Format backBufferFormat, bool windowed);
-
-        void ModifyDeviceSettings(DeviceSettings settings, Capabilities caps);
     }
 
     /// <summary>The settings a device is created with.</summary>
@@ -81,32 +78,19 @@ namespace TeltaZo.UtilityToolkit
         public ArrayList presentIntervalList = new ArrayList();
     }
 
-    /// <summary>The adapters found by the last enumeration.</summary>
+    /// <summary>The adapters found by the last enumeration: there are none here.</summary>
     public static class Enumeration
     {
-        private static readonly ArrayList s_adapters = new ArrayList();
-
-        public static ArrayList AdapterInformationList
-        {
-            get { return s_adapters; }
-        }
+        public static ArrayList AdapterInformationList { get; } = new ArrayList();
 
         /// <summary>Lists the adapters with the devices the caller accepts; there are none here.</summary>
         public static void Enumerate(IDeviceCreation acceptDevice)
         {
-            s_adapters.Clear();
         }
 
-        /// <summary>The adapter with the given ordinal, or null.</summary>
+        /// <summary>The adapter with the given ordinal: null, as there are none.</summary>
         public static EnumAdapterInformation GetAdapterInformation(int adapterOrdinal)
         {
-            foreach (EnumAdapterInformation adapter in s_adapters)
-            {
-                if (adapter.AdapterOrdinal == adapterOrdinal)
-                {
-                    return adapter;
-                }
-            }
             return null;
         }
     }
@@ -117,11 +101,10 @@ namespace TeltaZo.UtilityToolkit
         /// <summary>Bits per colour channel of a back-buffer or display format.</summary>
         public static uint GetColorChannelBits(Format format)
         {
-            switch (format.ToString())
+            switch (format)
             {
-                case "R8G8B8":
-                case "A8R8G8B8":
-                case "X8R8G8B8":
+                case Format.R8G8B8:
+                case Format.X8R8G8B8:
                     return 8;
                 default:
                     return 0;
@@ -131,17 +114,17 @@ namespace TeltaZo.UtilityToolkit
         /// <summary>Depth bits of a depth-stencil format.</summary>
         public static uint GetDepthBits(Format format)
         {
-            switch (format.ToString())
+            switch (format)
             {
-                case "D16":
+                case Format.D16:
                     return 16;
-                case "D15S1":
+                case Format.D15S1:
                     return 15;
-                case "D24X8":
-                case "D24S8":
-                case "D24X4S4":
+                case Format.D24X8:
+                case Format.D24S8:
+                case Format.D24X4S4:
                     return 24;
-                case "D32":
+                case Format.D32:
                     return 32;
                 default:
                     return 0;
@@ -151,13 +134,13 @@ namespace TeltaZo.UtilityToolkit
         /// <summary>Stencil bits of a depth-stencil format.</summary>
         public static uint GetStencilBits(Format format)
         {
-            switch (format.ToString())
+            switch (format)
             {
-                case "D15S1":
+                case Format.D15S1:
                     return 1;
-                case "D24X4S4":
+                case Format.D24X4S4:
                     return 4;
-                case "D24S8":
+                case Format.D24S8:
                     return 8;
                 default:
                     return 0;

@@ -1,5 +1,5 @@
 // J65: animation keys. Rotation keys are interpolated linearly between keyed frames when the
-// animation object's current frame changes.
+// animation object's current frame changes; rotations about different axes at one frame are kept apart.
 using System;
 using TeltaZo.IwGeometry;
 using TeltaZo.Power;
@@ -34,11 +34,8 @@ namespace TeltaZo.Platform.Tests
             Scene.Near(105, AngleFromX(node), 1e-6);
             animation.CurrentFrame = 40;   // past the last key
             Scene.Near(150, AngleFromX(node), 1e-6);
-        }
 
-        [Fact]
-        public void RotationsAboutDifferentAxesAtOneFrameAreKeptApart()
-        {
+            // Rotations about different axes at one frame are kept apart.
             var sequence = new AnimationRotationSequence(10, IwVector3d.Zero, IwVector3d.UnitZ, 10);
             sequence.AddRotationDelta(IwVector3d.Zero, IwVector3d.UnitX, 20);
             sequence.AddRotationDelta(IwVector3d.Zero, IwVector3d.UnitX, 5);

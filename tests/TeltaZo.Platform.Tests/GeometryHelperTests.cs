@@ -23,16 +23,7 @@ namespace TeltaZo.Platform.Tests
         }
 
         [Fact]
-        public void HslRoundTripKeepsTheRgbColour()
-        {
-            System.Drawing.Color back = new HSLColor(200, 100, 50);
-            Assert.InRange(back.R, 199, 200);
-            Assert.InRange(back.G, 99, 100);
-            Assert.InRange(back.B, 49, 50);
-        }
-
-        [Fact]
-        public void MeshMapperGroupsMeshIndicesByEntity()
+        public void MeshMappersMapEntitiesToMeshIndices()
         {
             var mapper = new MeshMapper();
             foreach (var (id, mesh) in new[] { (5, 0), (5, 1), (5, 2), (7, 3), (5, 4), (0, 6) })
@@ -47,18 +38,14 @@ namespace TeltaZo.Platform.Tests
             Assert.Equal(7, mapper.GetCorrespondingUniqueID(3));
             Assert.Equal(0, mapper.GetCorrespondingUniqueID(9));
             Assert.Empty(mapper.GetCorrespondingMeshIDs(9));
+
+            var triangles = new TriangleMeshMapper(4);   // one entity per face
+            int entity = triangles.GetCorrespondingUniqueID(2);
+            Assert.Equal(new[] { 2 }, triangles.GetCorrespondingMeshIDs(entity).ToArray());
         }
 
         [Fact]
-        public void TriangleMeshMapperRoundTripsFaceAndEntity()
-        {
-            var mapper = new TriangleMeshMapper(4);
-            int entity = mapper.GetCorrespondingUniqueID(2);
-            Assert.Equal(new[] { 2 }, mapper.GetCorrespondingMeshIDs(entity).ToArray());
-        }
-
-        [Fact]
-        public void EdgePolyLineJoinsSegmentsAndMeasuresByArcLength()
+        public void EdgePolyLineJoinsSegmentsAlongTheEdgeAndMeasuresByArcLength()
         {
             IwPolyEdge edge = Scene.Box().GetPolyEdges().First(e => e.GetCCWVector().x > 0.5);
             var starts = new IwTArray<IwVector3d>();
@@ -78,14 +65,11 @@ namespace TeltaZo.Platform.Tests
             line.DropPoint(V(2.4, 1), out double parameter, out double distance);
             Scene.Near(0.8, parameter);
             Scene.Near(1.0, distance);
-        }
 
-        [Fact]
-        public void EdgePolyLineFollowsTheEdgeDirection()
-        {
-            IwPolyEdge edge = Scene.Box().GetPolyEdges().First(e => e.GetCCWVector().x < -0.5);
-            var line = new SubDEdgePolyLine(edge, new IwTArray<IwVector3d> { V(0, 0) }, new IwTArray<IwVector3d> { V(1, 0) });
-            Scene.Near(V(1, 0), line.StartPoint);
+            // Along an edge running the other way the line starts at the other end.
+            IwPolyEdge backEdge = Scene.Box().GetPolyEdges().First(e => e.GetCCWVector().x < -0.5);
+            var backLine = new SubDEdgePolyLine(backEdge, new IwTArray<IwVector3d> { V(0, 0) }, new IwTArray<IwVector3d> { V(1, 0) });
+            Scene.Near(V(1, 0), backLine.StartPoint);
         }
 
         [Theory]

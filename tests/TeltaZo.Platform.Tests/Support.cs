@@ -8,10 +8,10 @@ namespace TeltaZo.Platform.Tests
 {
     public static class Scene
     {
-        /// <summary>A closed cube of six quads from the origin to (size, size, size).</summary>
-        public static IwPolyBrep Box(double size = 2.0)
+        /// <summary>A closed cube of six quads from the origin to (2, 2, 2).</summary>
+        public static IwPolyBrep Box()
         {
-            IwPolyBrep.CreateBox(1e-6, size, size, size, null, out IwPolyBrep brep);
+            IwPolyBrep.CreateBox(1e-6, 2, 2, 2, null, out IwPolyBrep brep);
             return brep;
         }
 
