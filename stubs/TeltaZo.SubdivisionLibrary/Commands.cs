@@ -15,11 +15,17 @@ namespace TeltaZo.SubdivisionLibrary
     {
         protected AbstractCommand(AbstractExecutive executive)
         {
-            Executive = executive;
+            m_executive = executive;
         }
 
-        /// <summary>The executive the command works on.</summary>
-        protected AbstractExecutive Executive { get; private set; }
+        private readonly AbstractExecutive m_executive;
+
+        /// <summary>
+        /// The executive the command works on: the one it was made for or, for a command made while
+        /// no object was edited (the primitive modes make theirs when they are registered), the
+        /// edited object's executive at the time it is used.
+        /// </summary>
+        protected AbstractExecutive Executive => m_executive ?? TeltaZo.GlobalFramework.UICallback.GetEditingObjectExecutive();
 
         // Raised when a parameter is set (asking for a command update), so that the mode editing
         // the command updates it.
