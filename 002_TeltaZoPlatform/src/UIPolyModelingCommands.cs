@@ -408,7 +408,7 @@ namespace TeltaZo.Platform
         {
             var subDObj = Global.GetEditObject() as VPGASubDObject;
 
-            // The setup below switches to wireframe, makes edges, vertices and faces visible and
+            // The setup below switches to the control mesh, makes edges, vertices and faces visible and
             // pickable, and snaps to an approximate plane before the edge-drawing mode is pushed.
             subDObj.DisplayMode = DisplayMode.ControlMesh;
             // The UI hooks run after the display and visibility properties they follow have been

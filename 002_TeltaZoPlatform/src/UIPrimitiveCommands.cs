@@ -43,8 +43,8 @@ namespace TeltaZo.Platform
         private static RibbonCommand renderCommand;
 
         /// <summary>
-        /// Binds the commands whose work the platform does. Interpolative subdivision, the script,
-        /// regression-test and render commands stay unbound, so their buttons stay disabled.
+        /// Binds the commands whose work the platform does. Interpolative subdivision, the script
+        /// and regression-test commands stay unbound, so their buttons stay disabled.
         /// </summary>
         public static void InitializeComponent(CommandBindingCollection commandBindings)
         {
@@ -65,6 +65,7 @@ namespace TeltaZo.Platform
             commandBindings.Add(new CommandBinding(XYPlaneCommand, XYPlane, CanExecuteContextCommand));
             commandBindings.Add(new CommandBinding(YZPlaneCommand, YZPlane, CanExecuteContextCommand));
             commandBindings.Add(new CommandBinding(XZPlaneCommand, XZPlane, CanExecuteContextCommand));
+            commandBindings.Add(new CommandBinding(RenderCommand, Render, CanExecuteContextCommand));
         }
 
         #region Properties
@@ -427,6 +428,14 @@ namespace TeltaZo.Platform
             imagePlane.Edit();
             Global.ActiveViewport.Zoom(false, false);
             Global.RepaintAllViews();
+        }
+
+        /// <summary>
+        /// Saves a frame of the active viewport to a PNG.
+        /// </summary>
+        public static void Render(object sender, ExecutedRoutedEventArgs e)
+        {
+            Global.ActiveViewport.RenderToSurface();
         }
 
         #endregion

@@ -18,9 +18,6 @@ namespace TeltaZo.Platform
 		#region Quick Connect Command
 
 		/// <summary>
-		/// The subD quick connect command
-		/// </summary>
-		/// <summary>
 		/// command used to merge two half edges together
 		/// </summary>
 		public static RibbonCommand SubDQuickConnectCommand
@@ -52,9 +49,6 @@ namespace TeltaZo.Platform
 
 		#region Curve Selected Command
 
-		/// <summary>
-		/// The curve selected command
-		/// </summary>
 		/// <summary>
 		/// command used to curve the selected faces
 		/// </summary>
@@ -88,9 +82,6 @@ namespace TeltaZo.Platform
 		#region Subdivide Faces Command
 
 		/// <summary>
-		/// The subD subdivide command
-		/// </summary>
-		/// <summary>
 		/// command used to subdivide the selected faces by specified number of levels
 		/// </summary>
 		public static RibbonCommand SubDSubdivideSelectedCommand
@@ -121,9 +112,6 @@ namespace TeltaZo.Platform
 
 		#region Subdivide All Faces Command
 
-		/// <summary>
-		/// The subD subdivide all command
-		/// </summary>
 		/// <summary>
 		/// command used to subdivide all faces by specified number of levels
 		/// </summary>
@@ -163,9 +151,6 @@ namespace TeltaZo.Platform
 
 		#region Delete Command
 
-		/// <summary>
-		/// The geom delete command
-		/// </summary>
 		/// <summary>
 		/// Command used to delete
 		/// </summary>
@@ -207,9 +192,6 @@ namespace TeltaZo.Platform
 		#region Face Group With Angle
 
 		/// <summary>
-		/// The geom face group with angle command
-		/// </summary>
-		/// <summary>
 		/// Command used to extract a face group with an angle
 		/// </summary>
 		public static RibbonCommand FaceGroupWithAngleCommand
@@ -237,10 +219,6 @@ namespace TeltaZo.Platform
 		#endregion //Face Group With Angle
 
 		#region Extract Command
-
-		/// <summary>
-		/// The geom extract command
-		/// </summary>
 
 		/// <summary>
 		/// Command used to extract a merged patch section
@@ -298,10 +276,6 @@ namespace TeltaZo.Platform
 		#endregion //Extract Command
 
 		#region Extract And Delete Command
-
-		/// <summary>
-		/// The geom extract and delete command
-		/// </summary>
 
 		/// <summary>
 		/// Command used to extract a merged patch section and delete faces
@@ -364,10 +338,6 @@ namespace TeltaZo.Platform
 		#region Twist Transform Command
 
 		/// <summary>
-		/// The geom twist command
-		/// </summary>
-
-		/// <summary>
 		/// Command used to execute the twist transformation
 		/// </summary>
 		public static RibbonCommand GeomTwistCommand
@@ -395,10 +365,6 @@ namespace TeltaZo.Platform
 		#endregion //Twist Transform Command
 
 		#region Bend Transform Command
-
-		/// <summary>
-		/// The geom bend command
-		/// </summary>
 
 		/// <summary>
 		/// Command used to execute the bend transformation
@@ -429,10 +395,6 @@ namespace TeltaZo.Platform
 		#region Taper Transform Command
 
 		/// <summary>
-		/// The geom taper command
-		/// </summary>
-
-		/// <summary>
 		/// Command used to execute the taper transformation
 		/// </summary>
 		public static RibbonCommand GeomTaperCommand
@@ -460,10 +422,6 @@ namespace TeltaZo.Platform
 
 		#region Level 0/1/2/3/4 Command
 		/// <summary>
-		/// The LevelOfDetailGroupCommand
-		/// </summary>
-
-		/// <summary>
 		/// Command used to denote the lod command group label
 		/// </summary>
 		public static RibbonCommand LevelOfDetailGroupCommand
@@ -475,10 +433,6 @@ namespace TeltaZo.Platform
 					                                                                                CommandStrings.UISubDMod_Tip_LevelOfDetailGroup));
 			}
 		}
-
-		/// <summary>
-		/// The LevelOfDetailOffCommand
-		/// </summary>
 
 		/// <summary>
 		/// Command used to denote the lod for 0
@@ -504,10 +458,6 @@ namespace TeltaZo.Platform
 			// unchanged, so a later clear or bake still uses the last editing level.
 			SubdObject.CommandModeManager.PopCommandMode();
 		}
-
-		/// <summary>
-		/// The LevelOfDetailOneCommand
-		/// </summary>
 
 		/// <summary>
 		/// Command used to denote the lod for 1
@@ -539,10 +489,6 @@ namespace TeltaZo.Platform
 		}
 
 		/// <summary>
-		/// The LevelOfDetailTwoCommand
-		/// </summary>
-
-		/// <summary>
 		/// Command used to denote the lod for 2
 		/// </summary>
 		public static RibbonCommand LevelOfDetailTwoCommand
@@ -567,10 +513,6 @@ namespace TeltaZo.Platform
 
 			SubdObject.CommandModeManager.PushCommandMode<VPGALevelOfDetailCmdMode>();
 		}
-
-		/// <summary>
-		/// The LevelOfDetailThreeCommand
-		/// </summary>
 
 		/// <summary>
 		/// Command used to denote the lod for 3
@@ -598,10 +540,6 @@ namespace TeltaZo.Platform
 		}
 
 		/// <summary>
-		/// The LevelOfDetailFourCommand
-		/// </summary>
-
-		/// <summary>
 		/// Command used to denote the lod for 4
 		/// </summary>
 		public static RibbonCommand LevelOfDetailFourCommand
@@ -625,10 +563,6 @@ namespace TeltaZo.Platform
 			VPGALevelOfDetailCmdMode.EditingLevel = 4;
 			SubdObject.CommandModeManager.PushCommandMode<VPGALevelOfDetailCmdMode>();
 		}
-
-		/// <summary>
-		/// The LevelOfDetailRemoveAllCommand
-		/// </summary>
 
 		/// <summary>
 		/// Command used to denote the lod for removing all the current lod tweaks
@@ -668,10 +602,6 @@ namespace TeltaZo.Platform
 			SubdObject.Invalidate((ValidationTypes)15891);
 			Global.RepaintAllViews();
 		}
-
-		/// <summary>
-		/// The LevelOfDetailClearCurrentLevelCommand
-		/// </summary>
 
 		/// <summary>
 		/// Command used to denote the lod for clearing all the current lod tweaks
@@ -722,10 +652,6 @@ namespace TeltaZo.Platform
 		}
 
 		/// <summary>
-		/// The LevelOfDetailSubdivideToCurrentLevelCommand
-		/// </summary>
-
-		/// <summary>
 		/// Command used to subdivide the object to the current lod level
 		/// </summary>
 		public static RibbonCommand LevelOfDetailSubdivideToCurrentLevelCommand
@@ -774,10 +700,6 @@ namespace TeltaZo.Platform
 		}
 
 		/// <summary>
-		/// The LevelOfDetailRemoveFromSelectedCommand
-		/// </summary>
-
-		/// <summary>
 		/// Command used to denote the lod for removing the lod tweaks of the selected objects
 		/// </summary>
 		public static RibbonCommand LevelOfDetailRemoveFromSelectedCommand
@@ -823,9 +745,6 @@ namespace TeltaZo.Platform
 		#endregion //Level Commands
 
 		#region Polygon mesh check command
-		/// <summary>
-		/// Command to execute the polygon mesh checks
-		/// </summary>
 		/// <summary>
 		/// Command used to execute polygon mesh checks
 		/// </summary>

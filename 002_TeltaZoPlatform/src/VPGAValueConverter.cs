@@ -95,7 +95,7 @@ namespace TeltaZo.Platform
                 }
             else if(targetType==typeof(Angle))
                 {
-                    retObject=new Angle(AngleUnits.Radians,pnsInChars);
+                    retObject=new Angle(AngleUnits.Degrees,pnsInChars);
                     }
             return retObject; 
             }

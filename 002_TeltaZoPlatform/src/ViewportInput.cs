@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Input;
 
 namespace TeltaZo.Platform
 {
@@ -14,7 +15,15 @@ namespace TeltaZo.Platform
     {
         public static void Attach(UIElement control)
         {
-            control.KeyDown += (sender, e) => Global.CommandModeController.KeyDown(sender, e);
+            control.KeyDown += (sender, e) =>
+            {
+                // A key bound on the main window (display toggle, select all, invert) is left to
+                // the window's input bindings: the controller would mark it handled.
+                foreach (InputBinding binding in GlobalUI.InputBindings)
+                    if (binding.Gesture.Matches(sender, e))
+                        return;
+                Global.CommandModeController.KeyDown(sender, e);
+            };
             control.KeyUp += (sender, e) => Global.CommandModeController.KeyUp(sender, e);
             control.MouseDown += (sender, e) =>
             {
