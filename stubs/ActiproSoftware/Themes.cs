@@ -18,11 +18,6 @@ namespace ActiproSoftware.Windows.Themes
             DependencyProperty.RegisterAttached("Theme", typeof(string), typeof(ThemeManager),
                 new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
 
-        public static string GetTheme(DependencyObject obj)
-        {
-            return (string)obj.GetValue(ThemeProperty);
-        }
-
         public static void SetTheme(DependencyObject obj, string value)
         {
             obj.SetValue(ThemeProperty, value);

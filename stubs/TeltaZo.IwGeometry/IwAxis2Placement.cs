@@ -6,7 +6,9 @@ namespace TeltaZo.IwGeometry
 {
     /// <summary>
     /// Maps a local point p to Origin + p.x*Scale.x*XAxis + p.y*Scale.y*YAxis + p.z*Scale.z*ZAxis.
-    /// a.TransformAxis2Placement(b) is "a, then b": it maps p to b.TransformPoint(a.TransformPoint(p)).
+    /// a.TransformAxis2Placement(b) is "a, then b": it maps p to b.TransformPoint(a.TransformPoint(p)),
+    /// when b's scale is uniform; with a non-uniform scale in b it only approximates that (as Invert()
+    /// does), since a placement cannot hold the shear it would need.
     /// </summary>
     [Serializable]
     public class IwAxis2Placement

@@ -1,6 +1,8 @@
 // Stand-in for TeltaZo.IwGeometry (outside geometry kernel): the kernel types whose members use
 // poly meshes (picked points, face building, mesh checking, B-rep conversion, mesh reference
 // geometry). They live in the Poly stand-in because the IwGeometry stand-in cannot see it.
+// The mesh checker finds what the mesh's topology and lengths show (open edges, degenerate edges
+// and faces); what needs the kernel (self-intersecting and overlapping faces) it reports empty.
 using System;
 using TeltaZo.Poly;
 
@@ -197,7 +199,11 @@ namespace TeltaZo.IwGeometry
         public IwLineSegInterval this[int index] => m_intervals[index];
     }
 
-    /// <summary>Mesh checker. This stand-in finds no problems: every list is empty, every count 0.</summary>
+    /// <summary>
+    /// Mesh checker: of the kinds asked for, finds the open (lamina) half-edges, the edges shorter than
+    /// the mesh's tolerance (each once) and the faces whose area is below its square. Self-intersecting
+    /// and overlapping faces are not looked for: those lists are empty, their counts 0.
+    /// </summary>
     public class IwTriangularMeshProblemFinder
     {
         public int numLamins;
@@ -207,18 +213,56 @@ namespace TeltaZo.IwGeometry
         public int numEdgesWithOverlappingFaces;
         public int numBadTopology;
 
-        public IwTriangularMeshProblemFinder(IwPolyBrep brep, TopologyToCheck toCheck) { }
+        private readonly IwPolyBrep m_brep;
+        private TopologyToCheck m_toCheck;
+        private IwTArray<IwPolyEdge> m_laminas = new IwTArray<IwPolyEdge>();
+        private IwTArray<IwPolyEdge> m_degenEdges = new IwTArray<IwPolyEdge>();
+        private IwTArray<IwPolyFace> m_degenFaces = new IwTArray<IwPolyFace>();
 
-        public void UpdateTopologyToCheck(TopologyToCheck toCheck) { }
+        public IwTriangularMeshProblemFinder(IwPolyBrep brep, TopologyToCheck toCheck)
+        {
+            m_brep = brep;
+            m_toCheck = toCheck;
+        }
 
-        public void ExecuteMeshChecker() { }
+        public void UpdateTopologyToCheck(TopologyToCheck toCheck) { m_toCheck = toCheck; }
+
+        public void ExecuteMeshChecker()
+        {
+            double tol = m_brep.GetTolerance();
+            m_laminas = new IwTArray<IwPolyEdge>();
+            m_degenEdges = new IwTArray<IwPolyEdge>();
+            m_degenFaces = new IwTArray<IwPolyFace>();
+            if ((m_toCheck & TopologyToCheck.LAMINIAS) != 0)
+                m_brep.GetLaminaPolyEdges(m_laminas);
+            if ((m_toCheck & TopologyToCheck.ZEROLENGTHEDGES) != 0)
+            {
+                foreach (IwPolyEdge e in m_brep.GetPolyEdges())
+                {
+                    if (e.Length() < tol && (e.Radial == null || !m_degenEdges.DoesContainElement(e.Radial)))
+                        m_degenEdges.Add(e);
+                }
+            }
+            if ((m_toCheck & TopologyToCheck.DEGENERATEFACES) != 0)
+            {
+                foreach (IwPolyFace f in m_brep.GetPolyFaces())
+                {
+                    if (0.5 * f.GetNormal(false).Length() < tol * tol)
+                        m_degenFaces.Add(f);
+                }
+            }
+            numLamins = m_laminas.Size;
+            numDegenEdges = m_degenEdges.Size;
+            numDegenFaces = m_degenFaces.Size;
+            numBadTopology = numLamins + numDegenEdges + numDegenFaces;
+        }
 
         public IwTArray<IwPolyFace> GetSelfintersectingFaces() => new IwTArray<IwPolyFace>();
         public IwTArray<IwLineSegClass> GetLineSegs() => new IwTArray<IwLineSegClass>();
         public IwTArray<IwPolyEdge> GetEdgesWithOverlappingFaces() => new IwTArray<IwPolyEdge>();
-        public IwTArray<IwPolyFace> GetDegenerateFaces() => new IwTArray<IwPolyFace>();
-        public IwTArray<IwPolyEdge> GetDegenerateEdges() => new IwTArray<IwPolyEdge>();
-        public IwTArray<IwPolyEdge> GetLaminaEdges() => new IwTArray<IwPolyEdge>();
+        public IwTArray<IwPolyFace> GetDegenerateFaces() => m_degenFaces;
+        public IwTArray<IwPolyEdge> GetDegenerateEdges() => m_degenEdges;
+        public IwTArray<IwPolyEdge> GetLaminaEdges() => m_laminas;
     }
 
     /// <summary>B-rep to poly mesh conversion. This stand-in tessellates nothing: the result is an empty mesh.</summary>

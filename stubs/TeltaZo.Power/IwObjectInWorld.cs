@@ -15,10 +15,6 @@ namespace TeltaZo.Power
         private IwVector3d m_scale = new IwVector3d(1.0, 1.0, 1.0);
         private IwExtent3d m_localBoundingBox = new IwExtent3d();
 
-        public IwObjectInWorld() : this((Node)null)
-        {
-        }
-
         public IwObjectInWorld(Node parent) : base(parent)
         {
         }

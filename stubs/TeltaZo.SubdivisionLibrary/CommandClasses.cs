@@ -49,7 +49,20 @@ namespace TeltaZo.SubdivisionLibrary
     }
 
     [Serializable] public class FaceThickenCmd : InteractiveCommand { public FaceThickenCmd(AbstractExecutive executive) : base(executive) { } }
-    [Serializable] public class VertexExtrudeCmd : InteractiveCommand { public VertexExtrudeCmd(AbstractExecutive executive) : base(executive) { } }
+
+    [Serializable]
+    public class VertexExtrudeCmd : InteractiveCommand
+    {
+        public VertexExtrudeCmd(AbstractExecutive executive) : base(executive) { }
+        private Distance m_extrudeDistance = new Distance(0.0);
+        public Distance ExtrudeDistance { get => m_extrudeDistance; set => Set(ref m_extrudeDistance, value); }
+        private int m_numberSections = 1;
+        public int NumberSections { get => m_numberSections; set => Set(ref m_numberSections, value); }
+        private Angle m_rotationAngle = new Angle(AngleUnits.Degrees, 0.0);
+        public Angle RotationAngle { get => m_rotationAngle; set => Set(ref m_rotationAngle, value); }
+        private double m_scaleFactor = 1.0;
+        public double ScaleFactor { get => m_scaleFactor; set => Set(ref m_scaleFactor, value); }
+    }
 
     [Serializable]
     public class EdgeExtrudeCmd : InteractiveCommand

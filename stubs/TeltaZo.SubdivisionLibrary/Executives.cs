@@ -152,9 +152,17 @@ namespace TeltaZo.SubdivisionLibrary
             return m_brepConstraints;
         }
 
+        /// <summary>The constraints on the selected elements, each once.</summary>
         public IwTArray<BrepConstraintAttribute> GetBrepConstraintsOfSelection()
         {
-            return new IwTArray<BrepConstraintAttribute>();
+            var constraints = new IwTArray<BrepConstraintAttribute>();
+            if (CurrentSelection == null) return constraints;
+            foreach (IIdentifiable element in CurrentSelection.GetSelectedObjects())
+            {
+                BrepConstraintAttribute constraint = IwSSExec.GetBrepConstraintAttributeFromIwObject((IwAObject)element);
+                if (constraint != null && !constraints.DoesContainElement(constraint)) constraints.Add(constraint);
+            }
+            return constraints;
         }
 
         public void AddConstraint(BrepConstraintAttribute constraint)

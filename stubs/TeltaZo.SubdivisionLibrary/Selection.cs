@@ -283,6 +283,35 @@ namespace TeltaZo.SubdivisionLibrary
             selection.Add(element);
             return selection;
         }
+
+        /// <summary>The elements of this kind that share a vertex with element (for a vertex: those one edge away).</summary>
+        protected abstract IEnumerable<IIdentifiable> Neighbours(IIdentifiable element);
+
+        /// <summary>The element that stands for element and its radial partners (itself but for edges).</summary>
+        protected virtual IIdentifiable Key(IIdentifiable element) { return element; }
+
+        /// <summary>The unselected elements that share a vertex with the selection, each once.</summary>
+        public override IwTArray<IIdentifiable> GetTopologyForSelectionGrow()
+        {
+            IwTArray<IIdentifiable> selectedObjects = GetSelectedObjects();
+            var taken = new HashSet<IIdentifiable>(selectedObjects.Select(Key));
+            var result = new IwTArray<IIdentifiable>();
+            foreach (IIdentifiable element in selectedObjects)
+                foreach (IIdentifiable neighbour in Neighbours(element).Select(Key))
+                    if (taken.Add(neighbour)) result.Add(neighbour);
+            return result;
+        }
+
+        /// <summary>The selected elements that share a vertex with an unselected one.</summary>
+        public override IwTArray<IIdentifiable> GetTopologyForSelectionShrink()
+        {
+            IwTArray<IIdentifiable> selectedObjects = GetSelectedObjects();
+            var selected = new HashSet<IIdentifiable>(selectedObjects.Select(Key));
+            var result = new IwTArray<IIdentifiable>();
+            foreach (IIdentifiable element in selectedObjects)
+                if (Neighbours(element).Any(n => !selected.Contains(Key(n)))) result.Add(element);
+            return result;
+        }
     }
 
     [Serializable]
@@ -298,6 +327,11 @@ namespace TeltaZo.SubdivisionLibrary
         }
 
         public void Add(IwPolyFace face) { base.Add(face); }
+
+        protected override IEnumerable<IIdentifiable> Neighbours(IIdentifiable element)
+        {
+            return IwPolyBrep.RingExpandFaceGroup(ControlMesh, new IwTArray<IwPolyFace> { (IwPolyFace)element }, 1);
+        }
 
         public IwTArray<IwPolyFace> GetSelectedFaces() { return GetSelected<IwPolyFace>(); }
 
@@ -359,6 +393,25 @@ namespace TeltaZo.SubdivisionLibrary
 
         public void Add(IwPolyEdge edge) { base.Add(edge); }
 
+        protected override IEnumerable<IIdentifiable> Neighbours(IIdentifiable element)
+        {
+            var edge = (IwPolyEdge)element;
+            var edges = new IwTArray<IwPolyEdge>();
+            foreach (IwPolyVertex vertex in new[] { edge.StartVertex, edge.EndVertex })
+            {
+                vertex.GetPolyEdges(edges);
+                foreach (IwPolyEdge neighbour in edges) yield return neighbour;
+            }
+        }
+
+        // The half-edge with the lowest id in the edge's radial cycle.
+        protected override IIdentifiable Key(IIdentifiable element)
+        {
+            IwPolyEdge edge = (IwPolyEdge)element, key = edge;
+            for (IwPolyEdge r = edge.Radial; r != null && r != edge; r = r.Radial) if (r.UniqueId < key.UniqueId) key = r;
+            return key;
+        }
+
         /// <summary>The selected edges; with bothSides also their radial (partner) edges.</summary>
         public IwTArray<IwPolyEdge> GetSelectedEdges(bool bothSides = false)
         {
@@ -413,6 +466,14 @@ namespace TeltaZo.SubdivisionLibrary
         }
 
         public void AddReference(IwPolyVertex vertex) { Add(vertex); }
+
+        protected override IEnumerable<IIdentifiable> Neighbours(IIdentifiable element)
+        {
+            var vertex = (IwPolyVertex)element;
+            var edges = new IwTArray<IwPolyEdge>();
+            vertex.GetPolyEdges(edges);
+            return edges.Select(e => e.StartVertex == vertex ? e.EndVertex : e.StartVertex);
+        }
 
         public IwTArray<IwPolyVertex> GetSelectedVertices() { return GetSelected<IwPolyVertex>(); }
     }

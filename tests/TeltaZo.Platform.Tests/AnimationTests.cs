@@ -17,7 +17,7 @@ namespace TeltaZo.Platform.Tests
         [Fact]
         public void CurrentFrameTurnsTheNodeByTheInterpolatedKeys()
         {
-            var node = new IwObjectInWorld();
+            var node = new IwObjectInWorld(null);
             var animation = new VPGAAnimationObject();
             var path = new AnimationPath(node, 0, 30);
             path.AddNodeDeltaRotation(30, IwVector3d.Zero, IwVector3d.UnitZ, 90);   // keys given out of order
