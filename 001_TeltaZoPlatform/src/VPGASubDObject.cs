@@ -30,6 +30,7 @@ namespace TeltaZo.Platform
             // its mesh modifications.
             AbsExecutive = executive;
             ModelViewManager = new SubDModelViewManager(this);
+            ModelViewManager.PlatformUpdater = new VPGASubDMeshUpdater(this);
             SetupMaterials(1);
         }
 
@@ -51,6 +52,7 @@ namespace TeltaZo.Platform
 
             AbsExecutive = new SubDExecutive(this, controlMesh);
             ModelViewManager = new SubDModelViewManager(this);
+            ModelViewManager.PlatformUpdater = new VPGASubDMeshUpdater(this);
             ReferenceGeometry = referenceGeometry;
 
             // The bounding box is needed at once, e.g. to place the pivot of a new object.
@@ -192,10 +194,15 @@ namespace TeltaZo.Platform
         public bool AlreadyHasSmoothMesh { get; set; }
 
         /// <summary>
-        /// Flag indicating whether the object is edited against its reference mesh.
+        /// Flag indicating whether the object is edited against its reference mesh: true while the
+        /// reference geometry is a SubD or mesh object, the kinds ReferenceGeometry turns into a
+        /// mesh reference container.
         /// </summary>
         [Browsable(false)]
-        public bool inRefMeshMode { get; set; }
+        public bool inRefMeshMode
+        {
+            get { return ReferenceGeometry is VPGASubDObject || ReferenceGeometry is VPGAMeshObject; }
+        }
 
         #endregion
         //------------------------------------------------------------------------------------------------------
@@ -223,6 +230,15 @@ namespace TeltaZo.Platform
         public bool IsSubDMeshDisplayed()
         {
             return DisplayMode == DisplayMode.SubDMesh || DisplayMode == DisplayMode.SubDCage;
+        }
+
+        /// <summary>
+        /// Initializes the component and attaches the mesh updater.
+        /// </summary>
+        public override void InitializeComponent()
+        {
+            base.InitializeComponent();
+            ModelViewManager.PlatformUpdater = new VPGASubDMeshUpdater(this);
         }
 
         /// <summary>
@@ -411,16 +427,21 @@ namespace TeltaZo.Platform
                 return;
             }
 
+            // The subdivision meshes take the selection and hover tint of the control mesh only
+            // while HighlightSubDMesh is on.
+            bool tint = HighlightSubDMesh || (meshID != SubDModelViewManager.m_hStaticSubDMesh
+                && meshID != SubDModelViewManager.m_hDynamicSubDMesh);
+
             // A selected object is drawn as selected unless it is being edited.
-            bool objectSelected = Global.OpenContext.ObjectExec.IsSelected(UniqueId)
+            bool objectSelected = tint && Global.OpenContext.ObjectExec.IsSelected(UniqueId)
                 && Global.OpenContext.GraphicObjContainer.EditObject != this;
 
-            bool isThisObjectUnderMouse = this == Global.ObjectUnderMouse
+            bool isThisObjectUnderMouse = tint && this == Global.ObjectUnderMouse
                 && !Global.OpenContext.ObjectExec.IsSelected(UniqueId);
 
             IwTArray<int> hoveredFaceIds = null;
             IwTArray<IIdentifiable> hoveredFaces = GetSubObjectsUnderCursor(typeof(IwPolyFace));
-            if (hoveredFaces != null)
+            if (tint && hoveredFaces != null)
             {
                 hoveredFaceIds = new IwTArray<int>();
                 foreach (IIdentifiable face in hoveredFaces)
@@ -429,9 +450,16 @@ namespace TeltaZo.Platform
                 }
             }
 
+            // When the whole object is selected or hovered, every face id is queued, so the tint
+            // covers the entire mesh.
+            if (objectSelected || isThisObjectUnderMouse)
+            {
+                AbsExecutive.IdsToUpdate = new HashSet<int>(SubDExec.ControlMesh.CreateIDArray(SubDExec.ControlMesh.GetPolyFaces()));
+            }
+
             collection.ShadedMeshGCM.SetAttributes(
                 SubDExec.ControlMesh,
-                SubDExec.CurrentSelection,
+                tint ? SubDExec.CurrentSelection : null,
                 objectSelected,
                 hoveredFaceIds,
                 isThisObjectUnderMouse,
