@@ -24,15 +24,12 @@ namespace TeltaZo.Platform
         /// </summary>
         public VPGASubObjectSelectionCmdMode SubObjSelectionCmdMode { get; private set; }
 
-        private readonly AbstractGeomObject m_geomObject;
-
         /// <summary>Where the last mouse press was, to tell a click from a drag.</summary>
         private int m_mouseDownX;
         private int m_mouseDownY;
 
         public VPGACommandModeDistributor(AbstractGeomObject geomObject)
         {
-            m_geomObject = geomObject;
             CommandModeMgr = geomObject.CommandModeManager;
 
             // Only the first instance of a type is kept by the registry, so the selection mode is
@@ -65,33 +62,24 @@ namespace TeltaZo.Platform
             }
         }
 
-        /// <summary>
-        /// The current mode of the object's stack, after starting the selection mode if it is due.
-        /// </summary>
+        /// <summary>The current mode of the object's stack.</summary>
         private AbstractCommandMode CurrentMode
         {
-            get
-            {
-                StartSelectionMode();
-                return CommandModeMgr.CurrentCommandMode;
-            }
+            get { return CommandModeMgr.CurrentCommandMode; }
         }
 
         /// <summary>
-        /// Starts the selection mode at the bottom of the object's stack once the object is the
-        /// edited object. Edit pushes this mode before it tells the UI which object it edits.
+        /// Starts the selection mode at the bottom of the object's stack, so that a mode pushed
+        /// right after Edit goes on top of it and can be left. Edit pushes this mode before it
+        /// tells the UI which object it edits, so the selection mode begins before the object's
+        /// executive can be reached.
         /// </summary>
-        private void StartSelectionMode()
+        public override void BeginMode()
         {
-            if (CommandModeMgr.StackCount == 0 && Global.GetEditObject() == m_geomObject)
+            if (CommandModeMgr.StackCount == 0)
             {
                 CommandModeMgr.PushCommandMode<VPGASubObjectSelectionCmdMode>();
             }
-        }
-
-        public override void BeginMode()
-        {
-            StartSelectionMode();
         }
 
         /// <summary>
@@ -133,6 +121,8 @@ namespace TeltaZo.Platform
             base.KeyDown(sender, e);
             if (CurrentMode != null)
             {
+                // The sub-modes show what has been typed.
+                CurrentMode.keyboardString.Clear().Append(keyboardString);
                 CurrentMode.KeyDown(e);
             }
         }
@@ -153,6 +143,12 @@ namespace TeltaZo.Platform
             if (CurrentMode != null)
             {
                 CurrentMode.MouseDown(data);
+            }
+            // The second press of a double click is also a double click for the current mode.
+            MouseButtonEventArgs buttonArgs = e as MouseButtonEventArgs;
+            if (buttonArgs != null && buttonArgs.ClickCount == 2)
+            {
+                MouseDoubleClick(sender, e);
             }
         }
 
@@ -275,9 +271,11 @@ namespace TeltaZo.Platform
                 {
                     WorkingCommand = command;
                 }
-                else
+                else if (SendNewCommand() == GeomOperationTypes.Failure)
                 {
-                    SendNewCommand();
+                    // The manager takes the mode off its stack again and drops the command.
+                    ErrorStartingMode = true;
+                    return;
                 }
 
                 GeomObject.Invalidate(ValidationTypes.Cache | ValidationTypes.SelectionOnly |

@@ -16,7 +16,8 @@ namespace TeltaZo.Platform
     /// scales the selection with its transform gizmo. A click selects (Shift adds, Ctrl toggles),
     /// a drag over empty space selects within a box, the wheel grows or shrinks the selection.
     /// Loop and ring options and Connected mode widen a picked element into a loop, a ring or
-    /// the connected faces. Soft selection and partial crease each add a wheel gizmo.
+    /// the connected faces. Soft selection and partial crease each add a wheel gizmo. With the
+    /// object's paint selection on, a drag from a picked element adds what it passes over.
     /// </summary>
     public class VPGASubObjectSelectionCmdMode : SelectionCommandMode
     {
@@ -170,6 +171,21 @@ namespace TeltaZo.Platform
             LeftMouseIsDown = false;
             MouseIsDown = false;
             InQuickMoveMode = false;
+            StartListening();
+            GlobalFramework.UICallback.SetPropertyGridObject(this, "Selected Object Options", false);
+        }
+
+        /// <summary>
+        /// Makes the gizmos and listens to the executive's selection once the object is the edited
+        /// object. The distributor begins this mode before Edit names the object, so until then
+        /// there is no executive; the next redraw or restart of the mode does it.
+        /// </summary>
+        private void StartListening()
+        {
+            if (m_listenedExecutive != null || Executive == null)
+            {
+                return;
+            }
             CreateGizmos();
             if (selectionAction == null)
             {
@@ -178,7 +194,6 @@ namespace TeltaZo.Platform
             m_listenedExecutive = Executive;
             m_listenedExecutive.SelectionChanged += selectionAction;
             SnapGizmoPlacementToSelection(false, false);
-            GlobalFramework.UICallback.SetPropertyGridObject(this, "Selected Object Options", false);
         }
 
         public override void EndMode()
@@ -206,6 +221,7 @@ namespace TeltaZo.Platform
 
         public override void RestartMode()
         {
+            StartListening();
             SnapGizmoPlacementToSelection(false, false);
             GlobalFramework.UICallback.SetPropertyGridObject(this, "Selected Object Options", false);
         }
@@ -734,6 +750,25 @@ namespace TeltaZo.Platform
         }
 
         /// <summary>
+        /// Paint selection: adds the element under the cursor to the selection when it is of the
+        /// selection's type and passes the edge filter.
+        /// </summary>
+        private void PaintAt(int x, int y)
+        {
+            IwVector3d hitPoint;
+            IIdentifiable element = PickElement(x, y, out hitPoint, false);
+            IwPolyEdge edge = element as IwPolyEdge;
+            if (element == null || TypeOf(element) != CurrentSubObjectType || (edge != null && !PassesEdgeFilter(edge)))
+            {
+                return;
+            }
+            if (Executive.CurrentSelection == null || !Executive.CurrentSelection.IsSelected(element.UniqueId))
+            {
+                AddToSelection(element.UniqueId);
+            }
+        }
+
+        /// <summary>
         /// Selects the elements within the screen box: all of an element's vertices must be
         /// inside when the box was dragged to the right, any one of them when dragged to the left.
         /// </summary>
@@ -883,6 +918,10 @@ namespace TeltaZo.Platform
                 {
                     DraggingWithLMBDown = true;
                 }
+                if (!BoxSelection && GeomObject.UsePaintSelection)
+                {
+                    PaintAt(mouseData.X, mouseData.Y);
+                }
                 Global.RepaintAllViews();
                 return;
             }
@@ -1005,6 +1044,7 @@ namespace TeltaZo.Platform
             {
                 return;
             }
+            StartListening();
 
             if (DraggingWithLMBDown && BoxSelection)
             {
