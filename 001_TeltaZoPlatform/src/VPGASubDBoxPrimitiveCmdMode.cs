@@ -12,6 +12,8 @@ namespace TeltaZo.Platform
     /// Placement mode for a box in the edited subdivision object. The first pick sets a corner,
     /// the second the opposite corner in the picked surface's plane, the third the height along
     /// its normal. The box follows the cursor while it is being picked; a right click leaves.
+    /// As with the cylinder, cone and torus modes, each shape after the first goes into a new
+    /// object, which is then edited.
     /// </summary>
     public class VPGASubDBoxPrimitiveCmdMode : VPGAPointCollectionCmdMode
     {
@@ -124,8 +126,9 @@ namespace TeltaZo.Platform
             CreateBoxCommand.Length = new Distance(DistanceUnits.UNIVERSAL, corner.x);
             CreateBoxCommand.Width = new Distance(DistanceUnits.UNIVERSAL, corner.y);
             CreateBoxCommand.ZHeight = new Distance(DistanceUnits.UNIVERSAL, height);
-            // The box is built in the object's own space, so the object keeps its placement.
-            CreateBoxCommand.Placement = frame.TransformAxis2Placement(SubDObject.NodePlacement.Invert());
+            // The box is built at the object's origin and the picked frame goes on the object.
+            CreateBoxCommand.Placement = new IwAxis2Placement(false);
+            SubDObject.NodePlacement = frame;
             PropertyChangeDisabled = false;
 
             double tolerance = 10 * IwMath.EffectiveZeroSquareRoot;
@@ -151,11 +154,35 @@ namespace TeltaZo.Platform
             {
                 SubDExec.ControlMesh.IDMappersGenerateUniqueIDs();
                 SubDObject.HideEdges = false;
+                SubDObject.ObjectOffset = ObjectOffsetType.ObjectCenter;
             }
             SubDObject.Invalidate(ValidationTypes.DONOTUSE_Default);
             SelectedPoints.ReSet();
             NewCommand();
             Global.RepaintAllViews();
+        }
+
+        /// <summary>
+        /// Leaves the object, which holds a finished shape, and edits a new, empty one with this
+        /// mode on top.
+        /// </summary>
+        private void EditNewObject()
+        {
+            VPGASubDObject subDObject = new VPGASubDObject(Global.OpenContext.GraphicObjContainer,
+                new IwPolyBrep(IwMath.EffectiveZeroSquareRoot));
+            subDObject.ObjectColor = Colors.White;
+            subDObject.DisplayMode = DisplayMode.ControlMesh;
+            subDObject.HighlightSubDMesh = false;
+            subDObject.HideEdges = false;
+            CmdModeManager.PopCommandMode();
+            subDObject.Edit();
+            PushOn(subDObject.CommandModeManager);
+        }
+
+        /// <summary>Pushes this mode on the given stack.</summary>
+        protected virtual void PushOn(CommandModeManager manager)
+        {
+            manager.PushCommandMode<VPGASubDBoxPrimitiveCmdMode>();
         }
 
         public override void MouseDown(object platformData)
@@ -167,6 +194,12 @@ namespace TeltaZo.Platform
                 return;
             }
 
+            // A new shape goes into a new object once this one has faces. The mode begins again
+            // there with no picks, so this click still takes the first corner.
+            if (SelectedPoints.Size < 2 && SubDExec.ControlMesh.GetFirstPolyFace() != null)
+            {
+                EditNewObject();
+            }
             MouseIsDown = true;
             // The last point follows the cursor; a click fixes it and adds the next one.
             if (SelectedPoints.Size == 0)

@@ -11,6 +11,11 @@ namespace TeltaZo.Platform
             get { return false; }
         }
 
+        protected override void PushOn(CommandModeManager manager)
+        {
+            manager.PushCommandMode<VPGASubDRectanglePrimitiveCmdMode>();
+        }
+
         public override string ToString()
         {
             return "Rectangle Creation";
