@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using TeltaZo.SubdivisionLibrary;
 using TeltaZo.Poly;
-using static TeltaZo.Platform.GraphicsCacheMeshXX;
 
 namespace TeltaZo.Platform
 {
@@ -26,7 +25,7 @@ namespace TeltaZo.Platform
     }
 
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes")]
-    public AttributeManager Attribs
+    public GraphicsCacheMeshXX.AttributeManager Attribs
     {
       get { return m_gl.Attribs; }
       set { m_gl.Attribs = value; }
@@ -56,7 +55,7 @@ namespace TeltaZo.Platform
     : base(baseColor, cacheType, true)
     { 
       m_gl.CacheType = cacheType;
-      Attribs = new TAttributeManager<EdgeSubMaterialType>(Mesh);
+      Attribs = new GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>(Mesh);
       NumCylinders = 0;
 
       // Gizmo edges are drawn as cylinders sized by the gizmo radius; all other edges use the edge
@@ -81,7 +80,7 @@ namespace TeltaZo.Platform
 
       // One material is registered for each edge state, so that SetAttributes can send indices to
       // any of them.
-      var typeSafeAttribs = Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
       typeSafeAttribs.AddMaterial(MeshPrimitiveType.MeshEdge,
                                   EdgeSubMaterialType.Standard,
                                   new IwVector3d(baseColor.R, baseColor.G, baseColor.B));
@@ -225,7 +224,7 @@ namespace TeltaZo.Platform
     /// <param name="color">The color.</param>
     protected override void SetBaseColor(IwColor color)
     {
-      var typeSafeManager = Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var typeSafeManager = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
       if (typeSafeManager != null)
       {
         // Colour bytes in the range 0-255 are scaled to 0-1 floats. Example: 255 gives 1.0 and 128
@@ -263,7 +262,7 @@ namespace TeltaZo.Platform
       var partialCreaseColor = Global.PlatformSettings.PartialCreaseEdgeColor;
       var creaseColor = Global.PlatformSettings.CreaseEdgeColor;
       var boundaryColor = Global.PlatformSettings.BoundaryEdgeColor;
-      var typeSafeAttribs = Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
 
       // Gizmo, cross-hatch and open-edge meshes keep their own base colour; all other meshes take
       // the standard edge colour from the settings on each draw.
@@ -322,7 +321,7 @@ namespace TeltaZo.Platform
 
     public override int[] GetAttributes()
     {
-      var typeSafeAttribs = Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
       // Returns null when there is no mesh or no attribute entries; otherwise a copy that callers
       // may change.
       return (Mesh != null && typeSafeAttribs.Attributes.Size > 0) ? typeSafeAttribs.Attributes.CreateArrayCopy() : null;
@@ -383,7 +382,7 @@ namespace TeltaZo.Platform
 
     public override void RemoveHighlights(bool removeHiddenAlso)
     {
-      var typesafeAttribs = Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var typesafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
 
       for (var i = 0; i < typesafeAttribs.Attributes.Size; ++i)
       {
@@ -468,7 +467,7 @@ namespace TeltaZo.Platform
 
     public override void HideFaces(IwTArray<int> facesToHide)
     {
-      var typeSafeAttribs = Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
 
       foreach (var edge in facesToHide)
       {
@@ -480,7 +479,7 @@ namespace TeltaZo.Platform
 
     public void UnhideAllFaces()
     {
-      var typeSafeAttribs = Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
       for (int i = 0; i < typeSafeAttribs.Attributes.Size; ++i)
       {
         typeSafeAttribs.Attributes[i] = 0;
@@ -575,8 +574,8 @@ namespace TeltaZo.Platform
 
       newGCM.Points = thisPoints;
 
-      var thisTypeSafeAttribs = Attribs as TAttributeManager<EdgeSubMaterialType>;
-      var otherTypeSafeAttribs = otherEdgeGCM.Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var thisTypeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
+      var otherTypeSafeAttribs = otherEdgeGCM.Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
       // reset this attributes
       IwTArray<int> newAttributes = new IwTArray<int>();
 
@@ -656,7 +655,7 @@ namespace TeltaZo.Platform
       }
 
       // The attributes built above replace the buffer that GenerateMesh made for the new mesh.
-      var newAttribs = newGCM.Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var newAttribs = newGCM.Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
       newAttribs.Attributes.Clear();
       newAttribs.Attributes.Append(newAttributes);
 
@@ -682,7 +681,7 @@ namespace TeltaZo.Platform
       var preHighLightedCount = 0;
       var subObjectCount = 0;
 
-      var typeSafeAttribs = Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
 
       for (var i = 0; i < Points.Size; ++i)
       {
@@ -800,7 +799,7 @@ namespace TeltaZo.Platform
       var preHighLightedCount = 0;
       var subObjectCount = 0;
 
-      var typeSafeAttribs = Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
 
       // Attributes hold one entry per edge, and Points holds two entries per edge, so the loop
       // runs over half the point count.
@@ -917,7 +916,7 @@ namespace TeltaZo.Platform
     {
       if (Mesh == null)
         return;
-      var typeSafeAttribs = Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
       var attributeSize = typeSafeAttribs.Attributes.Size;
       var attribPtr = typeSafeAttribs.Attributes.GetDataArray();
 
@@ -1176,7 +1175,7 @@ namespace TeltaZo.Platform
     {
       if (Mesh == null)
         return;
-      var typeSafeAttribs = Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
       var attributeSize = typeSafeAttribs.Attributes.Size;
       var attribPtr = typeSafeAttribs.Attributes.GetDataArray();
 
@@ -1319,7 +1318,7 @@ namespace TeltaZo.Platform
 
     public override void SetAttributes(IwTArray<int> laminaEdges)
     {
-      var typeSafeAttribs = Attribs as TAttributeManager<EdgeSubMaterialType>;
+      var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
       var attributeSize = typeSafeAttribs.Attributes.Size;
       var attribPtr = typeSafeAttribs.Attributes.GetDataArray();
       // Sets the lamina index array to its own current size, so its contents and length are kept

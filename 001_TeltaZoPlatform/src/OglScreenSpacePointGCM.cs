@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TeltaZo.IwGeometry;
 using TeltaZo.SubdivisionLibrary;
 using TeltaZo.Poly;
-using static TeltaZo.Platform.GraphicsCacheMeshXX;
 
 namespace TeltaZo.Platform
 {
@@ -24,7 +23,7 @@ namespace TeltaZo.Platform
             set { m_gl.Mesh = value; }
         }
         
-        public AttributeManager Attribs
+        public GraphicsCacheMeshXX.AttributeManager Attribs
         {
             set { m_gl.Attribs = value; }
             get { return m_gl.Attribs; }
@@ -50,7 +49,7 @@ namespace TeltaZo.Platform
             CacheType = cacheType;
             // Attributes are bound to the mesh made by the helper, so they must be created after
             // it.
-            Attribs = new TAttributeManager<VertexSubMaterialType>(Mesh);
+            Attribs = new GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType>(Mesh);
 
             SizeInPixelUnits = Global.PlatformSettings.VertexSize;
             IwColor cSubObjHighlight =Global.PlatformSettings.SubObjHighlightColor;
@@ -58,7 +57,7 @@ namespace TeltaZo.Platform
             IwColor cHoverHighlight =Global.PlatformSettings.HoverHighlightColor;
             IwColor cSingularity =Global.PlatformSettings.SingularityVertexColor;
             IwColor cConstrainedVertex =Global.PlatformSettings.ConstrainedVertexColor;
-            TAttributeManager<VertexSubMaterialType> aObject = Attribs as TAttributeManager<VertexSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType> aObject = Attribs as GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType>;
 
 
 
@@ -130,7 +129,7 @@ namespace TeltaZo.Platform
         #region Protected methods
         protected override void SetBaseColor(IwColor color)
         {
-            TAttributeManager<VertexSubMaterialType> aObject = Attribs as TAttributeManager<VertexSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType> aObject = Attribs as GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType>;
             if (aObject != null)
             {
                 aObject.SetMaterial(MeshPrimitiveType.MeshVertex, VertexSubMaterialType.Standard,
@@ -185,7 +184,7 @@ namespace TeltaZo.Platform
             IwColor cHoverHighlight = Global.PlatformSettings.HoverHighlightColor;
             IwColor cSingularity = Global.PlatformSettings.SingularityVertexColor;
 
-            TAttributeManager<VertexSubMaterialType> aObject = Attribs as TAttributeManager<VertexSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType> aObject = Attribs as GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType>;
             aObject.SetMaterial(MeshPrimitiveType.MeshVertex, VertexSubMaterialType.HighLighted,
                 cSubObjHighlight.ToVector3d());
             aObject.SetMaterial(MeshPrimitiveType.MeshVertex, VertexSubMaterialType.Hovered,
@@ -209,7 +208,7 @@ namespace TeltaZo.Platform
 
         public override int[] GetAttributes()
         {
-            TAttributeManager<VertexSubMaterialType> aObject = Attribs as TAttributeManager<VertexSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType> aObject = Attribs as GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType>;
             
             // Returns null rather than an empty array when there are no attributes.
             if (Mesh != null && aObject.Attributes.Size > 0)
@@ -421,7 +420,7 @@ namespace TeltaZo.Platform
                 nextGCM.GenerateMesh();
             }
 
-            TAttributeManager<VertexSubMaterialType> aObject = nextGCM.Attribs as TAttributeManager<VertexSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType> aObject = nextGCM.Attribs as GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType>;
             // Attributes are appended after GenerateMesh so they line up with the joined point
             // order.
             aObject.Attributes.Append(newAttributes);
@@ -450,7 +449,7 @@ namespace TeltaZo.Platform
             IwTArray<int> selectedIndices = new IwTArray<int>();
             IwTArray<int> hoveredIndices = new IwTArray<int>();
 
-            TAttributeManager<VertexSubMaterialType> aObject = Attribs as TAttributeManager<VertexSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType> aObject = Attribs as GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType>;
             // Order of tests sets priority: hover beats selection, which beats the normal state.
             for (int i = 0; i < aObject.Attributes.Size; i++)
             {
@@ -521,7 +520,7 @@ namespace TeltaZo.Platform
             IwTArray<int> hoveredIndices = new IwTArray<int>();
             IwTArray<int> singularityIndices = new IwTArray<int>();
 
-            TAttributeManager<VertexSubMaterialType> aObject = Attribs as TAttributeManager<VertexSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType> aObject = Attribs as GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType>;
             for (int i = 0; i < aObject.Attributes.Size; i++)
             {
                 if (aObject.Attributes[i] != int.MaxValue)
@@ -607,7 +606,7 @@ namespace TeltaZo.Platform
             int numIrregular = 0;
             int numConstrainedToArc = 0;
 
-            TAttributeManager<VertexSubMaterialType> aObject = Attribs as TAttributeManager<VertexSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType> aObject = Attribs as GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType>;
             int nAttributes = aObject.Attributes.Size;
             int[] attributes = aObject.Attributes.GetDataArray();
 
@@ -841,7 +840,7 @@ namespace TeltaZo.Platform
         }
         public override void HideFaces(IwTArray<int> facesToHide)
         {
-            TAttributeManager<VertexSubMaterialType> aObject = Attribs as TAttributeManager<VertexSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType> aObject = Attribs as GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType>;
 
             // Faces are not hidden when there are no attributes; the indices given must be in
             // range.
@@ -857,7 +856,7 @@ namespace TeltaZo.Platform
 
         public override void RemoveHighlights(bool removeHiddenAlso)
         {
-            TAttributeManager<VertexSubMaterialType> aObject = Attribs as TAttributeManager<VertexSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType> aObject = Attribs as GraphicsCacheMeshXX.TAttributeManager<VertexSubMaterialType>;
 
             for (int i = 0; i < aObject.Attributes.Size; i++)
             {

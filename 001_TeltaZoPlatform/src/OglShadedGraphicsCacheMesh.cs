@@ -5,7 +5,7 @@ using System.Windows.Media;
 using TeltaZo.IwGeometry;
 using TeltaZo.Poly;
 using TeltaZo.SubdivisionLibrary;
-using static TeltaZo.Platform.GraphicsCacheMeshXX;
+using TeltaZo.OpenGLInterface;
 
 namespace TeltaZo.Platform
 {
@@ -15,8 +15,6 @@ namespace TeltaZo.Platform
     /// </summary>
     public class OglShadedGraphicsCacheMesh : AbsShadedGraphicsCacheMesh
     {
-        // The mesh's primitive index for triangles, the one TAttributeManager passes as MeshTriangle.
-        enum PrimitiveType { Triangles = (int)MeshPrimitiveType.MeshTriangle }
         OglCommon m_gl;
         /// <summary>
         /// Triangle index list, three ints per face. SetAttributes reads it to rebuild the
@@ -33,7 +31,7 @@ namespace TeltaZo.Platform
             }
         }
 
-        public AttributeManager Attribs
+        public GraphicsCacheMeshXX.AttributeManager Attribs
         {
             get { return m_gl.Attribs; }
             set { m_gl.Attribs = value; }
@@ -54,14 +52,14 @@ namespace TeltaZo.Platform
 
             // The attribute manager must exist before the materials below are added, since it is
             // bound to the mesh just set.
-            Attribs = new TAttributeManager<FaceSubMaterialType>(Mesh);
+            Attribs = new GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>(Mesh);
             Visible = visible;
             Mapper = new MeshMapper();
             IwColor hlColor = Global.PlatformSettings.SubObjHighlightColor;
             IwColor hoverColor = Global.PlatformSettings.HoverColor;
             IwColor hoverHlColor = Global.PlatformSettings.HoverHighlightColor;
             IwColor planeColor = Global.PlatformSettings.PlanarFaceColor;
-            TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as TAttributeManager<FaceSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>;
             subObjAttMgr.AddMaterial(MeshPrimitiveType.MeshTriangle, FaceSubMaterialType.Standard, color.ToVector3d());
             // The selected colour starts at 30% of the highlight colour, but OnDrawingInternal
             // replaces it with the full colour on every draw.
@@ -163,7 +161,7 @@ namespace TeltaZo.Platform
         {
             if (m_gl != null)
             {
-                TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as TAttributeManager<FaceSubMaterialType>;
+                GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>;
                 if (subObjAttMgr != null)
                 {
                     // Colour channels are 0-255 bytes scaled to 0-1 floats, so 255 becomes 1.0 and
@@ -218,7 +216,7 @@ namespace TeltaZo.Platform
 
         public void SetColor(FaceSubMaterialType attrib, IwVector3f color)
         {
-            TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as TAttributeManager<FaceSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>;
             subObjAttMgr.SetMaterial(MeshPrimitiveType.MeshTriangle, attrib, color);
         }
 
@@ -297,7 +295,7 @@ namespace TeltaZo.Platform
             // The standard index buffer is sized before new indices are added.
             Mesh.SetIndexSize((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard);           //Set the standard Index Size correct
             Mesh.AddIndices((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard, indices);
-            TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as TAttributeManager<FaceSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>;
             // One attribute per face, all reset to the default, because the face count may have
             // changed.
             subObjAttMgr.Attributes.ReSet();                                            //Reset and recreate Attribute Buffer
@@ -337,7 +335,7 @@ namespace TeltaZo.Platform
 
         public override int[] GetAttributes()
         {
-            TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as TAttributeManager<FaceSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>;
             // Returns null when there is no mesh or no faces, so callers must handle null.
             if ((Mesh != null) && (subObjAttMgr.Attributes.Size > 0))
             {
@@ -348,7 +346,7 @@ namespace TeltaZo.Platform
 
         public override void SetAttributeArray(int[] attributes)
         {
-            TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as TAttributeManager<FaceSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>;
             subObjAttMgr.Attributes.ReSet();
             subObjAttMgr.Attributes.Append(attributes.ToIwTArray());
         }
@@ -366,7 +364,7 @@ namespace TeltaZo.Platform
 
         public override void HideFaces(IwTArray<int> facesToHide)
         {
-            TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as TAttributeManager<FaceSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>;
             for (int i = 0; i < facesToHide.Size; i++)
             {
                 // Marks each face as hidden. Ids must be below the attribute count. The effect
@@ -377,7 +375,7 @@ namespace TeltaZo.Platform
 
         public virtual void UnhideAllFaces()
         {
-            TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as TAttributeManager<FaceSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>;
             for (int i = 0; i < subObjAttMgr.Attributes.Size; i++)
             {
                 if (subObjAttMgr.Attributes[i] == int.MaxValue)
@@ -390,7 +388,7 @@ namespace TeltaZo.Platform
 
         public override void RemoveHighlights(bool removeHiddenAlso)
         {
-            TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as TAttributeManager<FaceSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>;
             for (int i = 0; i < subObjAttMgr.Attributes.Size; i++)
             {
                 // Hidden faces keep their marker unless removeHiddenAlso is set.
@@ -411,7 +409,7 @@ namespace TeltaZo.Platform
             Mesh.CopyVerticesIntoFrom(mesh2.Handle, (int)PrimitiveType.Triangles, true);
             Mesh.SetIndexSize((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard);                     //Set the standard Index Size correct
             Mesh.AddIndices((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard, indices);
-            TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as TAttributeManager<FaceSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>;
             subObjAttMgr.Attributes.ReSet();                                                                        //Reset and recreate Attribute Buffer
             subObjAttMgr.Attributes.SetSize(indices.Size / 3);
             m_forceTreeRebuild = true;
@@ -616,7 +614,7 @@ namespace TeltaZo.Platform
             // rebuilding the mesh.
             Mesh.DrawAsGizmo(CacheType == GraphicsCacheObjType.Gizmo);
 
-            TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as TAttributeManager<FaceSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>;
             IwVector3d standardColor = Global.PlatformSettings.ObjectStandardColor.ToVector3d();
             if (CacheType == GraphicsCacheObjType.ReferenceFaces)
             {
@@ -714,7 +712,7 @@ namespace TeltaZo.Platform
             int bothColored = 0;
 
 
-            TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as TAttributeManager<FaceSubMaterialType>;
+            GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType> subObjAttMgr = Attribs as GraphicsCacheMeshXX.TAttributeManager<FaceSubMaterialType>;
             int[] attribArr = subObjAttMgr.Attributes.GetDataArray();
             int lastPolyFaceId = -99;
             int lastAttribute = 0;
