@@ -62,7 +62,7 @@ namespace TeltaZo.Platform
     ControlMesh,
     SubDMesh,
     SubDCage,
-    ControlMeshAndSubD
+    ControlMeshAndSubD = ControlMesh
   }
 
   [System.ComponentModel.TypeConverter(typeof(ICL.EnumTypeConverter))]

@@ -940,9 +940,8 @@ namespace TeltaZo.Platform
             if (options.UpdateControlMeshes)
             {
                 ClearMesh(m_hStaticControlMesh);
-                // The control mesh is built only in the two display modes that show the cage; the
-                // last argument is therefore always false, because the ControlMesh mode cannot
-                // reach this call.
+                // The control mesh is built only in the two display modes that show the cage; in
+                // the ControlMesh mode its faces stay shown while sectioning.
                 if (SubDObj.DisplayMode == DisplayMode.ControlMeshAndSubD
                     || SubDObj.DisplayMode == DisplayMode.SubDCage)
                 {
