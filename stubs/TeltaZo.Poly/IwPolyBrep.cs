@@ -13,8 +13,11 @@ namespace TeltaZo.Poly
     {
         public IwTArray<T> ObjectArray { get; } = new IwTArray<T>();
 
+        /// <summary>Ids start at 1: the platform's mesh mappers take 0 for "no entity".</summary>
         internal void Add(T item)
         {
+            if (ObjectArray.Size == 0)
+                ObjectArray.Add(null);
             item.UniqueId = ObjectArray.Size;
             ObjectArray.Add(item);
         }
@@ -36,7 +39,7 @@ namespace TeltaZo.Poly
             foreach (T item in items)
             {
                 int id = item.UniqueId;
-                if (id < 0 || (id < ObjectArray.Size && ObjectArray[id] != null))
+                if (id <= 0 || (id < ObjectArray.Size && ObjectArray[id] != null))
                 {
                     pending.Add(item);
                     continue;
@@ -314,7 +317,7 @@ namespace TeltaZo.Poly
             FaceIdMapper.Rebuild(m_faces);
         }
 
-        /// <summary>Forgets every id; the next generation numbers the elements from 0.</summary>
+        /// <summary>Forgets every id; the next generation numbers the elements from 1.</summary>
         public void IDMappersClear()
         {
             foreach (IwPolyVertex v in m_vertices)
