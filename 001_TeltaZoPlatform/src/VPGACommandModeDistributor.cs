@@ -121,8 +121,6 @@ namespace TeltaZo.Platform
             base.KeyDown(sender, e);
             if (CurrentMode != null)
             {
-                // The sub-modes show what has been typed.
-                CurrentMode.keyboardString.Clear().Append(keyboardString);
                 CurrentMode.KeyDown(e);
             }
         }
@@ -143,12 +141,6 @@ namespace TeltaZo.Platform
             if (CurrentMode != null)
             {
                 CurrentMode.MouseDown(data);
-            }
-            // The second press of a double click is also a double click for the current mode.
-            MouseButtonEventArgs buttonArgs = e as MouseButtonEventArgs;
-            if (buttonArgs != null && buttonArgs.ClickCount == 2)
-            {
-                MouseDoubleClick(sender, e);
             }
         }
 

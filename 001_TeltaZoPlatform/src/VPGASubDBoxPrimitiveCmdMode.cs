@@ -195,12 +195,10 @@ namespace TeltaZo.Platform
             }
 
             // A new shape goes into a new object once this one has faces. The mode begins again
-            // there with no picks, and this click takes its first corner.
+            // there with no picks, so this click goes on to take its first corner.
             if (SelectedPoints.Size < 2 && SubDExec.ControlMesh.GetFirstPolyFace() != null)
             {
                 EditNewObject();
-                SubDObject.CommandModeManager.CurrentCommandMode.MouseDown(platformData);
-                return;
             }
             MouseIsDown = true;
             // The last point follows the cursor; a click fixes it and adds the next one.

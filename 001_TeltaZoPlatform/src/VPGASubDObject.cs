@@ -450,16 +450,10 @@ namespace TeltaZo.Platform
                 }
             }
 
-            // When the whole object is selected or hovered, every face id is queued, so the tint
-            // covers the entire mesh.
-            if (objectSelected || isThisObjectUnderMouse)
-            {
-                AbsExecutive.IdsToUpdate = new HashSet<int>(SubDExec.ControlMesh.CreateIDArray(SubDExec.ControlMesh.GetPolyFaces()));
-            }
-
+            // The shaded mesh tints faces by id, so only a face selection is handed on.
             collection.ShadedMeshGCM.SetAttributes(
                 SubDExec.ControlMesh,
-                tint ? SubDExec.CurrentSelection : null,
+                tint ? SubDExec.CurrentSelection as PolyFaceSelection : null,
                 objectSelected,
                 hoveredFaceIds,
                 isThisObjectUnderMouse,

@@ -42,6 +42,9 @@ namespace TeltaZo.Platform
         private IwVector3d m_quickMovePoint;
         private IIdentifiable m_hoverObject;
 
+        /// <summary>A double click selected a loop or ring, which the press that follows keeps.</summary>
+        private bool m_justDidDoubleClick;
+
         #endregion
 
         #region Properties
@@ -171,14 +174,12 @@ namespace TeltaZo.Platform
             LeftMouseIsDown = false;
             MouseIsDown = false;
             InQuickMoveMode = false;
-            StartListening();
-            GlobalFramework.UICallback.SetPropertyGridObject(this, "Selected Object Options", false);
         }
 
         /// <summary>
-        /// Makes the gizmos and listens to the executive's selection once the object is the edited
-        /// object. The distributor begins this mode before Edit names the object, so until then
-        /// there is no executive; the next redraw or restart of the mode does it.
+        /// Makes the gizmos, listens to the executive's selection and shows the mode's panel once
+        /// the object is the edited object. The distributor begins this mode before Edit names the
+        /// object, so until then there is no executive; the first redraw of the mode does it.
         /// </summary>
         private void StartListening()
         {
@@ -194,6 +195,7 @@ namespace TeltaZo.Platform
             m_listenedExecutive = Executive;
             m_listenedExecutive.SelectionChanged += selectionAction;
             SnapGizmoPlacementToSelection(false, false);
+            GlobalFramework.UICallback.SetPropertyGridObject(this, "Selected Object Options", false);
         }
 
         public override void EndMode()
@@ -221,7 +223,6 @@ namespace TeltaZo.Platform
 
         public override void RestartMode()
         {
-            StartListening();
             SnapGizmoPlacementToSelection(false, false);
             GlobalFramework.UICallback.SetPropertyGridObject(this, "Selected Object Options", false);
         }
@@ -853,6 +854,11 @@ namespace TeltaZo.Platform
 
         public override void MouseDown(object platformData)
         {
+            if (m_justDidDoubleClick)
+            {
+                m_justDidDoubleClick = false;
+                return;
+            }
             IwMouseData mouseData = platformData as IwMouseData;
             if (mouseData == null || GeomObject == null || GizmoContainer.DraggingGizmo)
             {
@@ -959,11 +965,14 @@ namespace TeltaZo.Platform
             Global.RepaintAllViews();
         }
 
-        /// <summary>Double clicking an edge selects its loop near its ends and its ring in the middle; a face, its ring.</summary>
+        /// <summary>
+        /// Double clicking an edge with the left button selects its loop near its ends and its ring
+        /// in the middle; a face, its ring.
+        /// </summary>
         public override void MouseDoubleClick(object platformData)
         {
             IwMouseData mouseData = platformData as IwMouseData;
-            if (mouseData == null || GeomObject == null)
+            if (mouseData == null || !mouseData.LeftButton || GeomObject == null)
             {
                 return;
             }
@@ -984,6 +993,7 @@ namespace TeltaZo.Platform
             if (element is IwPolyEdge || element is IwPolyFace)
             {
                 SelectElements(WidenPick(element, options));
+                m_justDidDoubleClick = true;
                 Global.RepaintAllViews();
             }
         }

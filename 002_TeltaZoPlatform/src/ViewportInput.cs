@@ -8,8 +8,8 @@ namespace TeltaZo.Platform
     /// debug window does for its panel (WPFDXWindow). Where the controller has a handler of its
     /// own (keys, button presses, moves) the input goes through it, so the auxiliary command
     /// modes, the gizmos and the middle-button viewing toggle see it before the current mode; the
-    /// wheel, enter and leave go to the current mode. The control is the sender, so the modes
-    /// measure the mouse position in the viewport.
+    /// wheel, double clicks, enter and leave go to the current mode. The control is the sender, so
+    /// the modes measure the mouse position in the viewport.
     /// </summary>
     public static class ViewportInput
     {
@@ -31,6 +31,10 @@ namespace TeltaZo.Platform
                 // site gives to the main window whenever the mouse enters it; a click gives it
                 // back to the viewport.
                 control.Focus();
+                // The second press of a double click is first a double click for the current
+                // mode, as WPF raises a control's MouseDoubleClick before its MouseDown handlers.
+                if (e.ClickCount == 2)
+                    Global.CommandModeController.CurrentCommandMode.MouseDoubleClick(sender, e);
                 Global.CommandModeController.MouseDown(sender, e);
             };
             control.MouseUp += (sender, e) => Global.CommandModeController.MouseUp(sender, e);
