@@ -1,6 +1,6 @@
 // Stand-in for TeltaZo.IwGeometry (outside geometry kernel): indexed polygon mesh with face
-// clusters. The mesh keeps its arrays and answers topology queries from them; reading mesh files
-// and merging faces in are not done.
+// clusters. The mesh keeps its arrays and answers topology queries from them; it reads Wavefront
+// OBJ files (points, faces, normals); merging faces in is not done.
 using System;
 using System.Collections.Generic;
 
@@ -84,10 +84,41 @@ namespace TeltaZo.IwGeometry
 
         public int NumberOfFaces => FaceVertexCounts.Size;
 
-        /// <summary>Reading mesh files is not done here: the result is an empty mesh.</summary>
+        /// <summary>
+        /// The points and faces of an OBJ file (all its groups) as one mesh, every face shown. The
+        /// file's normals (vn) are kept when every face corner names one; otherwise the mesh has none.
+        /// </summary>
         public static void ReadFromWavefrontObjFile(string fileName, double tolerance, ref IwMesh mesh, IwProgressTracker progress)
         {
             mesh = new IwMesh { Tolerance = tolerance };
+            WavefrontObjFile file = WavefrontObjFile.Read(fileName);
+            foreach (IwVector3d p in file.Points)
+                mesh.VertexPoints.Add(p);
+            bool withNormals = file.Normals.Count > 0;
+            foreach (WavefrontObjFile.Group group in file.Groups)
+            {
+                for (int f = 0; f < group.Faces.Count; f++)
+                {
+                    mesh.FaceVertexCounts.Add(group.Faces[f].Length);
+                    mesh.FaceBitFlags.Add(ListNodeBitFlags.None);
+                    foreach (int i in group.Faces[f])
+                        mesh.FaceVertexIndicies.Add(i);
+                    foreach (int n in group.FaceNormals[f])
+                    {
+                        withNormals &= n >= 0;
+                        mesh.FaceNormalIndicies.Add(n);
+                    }
+                }
+            }
+            if (withNormals)
+            {
+                foreach (IwVector3d n in file.Normals)
+                    mesh.NormalVectors.Add(n);
+            }
+            else
+            {
+                mesh.FaceNormalIndicies.ReSet();
+            }
         }
 
         /// <summary>Merging poly faces into the mesh is not done here.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for TeltaZo.IwGeometry (outside geometry kernel): tessellation. No polygons are made, so
 // the tessellator and its drivers keep no settings: faces are reported as done with nothing
-// output. Per-face graphics caches and the display parameters keep what they are given. Mesh file
-// output writes nothing.
+// output. Per-face graphics caches and the display parameters keep what they are given. The OBJ
+// file output (IwWavefrontOBJOutput) is in the Poly stand-in, as it writes poly meshes.
 using System;
 using System.Threading.Tasks;
 
@@ -148,18 +148,5 @@ namespace TeltaZo.IwGeometry
         }
 
         public void Clear() => m_caches.ReSet();
-    }
-
-    /// <summary>Wavefront OBJ file output. Writing files is not done here: no file is created.</summary>
-    public class IwWavefrontOBJOutput : IwPolygonOutputCallback
-    {
-        public IwWavefrontOBJOutput(string fileName, IwFileType fileType, bool overwrite, out bool fileCreated)
-        {
-            fileCreated = false;
-        }
-
-        public void WriteObjects(IwTArray<object> objects, IwTArray<IwTArray<IwMaterialDefinition>> materials,
-            IwTArray<IwFaceGraphicsCacheContainer> graphicsCaches, IwTArray<string> names, IwTArray<IwAxis2Placement> placements,
-            IwTArray<IwVector3d> scales) { }
     }
 }

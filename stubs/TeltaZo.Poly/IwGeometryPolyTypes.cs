@@ -3,7 +3,11 @@
 // geometry). They live in the Poly stand-in because the IwGeometry stand-in cannot see it.
 // The mesh checker finds what the mesh's topology and lengths show (open edges, degenerate edges
 // and faces); what needs the kernel (self-intersecting and overlapping faces) it reports empty.
+// The OBJ file output writes poly meshes and kernel meshes.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using TeltaZo.Poly;
 
 namespace TeltaZo.IwGeometry
@@ -285,5 +289,81 @@ namespace TeltaZo.IwGeometry
         }
 
         public IwPolyBrep PolyBrep { get; }
+    }
+
+    /// <summary>
+    /// Wavefront OBJ file output. Each poly brep (a SubD control mesh) and each IwMesh is written as
+    /// an "o" group with the object's name: its points, scaled by the object's scale and placed by
+    /// its placement, then its faces. B-reps have no tessellation in the kernel stand-in, so they
+    /// write nothing; materials (and graphics caches) are not written. The file is created as ASCII,
+    /// replacing one that exists, and closed by CompletedPolygonOutput.
+    /// </summary>
+    public class IwWavefrontOBJOutput : IwPolygonOutputCallback
+    {
+        private readonly StreamWriter m_writer;
+        private int m_pointsWritten;
+
+        public IwWavefrontOBJOutput(string fileName, IwFileType fileType, bool overwrite, out bool fileCreated)
+        {
+            m_writer = new StreamWriter(fileName);
+            fileCreated = true;
+        }
+
+        public void WriteObjects(IwTArray<object> objects, IwTArray<IwTArray<IwMaterialDefinition>> materials,
+            IwTArray<IwFaceGraphicsCacheContainer> graphicsCaches, IwTArray<string> names, IwTArray<IwAxis2Placement> placements,
+            IwTArray<IwVector3d> scales)
+        {
+            for (int i = 0; i < objects.Size; i++)
+            {
+                List<IwVector3d> points = new List<IwVector3d>();
+                List<int[]> faces = new List<int[]>();
+                if (objects[i] is IwPolyBrep brep)
+                {
+                    Dictionary<IwPolyVertex, int> index = new Dictionary<IwPolyVertex, int>();
+                    foreach (IwPolyVertex v in brep.m_vertices)
+                    {
+                        index[v] = points.Count;
+                        points.Add(v.Point);
+                    }
+                    foreach (IwPolyFace f in brep.m_faces)
+                        faces.Add(f.Loop().ConvertAll(e => index[e.m_start]).ToArray());
+                }
+                else if (objects[i] is IwMesh mesh)
+                {
+                    points.AddRange(mesh.VertexPoints);
+                    int start = 0;
+                    foreach (int count in mesh.FaceVertexCounts)
+                    {
+                        int[] face = new int[count];
+                        for (int k = 0; k < count; k++)
+                            face[k] = mesh.FaceVertexIndicies[start + k];
+                        faces.Add(face);
+                        start += count;
+                    }
+                }
+                else
+                {
+                    continue;
+                }
+                WriteGroup(names[i], placements[i], scales[i], points, faces);
+            }
+        }
+
+        /// <summary>Faces index points from 0 here; in the file, from 1 over all the groups written.</summary>
+        private void WriteGroup(string name, IwAxis2Placement placement, IwVector3d scale, List<IwVector3d> points,
+            List<int[]> faces)
+        {
+            m_writer.WriteLine("o " + name);
+            foreach (IwVector3d p in points)
+            {
+                IwVector3d w = placement.TransformPoint(new IwVector3d(p.x * scale.x, p.y * scale.y, p.z * scale.z));
+                m_writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0:R} {1:R} {2:R}", w.x, w.y, w.z));
+            }
+            foreach (int[] face in faces)
+                m_writer.WriteLine("f " + string.Join(" ", Array.ConvertAll(face, k => k + 1 + m_pointsWritten)));
+            m_pointsWritten += points.Count;
+        }
+
+        public override void CompletedPolygonOutput() => m_writer.Close();
     }
 }

@@ -1,8 +1,10 @@
 // Stand-in for TeltaZo.Poly (outside polygon-mesh library): the polygon mesh IwPolyBrep, its ID
-// mappers and change log, and the IwPolyBrepData it is made from. The mesh keeps real topology;
-// file reading and writing and the repair operations do nothing in this stand-in.
+// mappers and change log, and the IwPolyBrepData it is made from. The mesh keeps real topology and
+// is read from OBJ and STL files; the kernel's own file format and the repair operations do
+// nothing in this stand-in.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using TeltaZo.IwGeometry;
 
 namespace TeltaZo.Poly
@@ -774,7 +776,7 @@ namespace TeltaZo.Poly
             return true;
         }
 
-        // ---- repair operations and file input/output: nothing is done by this stand-in ----
+        // ---- repair operations and the kernel's own file format: nothing is done by this stand-in ----
 
         public void CleanSolidMesh(double tolerance, int maxIterations, bool flag) { }
         public void RemoveCoPlanarEdges() { }
@@ -784,16 +786,92 @@ namespace TeltaZo.Poly
         public void ReadFromFile(string fileName, IwFileType fileType, bool flag) { }
         public void WriteToFile(string fileName, IwFileType fileType, bool flag, int precision) { }
 
-        /// <summary>This stand-in reads no file: brep is an empty mesh.</summary>
+        /// <summary>
+        /// Reads an STL file: ASCII for IwFileType.ASCII, binary for IwFileType.EBA (80-byte header,
+        /// triangle count, 50 bytes a triangle). Coinciding corners become one vertex. The other
+        /// arguments are not used here.
+        /// </summary>
         public static void ReadFromSTLFile(string fileName, out IwPolyBrep brep, IwFileType fileType, bool flag, int option)
         {
-            brep = new IwPolyBrep(IwMath.EffectiveZero);
+            List<IwVector3d> corners = new List<IwVector3d>();
+            if (fileType == IwFileType.EBA)
+            {
+                using (BinaryReader reader = new BinaryReader(File.OpenRead(fileName)))
+                {
+                    reader.ReadBytes(80);
+                    uint count = reader.ReadUInt32();
+                    for (uint t = 0; t < count; t++)
+                    {
+                        reader.ReadBytes(12);
+                        for (int k = 0; k < 3; k++)
+                            corners.Add(new IwVector3d(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle()));
+                        reader.ReadUInt16();
+                    }
+                }
+            }
+            else
+            {
+                foreach (string line in File.ReadLines(fileName))
+                {
+                    string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                    if (w.Length == 4 && w[0] == "vertex")
+                        corners.Add(WavefrontObjFile.Vector(w));
+                }
+            }
+            List<IwVector3d> points = new List<IwVector3d>();
+            Dictionary<IwVector3d, int> indices = new Dictionary<IwVector3d, int>();
+            List<int[]> triangles = new List<int[]>();
+            for (int c = 0; c + 2 < corners.Count; c += 3)
+            {
+                int[] triangle = new int[3];
+                for (int k = 0; k < 3; k++)
+                {
+                    if (!indices.TryGetValue(corners[c + k], out triangle[k]))
+                    {
+                        triangle[k] = indices[corners[c + k]] = points.Count;
+                        points.Add(corners[c + k]);
+                    }
+                }
+                triangles.Add(triangle);
+            }
+            brep = FromPointsAndFaces(IwMath.EffectiveZero, points, triangles);
         }
 
-        /// <summary>This stand-in reads no file: no breps and names are added.</summary>
+        /// <summary>
+        /// Reads an OBJ file's points and faces: one brep per group of faces (see WavefrontObjFile),
+        /// whose name is added to names.
+        /// </summary>
         public static void ReadManyFromWavefrontObjFile(string fileName, double tolerance, IwTArray<IwPolyBrep> breps,
             IwTArray<string> names)
         {
+            WavefrontObjFile file = WavefrontObjFile.Read(fileName);
+            foreach (WavefrontObjFile.Group group in file.Groups)
+            {
+                breps.Add(FromPointsAndFaces(tolerance, file.Points, group.Faces));
+                names.Add(group.Name);
+            }
+        }
+
+        /// <summary>A mesh of the faces (indices into points), each point used becoming one vertex.</summary>
+        private static IwPolyBrep FromPointsAndFaces(double tolerance, List<IwVector3d> points, List<int[]> faces)
+        {
+            IwPolyBrep brep = new IwPolyBrep(tolerance);
+            Dictionary<int, IwPolyVertex> vertices = new Dictionary<int, IwPolyVertex>();
+            IwPolyShell shell = brep.CreateEmptyShell();
+            foreach (int[] face in faces)
+            {
+                IwPolyVertex[] loop = new IwPolyVertex[face.Length];
+                for (int k = 0; k < face.Length; k++)
+                {
+                    if (!vertices.TryGetValue(face[k], out loop[k]))
+                    {
+                        brep.MakeStandalonePolyVertex(points[face[k]], tolerance, out loop[k]);
+                        vertices[face[k]] = loop[k];
+                    }
+                }
+                brep.AddFace(shell, loop);
+            }
+            return brep;
         }
     }
 }
