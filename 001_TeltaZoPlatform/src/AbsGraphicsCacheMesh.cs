@@ -86,9 +86,9 @@ namespace TeltaZo.Platform
         {
             if (this.Materials != null)
             {
-                // Only sub-material 0 of material 0 is changed, and it is always set to true
-                // whatever the argument is. The null check does not cover an empty material list.
-                this.Materials[0].SubMaterialVisibility[0] = true;
+                // Only sub-material 0 of material 0 is changed, and it is set to the argument.
+                // The null check does not cover an empty material list.
+                this.Materials[0].SubMaterialVisibility[0] = visibility;
             }
             else
                 IwAssert.Fails();
@@ -388,14 +388,22 @@ namespace TeltaZo.Platform
         {
             Device device = Global.Device;
             // Both state blocks are created lazily on the first draw and kept until
-            // ReleaseStateBlocks or Dispose. Later draws reuse them and never re-capture them.
+            // ReleaseStateBlocks or Dispose. Later draws reuse them and re-capture the current state.
             if (m_preDrawVertexStateBlock == null)
             {
                 m_preDrawVertexStateBlock = new StateBlock(device, StateBlockType.VertexState);
             }
+            else
+            {
+                m_preDrawVertexStateBlock.Capture();
+            }
             if (m_preDrawPixelStateBlock == null)
             {
                 m_preDrawPixelStateBlock = new StateBlock(device, StateBlockType.PixelState);
+            }
+            else
+            {
+                m_preDrawPixelStateBlock.Capture();
             }
             // With no graphic node, z-buffer and cull state are left as the device already has
             // them.

@@ -228,6 +228,7 @@ namespace SlimDX.Direct3D9
     {
         public StateBlock(Device device, StateBlockType type) { }
         public void Apply() { }
+        public void Capture() { }
         public void Dispose() { }
     }
 
