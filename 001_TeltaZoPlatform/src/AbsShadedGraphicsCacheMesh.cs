@@ -64,8 +64,8 @@ namespace TeltaZo.Platform
         public static AbsShadedGraphicsCacheMesh CreateInFactory(IwTArray<int> indices, IwTArray<IwVector3f> points, IwTArray<IwVector3f> optNormals, IwTArray<IwVector2f> optUVs, IwColor color, GraphicsCacheObjType cacheType, bool visible = true)
         {
             IndexedOpenGLMesh primitive = IwShadedOpenGLPolygonOutput.GenerateOpenGLMesh(indices, points, optNormals, false, false);
-            // The new mesh is always created visible; the visible argument is not passed on.
-            return new OglShadedGraphicsCacheMesh(primitive, color, cacheType, true);
+            // The new mesh is created with the requested visibility.
+            return new OglShadedGraphicsCacheMesh(primitive, color, cacheType, visible);
         }
 
         /// <summary>
