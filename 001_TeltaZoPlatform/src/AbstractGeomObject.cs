@@ -441,7 +441,8 @@ namespace TeltaZo.Platform
             var lastCommand = AbsExecutive.CommandStack.LastCommand;
 
             // This returns modes back to their proper states after a next/prev is pressed
-            CommandModeManager.CurrentCommandMode.RestartMode();
+            if (CommandModeManager.CurrentCommandMode != null)
+                CommandModeManager.CurrentCommandMode.RestartMode();
 
             Invalidate(ValidationTypes.All);
             Global.RepaintAllViews();
