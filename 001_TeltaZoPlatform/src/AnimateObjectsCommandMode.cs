@@ -206,8 +206,11 @@ namespace TeltaZo.Platform
                   //keep track of these objects to create a selection of the parents
                   if (graphicObj.ReferenceGeometry != null)
                   {
-                      // Add throws if two picked objects share the same reference geometry.
-                      graphicObjMap.Add(graphicObj.ReferenceGeometry, graphicObj);
+                      // When two picked objects share the same reference geometry, the first one picked is kept.
+                      if (!graphicObjMap.ContainsKey(graphicObj.ReferenceGeometry))
+                      {
+                          graphicObjMap.Add(graphicObj.ReferenceGeometry, graphicObj);
+                      }
                   }
               }
           }
