@@ -56,7 +56,7 @@ namespace TeltaZo.Platform
             // Results are appended to the caller's arrays, which are not cleared first.
             mEbos = ebos;
             mRefs = refs;
-            ExplodeInstance( pHead, GetTransformFromPlacementAndScale( pHead.GetPlacement(), pHead.GetScale() ) );
+            ExplodeInstance( pHead, GetTransformFromPlacementAndScale( new IwAxis2Placement( false ), new IwVector3d( 1.0, 1.0, 1.0 ) ) );
         }
 
 
