@@ -282,7 +282,10 @@ namespace TeltaZo.Platform
 			}
 
 			if (!hitFound)
+			{
+				Arcball.OnEnd();
 				return;//Did not hit anything, so don't change the camera.
+			}
 
 			// Only the origin moves; orientation and target distance stay as they are, so the view
 			// pivots about the picked point from the same distance.
@@ -355,14 +358,17 @@ namespace TeltaZo.Platform
 			worldCoords.Add(screenX);
 			worldCoords.Add(screenY);
 			worldCoords.Add(screenZ);
-			worldCoords.Add(screenZ);
+			worldCoords.Add(1.0);
 
 			IwTArray<double> intermediateCoords = new IwTArray<double>();
 			invProj.MultiplyVector(worldCoords, intermediateCoords); //finish projection then start view
 			worldCoords.Copy(intermediateCoords);
 			invView.MultiplyVector(worldCoords, intermediateCoords);
 
-			return new IwVector3d(intermediateCoords[0], intermediateCoords[1], intermediateCoords[2]);
+			// The view inverse keeps the weight that the inverse projection left (not 1 in
+			// perspective), so the point is divided by it.
+			double w = intermediateCoords[3];
+			return new IwVector3d(intermediateCoords[0] / w, intermediateCoords[1] / w, intermediateCoords[2] / w);
 		}
 
 		public void DrawArcballGeometry()
