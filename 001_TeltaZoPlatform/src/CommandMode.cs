@@ -54,11 +54,14 @@ namespace TeltaZo.Platform
       {
         if (disposing)
         {
-          // Only modes still on this stack are disposed. Registered modes that are not on the
-          // stack stay alive in the shared dictionary.
+          // Only modes still on this stack that are no longer registered are disposed. Registered
+          // modes stay alive in the shared dictionary.
           foreach (AbstractCommandMode cmdMode in this.CommandModeStack)
           {
-            cmdMode.Dispose();
+            if (!CommandModeDict.ContainsValue(cmdMode))
+            {
+              cmdMode.Dispose();
+            }
           }
         }
         base.Dispose(disposing);
@@ -175,16 +178,19 @@ namespace TeltaZo.Platform
 
       // start it up
       newMode.BeginMode(workingCommand);
-      // A mode that fails to start is removed from the stack again. The command it was given is
-      // also undone and dropped from the executive's command stack, and the mode underneath is
+      // A mode that fails to start is removed from the stack again. The command it was given, if
+      // any, is also undone and dropped from the executive's command stack, and the mode underneath is
       // restarted.
       if (newMode.ErrorStartingMode)
       {
         // kill it and restore the current mode
         newMode.ErrorStartingMode = false;
         CommandModeStack.Pop();
-        this.Executive.CommandStack.MoveOneBack(CommandStack.StackChangeType.UseStateCheck);
-        this.Executive.CommandStack.RemoveLast();
+        if (workingCommand != null)
+        {
+          this.Executive.CommandStack.MoveOneBack(CommandStack.StackChangeType.UseStateCheck);
+          this.Executive.CommandStack.RemoveLast();
+        }
 
         if (CurrentCommandMode != null)
         {
@@ -700,7 +706,7 @@ namespace TeltaZo.Platform
           {
             // A buffer that does not parse, such as "-" or "1..2", is thrown away with no value
             // set. After a successful parse the buffer is cleared for the next entry.
-            double tmpVal = Convert.ToDouble(kbdInput);
+            double tmpVal = double.Parse(kbdInput);
             SetSelectedGizmoValue(tmpVal);
             kbdInput = "";
           }

@@ -1,6 +1,7 @@
 // J17: the per-object command mode stack (CommandModeManager) and its shared registry of modes.
 using System;
 using TeltaZo.Power;
+using TeltaZo.SubdivisionLibrary;
 using Xunit;
 
 namespace TeltaZo.Platform.Tests
@@ -30,6 +31,25 @@ namespace TeltaZo.Platform.Tests
             modes.PopCommandMode();
             modes.PopCommandMode();                                            // the bottom mode stays
             Assert.Same(importMode, modes.CurrentCommandMode);
+        }
+
+        private class ModeThatCannotStart : AbstractCommandMode
+        {
+            public override void Excape() { }
+            public override void BeginMode(AbstractCommand workingCommand) { ErrorStartingMode = true; }
+        }
+
+        [Fact]
+        public void AModeThatCannotStartLeavesTheLastCommandInPlace()
+        {
+            CommandModeManager modes = new ConstructionPlaneContainer(new Context("Open Context", null)).ActiveConstructionPlane.CommandModeManager;
+            var extrude = new FaceExtrudeCmd(modes.Executive);
+            extrude.Send();
+
+            modes.RegisterPlatformCommandMode(new ModeThatCannotStart());
+            modes.PushCommandMode<ModeThatCannotStart>();   // pushed with no command of its own
+            Assert.Equal(0, modes.StackCount);
+            Assert.Same(extrude, modes.Executive.CommandStack.CurrentCommand);
         }
     }
 }
