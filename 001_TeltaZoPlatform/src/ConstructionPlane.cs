@@ -240,8 +240,8 @@ namespace TeltaZo.Platform
 			m_vPlane.AdjustSTEPUVDomain(uvDomain);
 			Gfx.SetColor(m_vMinorGridColor);
 			// Minor lines are drawn before major lines so the major colour lies on top where they
-			// coincide; count 10 with one minor per major gives 20 divisions.
-			m_vPlane.DrawUV(m_iMajorGridCount * 2 * m_iMinorGridCount, m_iMajorGridCount * 2 * m_iMinorGridCount);
+			// coincide; count 10 with one minor per major gives 40 divisions.
+			m_vPlane.DrawUV(m_iMajorGridCount * 2 * (m_iMinorGridCount + 1), m_iMajorGridCount * 2 * (m_iMinorGridCount + 1));
 			Gfx.SetColor(m_vMajorGridColor);
 			m_vPlane.DrawUV(m_iMajorGridCount * 2, m_iMajorGridCount * 2);
 			if (m_dShowSnapPoints)
