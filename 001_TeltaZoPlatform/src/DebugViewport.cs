@@ -169,6 +169,7 @@ namespace TeltaZo.Platform
 
             // Every return inside this block still passes through finally, so the lock on Device
             // is always released.
+            bool sceneOpen = false;
             try
             {
                 // lock the device so that we are not disposed when also rendering
@@ -213,6 +214,7 @@ namespace TeltaZo.Platform
                     // Paired with EndScene below. All draw calls of the frame must sit between the
                     // two.
                     Device.BeginScene(); 
+                    sceneOpen = true;
 
                     {
                         // still render frame at output of sketch rendering
@@ -343,6 +345,7 @@ namespace TeltaZo.Platform
 
                     // Must come before Present, and after every draw call of this frame.
                     Device.EndScene();
+                    sceneOpen = false;
 
                    
 
@@ -359,6 +362,10 @@ namespace TeltaZo.Platform
                 // Only IwException is caught here. Any other exception propagates after finally
                 // has released the lock.
                 IwDebug.WriteLine(iwex.ToString());
+
+                // Close a scene left open by the failed draw so the next frame can begin one.
+                if (sceneOpen)
+                    Device.EndScene();
             }
             finally
             {
