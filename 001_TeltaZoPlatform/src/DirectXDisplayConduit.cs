@@ -349,6 +349,9 @@ namespace TeltaZo.Platform
                 vertices[vertexStartIndex].Position = pointOnCircle.GetSlimDXVector3();
                 vertices[vertexStartIndex++].Normal = normalVector.GetSlimDXVector3();
             }
+            indices[indicesStartIndex++] = (short)(vertexStartStop);
+            indices[indicesStartIndex++] = (short)(vertexStartIndex - 1);
+            indices[indicesStartIndex++] = (short)(vertexStartStop + 1);
         }
 
         /// <summary>
