@@ -838,6 +838,7 @@ namespace TeltaZo.Platform
 
 
       // Copy this geom into the joined array....
+      var joinedAttributes = new int[numValues / 2];
       count = 0;
       // This filter must stay identical to the mapping loop above, or the mapper and the positions
       // go out of step.
@@ -845,6 +846,7 @@ namespace TeltaZo.Platform
         if (attributes[i] == CustomVertex.AttributeVertex.FlagValue) { continue; } // its hidden, don't add it
         var mappedIndex = GetEdgeIDofMeshFace(i);
         if (!nonPreviewPoints.Contains(mappedIndex)) {
+          joinedAttributes[count / 2] = attributes[i];
           values[count++] = vertices[i].Position;
           values[count++] = vertices[i].Position2;
         }
@@ -859,7 +861,7 @@ namespace TeltaZo.Platform
       VertexBuffer vb = null;
       int numCylinders;
       // Build mesh/buffers
-      GenerateMesh(newVertices, attributes, ref vb, ref joined.m_attributes, out numCylinders);
+      GenerateMesh(newVertices, joinedAttributes, ref vb, ref joined.m_attributes, out numCylinders);
 
       joined.NumCylinders = numCylinders;
       joined.NumAttributes = numCylinders;
@@ -999,7 +1001,7 @@ namespace TeltaZo.Platform
           var subMaterial = EdgeSubMaterialType.Standard;
 
           // Precedence is hovered, then highlighted, then lamina, then wire. Lamina edges are
-          // counted with creases, so the crease slot's visibility covers them.
+          // counted with creases, so the crease count also sets the lamina slot's visibility.
           if (hoveredEdges != null && hoveredEdges.Contains(edgeID)) {
             subMaterial = EdgeSubMaterialType.Hovered;
             numHoveredEdges++;
@@ -1031,6 +1033,7 @@ namespace TeltaZo.Platform
       }
 
       MaterialInstance material = this.Materials[0];
+      material.SubMaterialVisibility[(int)EdgeSubMaterialType.Lamina] = numCreaseEdges > 0;
       material.SubMaterialVisibility[(int)EdgeSubMaterialType.Standard] = numEdges > 0;
       material.SubMaterialVisibility[(int)EdgeSubMaterialType.Crease] = numCreaseEdges > 0;
       material.SubMaterialVisibility[(int)EdgeSubMaterialType.PartialCrease] = numPartialCreaseEdges > 0;
