@@ -246,7 +246,7 @@ namespace TeltaZo.Platform
 
       // The existing instances are read first so that fields other than Position survive the
       // rewrite.
-      CustomVertex.SphereInstance[] verts = data.ReadRange<CustomVertex.SphereInstance>(numpts * CustomVertex.SphereInstance.StrideSize);
+      CustomVertex.SphereInstance[] verts = data.ReadRange<CustomVertex.SphereInstance>(numpts);
       for (int i = 0; i < Points.Size; i++)
       {
         SlimDX.Vector3 point = Points[i].GetSlimDXVector3();
@@ -539,11 +539,11 @@ namespace TeltaZo.Platform
       int numBaseAtts = baseAttributes.Length;
       for (int i = 0; i < numBaseAtts; ++i)
       {
-        attriData.Write(baseAttributes[i]);
+        attriData.Write((float)baseAttributes[i]);
       }
       for (int i = numBaseAtts; i < numSpheres; ++i)
       {
-        attriData.Write(0);
+        attriData.Write(0.0f);
       }
       attributes.Unlock();
 
@@ -575,7 +575,8 @@ namespace TeltaZo.Platform
 
     /// <summary>
     /// Attributes are stored as floats and are returned here truncated to int, one entry per
-    /// sphere. Null is returned when no buffer exists.
+    /// sphere, except the hidden marker, which is returned as int.MaxValue. Null is returned when
+    /// no buffer exists.
     /// </summary>
     public override int[] GetAttributes()
     {
@@ -588,7 +589,7 @@ namespace TeltaZo.Platform
         
         for (int satan = 0; satan < atts.Length; ++satan)
         {
-          attsI[satan] = (int)atts[satan];
+          attsI[satan] = atts[satan] == int.MaxValue ? int.MaxValue : (int)atts[satan];
         }
 
         return attsI;
@@ -787,6 +788,7 @@ namespace TeltaZo.Platform
           {
             curSubMat = VertexSubMaterialType.Standalone;
             anyConstrainedRef = true;
+            m_anyStandAlone = true;
           }
 
           atts[i] = (int)curSubMat;
