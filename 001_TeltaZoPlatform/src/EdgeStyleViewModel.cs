@@ -106,7 +106,9 @@ namespace TeltaZo.Platform
                 {
                     this.SelectionIsSmooth = false;
                     this.SelectionIsCrease = false;
+                    this.StartFilletDistance = null;
                     this.EndFilletDistance = null;
+                    this.IsFilletEnabled = false;
                     return;
                 }
                 IwTArray<IwPolyEdge> selectedEdges = edgeSelection.GetSelectedEdges(false);
@@ -140,11 +142,6 @@ namespace TeltaZo.Platform
                         this.SelectionIsCrease = false;
                     }
                     this.UpdateUIFilletDistances(edge);
-                    // Once both flags are false, no later edge can change them, so the loop stops.
-                    if (this.SelectionIsSmooth == false && this.SelectionIsCrease == false)
-                    {
-                        break;
-                    }
                 }
                 // Force refresh
                 OnPropertyChanged("StartFilletDistance");
