@@ -40,12 +40,12 @@ namespace TeltaZo.Platform
                     return;
                 }
 
-                // Turning this flag on clears the other two through their fields, so
-                // PropertyChanged is raised only for SelectionIsQuad.
+                // Turning this flag on clears the other two through their properties, so
+                // PropertyChanged is raised for each flag that changes.
                 if (value)
                 {
-                    m_selectionIsTriangle = false;
-                    m_selectionIsPlanar = false;
+                    SelectionIsTriangle = false;
+                    SelectionIsPlanar = false;
                 }
 
                 m_selectionIsQuad = value;
@@ -69,8 +69,8 @@ namespace TeltaZo.Platform
 
                 if (value)
                 {
-                    m_selectionIsQuad = false;
-                    m_selectionIsPlanar = false;
+                    SelectionIsQuad = false;
+                    SelectionIsPlanar = false;
                 }
 
                 m_selectionIsTriangle = value;
@@ -94,8 +94,8 @@ namespace TeltaZo.Platform
 
                 if (value)
                 {
-                    m_selectionIsQuad = false;
-                    m_selectionIsTriangle = false;
+                    SelectionIsQuad = false;
+                    SelectionIsTriangle = false;
                 }
 
                 m_selectionIsPlanar = value;
