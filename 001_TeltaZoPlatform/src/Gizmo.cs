@@ -257,7 +257,7 @@ namespace TeltaZo.Platform
                         GizmoUnderCursor = true;
                         Global.RepaintAllViews();
                         // HoverGizmo may be null here if the closest hit was not a Gizmo.
-                        GlobalFramework.UICallback.SetActiveViewportCursor(HoverGizmo.GetGizmoCursor());
+                        GlobalFramework.UICallback.SetActiveViewportCursor(HoverGizmo != null ? HoverGizmo.GetGizmoCursor() : Cursors.Arrow);
                     }
                 }
             }
@@ -748,6 +748,11 @@ namespace TeltaZo.Platform
 
                 if (IsNumeric(keyStr, eventArgs))
                 {
+                    if (eventArgs.Key >= Key.NumPad0 && eventArgs.Key <= Key.NumPad9)
+                    {
+                        keyStr = (eventArgs.Key - Key.NumPad0).ToString();
+                    }
+
                     KeyboardInput += keyStr;
                 }
             }
