@@ -159,7 +159,9 @@ namespace TeltaZo.Platform
 			// A number is passed only while a gizmo is under the cursor; otherwise the typed value
 			// is dropped.
 			if ((numVals > 0) &&
-				  Global.OpenContext.GizmoObjContainer.GizmoUnderCursor)
+				  (Global.OpenContext != null) &&
+				  Global.OpenContext.GizmoObjContainer.GizmoUnderCursor &&
+				  Global.OpenContext.GizmoObjContainer.HoverGizmo != null)
 			{
 				Global.OpenContext.GizmoObjContainer.HoverGizmo.SetKeyboardDouble(dval);
 			}
