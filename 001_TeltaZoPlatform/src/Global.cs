@@ -266,12 +266,12 @@ namespace TeltaZo.Platform
         public static double AngleSnapping(double originalAngleDeg)
         {
 			// A step of zero or less returns the angle unchanged. Example with step 5: 12.4 gives
-			// (12.4 + 2.5) / 5 = 2.98, truncated to 2, so 10. 12.6 gives 3.02, so 15. The int cast
-			// truncates toward zero, so for sums below zero, -12.4 gives -1.98, truncated to -1,
-			// so -5.
+			// (12.4 + 2.5) / 5 = 2.98, truncated to 2, so 10. 12.6 gives 3.02, so 15. Math.Floor
+			// rounds down, so for sums below zero, -12.4 gives -1.98, floored to -2,
+			// so -10.
 			if (snapAngleDeg > 0)
 			{
-				int shiftedAngleDeg = (int)((originalAngleDeg + 0.5 * snapAngleDeg) / snapAngleDeg);
+				int shiftedAngleDeg = (int)Math.Floor((originalAngleDeg + 0.5 * snapAngleDeg) / snapAngleDeg);
 				return shiftedAngleDeg * snapAngleDeg;
 			}
             return originalAngleDeg;
