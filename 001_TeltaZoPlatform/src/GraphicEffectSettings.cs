@@ -189,7 +189,7 @@ namespace TeltaZo.Platform
             // An unknown name throws KeyNotFoundException in both the getter and the setter.
             get
             {
-                int index = m_parameterIndexByName[parameterName];
+                int index = ParameterIndexByName[parameterName];
                 return m_parameters[index].Value;
             }
             set
