@@ -78,11 +78,11 @@ namespace TeltaZo.Platform {
             set {
                 // The previous constraint object is disposed before it is replaced. The
                 // executive's constraint brep is cleared so it never points at a disposed object.
-                if (constraintGeometry != null) {
+                if (constraintGeometry != null && constraintGeometry != value) {
                     constraintGeometry.Dispose();
                     constraintGeometry = null;
                     AbstractGeomObject absGeomObj = this as AbstractGeomObject;
-                    if (absGeomObj.AbsExecutive.ConstraintBrep != null) {
+                    if (absGeomObj != null && absGeomObj.AbsExecutive.ConstraintBrep != null) {
                         absGeomObj.AbsExecutive.SetConstraintBrep((IwBrep)null);
                     }
                 }
@@ -109,9 +109,8 @@ namespace TeltaZo.Platform {
         public GraphicObject ReferenceGeometry {
             get { return referenceGeometry; }
             set {
-                // The previous reference object is disposed when replaced, including when the same
-                // object is assigned again.
-                if (referenceGeometry != null) {
+                // The previous reference object is disposed when replaced by a different object.
+                if (referenceGeometry != null && referenceGeometry != value) {
                     referenceGeometry.Dispose();
                     referenceGeometry = null;
                 }
