@@ -236,8 +236,9 @@ namespace TeltaZo.Platform
                                     continue;
                                 if (graphicNode.HideVertices && (meshCache as AbsScreenSpacePointGCM != null))
                                     continue;
-                                if (graphicNode.HideFaces)
+                                if (graphicNode.HideFaces && (meshCache as AbsShadedGraphicsCacheMesh != null))
                                     continue;
+                                meshCache.Draw(graphicNode.MirrorTransform, graphicNode);
                             }
                         }
                         graphicNode.CullMode = prevCullMode;
