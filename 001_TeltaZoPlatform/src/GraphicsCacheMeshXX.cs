@@ -165,7 +165,11 @@ namespace TeltaZo.Platform
             }
 
             IndexedOpenGLMesh.RemoveMesh(this.Mesh.Handle, WaitForDrawToDispose);
-            this.Mesh = null;
+            this.m_Mesh = null;
+            if (Attribs != null)
+            {
+                this.Attribs.SetMesh(null);
+            }
         }
 
         public void Dispose()
