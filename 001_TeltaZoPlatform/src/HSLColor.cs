@@ -202,8 +202,9 @@ namespace TeltaZo.Platform
 
 			double dMin = IwMath.BigDouble;
 			double dMax = -IwMath.BigDouble;
-			// dMin is written from several threads without a lock, so the minimum seen here can
-			// differ from run to run when two threads race. Each i writes only its own slot of
+			object curvatureMinLock = new object();
+			// dMin is written from several threads under a lock, so every value is compared
+			// against the current minimum. Each i writes only its own slot of
 			// curvatureValues.
 			Parallel.For(0, n, (i) =>
 			{
@@ -212,8 +213,11 @@ namespace TeltaZo.Platform
 
 				curvatureValues[i] = dGaussianRadius;
 
-				if (dGaussianRadius < dMin)
-					dMin = dGaussianRadius;
+				lock (curvatureMinLock)
+				{
+					if (dGaussianRadius < dMin)
+						dMin = dGaussianRadius;
+				}
 			});
 
 			// Limits are recomputed on every call unless manual limits are on and the stored pair
@@ -352,6 +356,7 @@ namespace TeltaZo.Platform
 			
 			// thread local edges array each thread can have one. No need to clear, instead check the count when using it and only add if 0 == count
 			ThreadLocal<IwTArray<IwSSEdge>> edges = new ThreadLocal<IwTArray<IwSSEdge>>(() => { return new IwTArray<IwSSEdge>(); });
+			object distanceMinMaxLock = new object();
 
 			// find distance between vertex and point on RG
 			Parallel.For(0, numVerts, (i) =>
@@ -398,11 +403,14 @@ namespace TeltaZo.Platform
 							if (constraintVertHash.Contains(ssVertArray[i]) == false)
 								return;
 						}
-						// dMin and dMax are updated from several threads without a lock.
-						if (dDist < dMin)
-							dMin = dDist;
-						if (dDist > dMax)
-							dMax = dDist;
+						// dMin and dMax are updated from several threads under a lock.
+						lock (distanceMinMaxLock)
+						{
+							if (dDist < dMin)
+								dMin = dDist;
+							if (dDist > dMax)
+								dMax = dDist;
+						}
 					}
 				}
 			});
