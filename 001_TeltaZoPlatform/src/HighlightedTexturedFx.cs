@@ -74,8 +74,8 @@ namespace TeltaZo.Platform
 
         public void SetTransparency(float transparency)
         {
-            // This method does not call InitializeHandles, so TransparencyHandle is only set after
-            // SetMatrices or another setter has run.
+            // Handles are resolved lazily, so this may be the first call on a fresh effect.
+            InitializeHandles();
             m_dxEffect.SetValue<float>(TransparencyHandle, transparency);
         }
 
