@@ -151,6 +151,8 @@ namespace TeltaZo.Platform
                             removeIndices.AddObjectToCurrentGroup(j);
                         }
 
+                        lPrevFrontIndex = j;
+
                     }
 
                 }
@@ -714,6 +716,19 @@ namespace TeltaZo.Platform
                 }
             }
 
+            for (int i = 0; i < isGroupClosed.Size; i++)
+            {
+                if (isGroupClosed[i] == true)
+                {
+                    connectedGrps.GetObjectsInGroup(i, outIndex);
+                    rConnectedSegs.NewGroup();
+                    for (int j = 0; j < outIndex.Size; j++)
+                    {
+                        rConnectedSegs.AddObjectToCurrentGroup(outIndex[j]);
+                    }
+                }
+            }
+
 
         }
 
@@ -911,6 +926,9 @@ namespace TeltaZo.Platform
                     null,
                     out closedCurve,
                     false);
+
+                if (closedCurve == null)
+                    return IwStatus.FAILURE;
 
                 IwVector3d outVec1;
                 IwVector3d outVec;
