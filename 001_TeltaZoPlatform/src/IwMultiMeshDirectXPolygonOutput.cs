@@ -32,8 +32,8 @@ namespace TeltaZo.Platform
         private Double wireChordHeight;
         private Double wireAngleTol;
         /// <summary>
-        /// When false, everything goes into one mesh, which is emitted at the last cache entry or
-        /// last face.
+        /// When false, everything goes into one mesh, which is emitted at the last visible cache
+        /// entry or the last face with triangles.
         /// </summary>
         public bool useMultipleMeshes = true;
         public IwTArray<DxShadedGraphicsCacheMesh> meshes = new IwTArray<DxShadedGraphicsCacheMesh>();
@@ -56,10 +56,12 @@ namespace TeltaZo.Platform
 
             // The first pass only counts, so the buffers can be sized once before any data is
             // copied in.
+            IwFaceGraphicsCacheAttribute lastFgc = null;
             foreach (IwFaceGraphicsCacheAttribute fgc in fgcArray)
             {
                 if(fgc != null && !fgc.m_bHidden)
                 {
+                    lastFgc = fgc;
                     // This is an index count, not a triangle count, since it sizes the index
                     // buffer.
                     numTriangles += fgc.m_vertexIndices.Size;
@@ -93,15 +95,15 @@ namespace TeltaZo.Platform
             }
             HashSet<int> usedEdgeIds = new HashSet<int>();
             HashSet<int> edgeIdsBlocked;
-            // Hidden entries are skipped in the sizing pass but not here, so their data is still
-            // copied in.
+            // Hidden entries are skipped here as in the sizing pass, so their data is not copied
+            // in.
             foreach (IwFaceGraphicsCacheAttribute fgc in fgcArray)
             {
                 // Edge ids found in this entry are held back until the entry is finished. A shared
                 // edge is then drawn once per entry, never once per adjacent triangle of another
                 // entry.
                 edgeIdsBlocked = new HashSet<int>();
-                if(fgc != null)
+                if(fgc != null && !fgc.m_bHidden)
                 {
                     int numSurfaceNormals = fgc.m_vertexCounts.Size;
                     numVertices += fgc.m_3DPoints.Size;
@@ -177,8 +179,8 @@ namespace TeltaZo.Platform
                         threadData.AddVertex(vertices3D[i].GetSlimDXVector3(),sn,t);
                     }
                     // The mesh is cut only between entries, so one entry's triangles never
-                    // straddle two meshes. The last entry always flushes whatever remains.
-                    if((useMultipleMeshes && threadData.indexBuffer.Size > 2000000) || fgc == fgcArray.GetLast())
+                    // straddle two meshes. The last visible entry always flushes whatever remains.
+                    if((useMultipleMeshes && threadData.indexBuffer.Size > 2000000) || fgc == lastFgc)
                     {
                         //generate new mesh
                         Mesh mesh = GenerateDirectXMesh(threadData.indexBuffer,threadData.vertexBuffer,threadData.normalBuffer, threadData.uvBuffer, false);
@@ -244,6 +246,7 @@ namespace TeltaZo.Platform
             int numPoints = 0;
             int numWirePoints = 0;
             int numPolys = 0;
+            IwFace lastFace = null;
             foreach(IwFace currentFace in faces)
             {
                 IwFaceGraphicsCacheAttribute fgc = this.CacheContainer.GetCacheFromFaceID(currentFace.UniqueId);
@@ -263,6 +266,8 @@ namespace TeltaZo.Platform
                             continue;
                     }
                     numTriangles += triCount;
+                    if(triCount > 0)
+                        lastFace = currentFace;
                     numPoints += fgc.m_3DPoints.Size;
                     numPolys += fgc.m_vertexCounts.Size;
                     if(GenerateWireMesh)
@@ -323,7 +328,7 @@ namespace TeltaZo.Platform
             {
                 edgeIdsBlocked = new HashSet<int>();
                 IwFaceGraphicsCacheAttribute fgc = this.CacheContainer.GetCacheFromFaceID(currentFace.UniqueId);
-                if(fgc != null)
+                if(fgc != null && !fgc.m_bHidden)
                 {
                     int triCount = 0;
                     int numPolyCounts = fgc.m_vertexCounts.Size;
@@ -337,9 +342,8 @@ namespace TeltaZo.Platform
                             continue;
                     }
                     int numFaceTriangles = triCount;
-                    // Faces with no triangles are skipped entirely. If such a face is the last
-                    // one, the flush below never sees it and the remaining face data is not
-                    // emitted as a mesh.
+                    // Faces with no triangles are skipped entirely. The flush below is keyed to
+                    // the last face that has triangles, so remaining face data is still emitted.
                     if(numFaceTriangles == 0)
                         continue;
                     numVertices += fgc.m_3DPoints.Size;
@@ -434,7 +438,7 @@ namespace TeltaZo.Platform
                         var t = uvPoints[i].GetSlimDXVector2();
                         threadData.AddVertex(vertices3D[i].GetSlimDXVector3(),sn,t);
                     }
-                    if((useMultipleMeshes && threadData.indexBuffer.Size > 2000000) || currentFace == faces.GetLast())
+                    if((useMultipleMeshes && threadData.indexBuffer.Size > 2000000) || currentFace == lastFace)
                     {
                         //generate new mesh
 
