@@ -51,13 +51,15 @@ namespace TeltaZo.Platform
             MeshMapper mapper = null;
             int wireVertexCount = 0;
             int maxMeshId = 0;
+			IwFaceGraphicsCacheAttribute lastFgc = null;
 
-			// The first pass only sizes buffers: index, vertex and normal counts over all visible
+			// The first pass sizes buffers and records the last visible cache: index, vertex and normal counts over all visible
 			// caches, plus two wire points per visible edge entry. These are capacities, and the
 			// dedup and length filter usually accept fewer segments.
 			foreach( IwFaceGraphicsCacheAttribute fgc in fgcArray)
 			{
 				if (fgc == null || fgc.m_bHidden) continue;
+				lastFgc = fgc;
 				wireVertexCount += fgc.m_vertexIndices.Size;
                 maxMeshId       += fgc.m_3DPoints.Size;
 				nWireSegs   += fgc.m_vertexCounts.Size;
@@ -89,7 +91,7 @@ namespace TeltaZo.Platform
             foreach (var fgc in fgcArray)
             {
 				segmentStart = new HashSet<int>();
-				if (fgc == null)
+				if (fgc == null || fgc.m_bHidden)
                 {
                     continue;
                 }
@@ -174,7 +176,7 @@ namespace TeltaZo.Platform
                 // The split is tested only after a whole cache is appended, so a mesh may exceed
                 // 2,000,000 indices by one cache's worth.
                 if ( (useMultipleMeshes && data.indexBuffer.Size > 2000000) ||
-					fgc == fgcArray.GetLast())
+					fgc == lastFgc)
                 {
 					IndexedOpenGLMesh  iMesh = new IndexedOpenGLMesh(false);
 					iMesh.AddTriangles(data.vertexBuffer, data.normalBuffer);
@@ -247,10 +249,12 @@ namespace TeltaZo.Platform
             int wireVertexCount = 0;
             int maxMeshId = 0;
 
+			IwFace lastFace = null;
 			foreach(IwFace face in faces)
             {
                 IwFaceGraphicsCacheAttribute fgc = this.CacheContainer.GetCacheFromFaceID(face.UniqueId);
                 if (fgc == null || fgc.m_bHidden) continue;
+                lastFace = face;
                 wireVertexCount += fgc.m_vertexIndices.Size;
                 maxMeshId       += fgc.m_3DPoints.Size;
                 nWireSegs += fgc.m_vertexCounts.Size;
@@ -309,7 +313,7 @@ namespace TeltaZo.Platform
             {
 				HashSet<int> faceSegmentArray = new HashSet<int>();
                 IwFaceGraphicsCacheAttribute fgc = this.CacheContainer.GetCacheFromFaceID(face.UniqueId);
-                if (fgc == null)
+                if (fgc == null || fgc.m_bHidden)
                     continue;
 
                 int currFaceCount = fgc.m_vertexCounts.Size;
@@ -385,7 +389,7 @@ namespace TeltaZo.Platform
                 }
 
                 if ((useMultipleMeshes && data.indexBuffer.Size > 2000000) ||
-                    face == faces.GetLast())
+                    face == lastFace)
                 {
 					IndexedOpenGLMesh iMesh = new IndexedOpenGLMesh(false);
 					iMesh.AddTriangles(data.vertexBuffer, data.normalBuffer);
