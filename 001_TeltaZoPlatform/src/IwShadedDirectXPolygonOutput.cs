@@ -152,6 +152,7 @@ namespace TeltaZo.Platform
             CustomVertex.PositionNormalTextured[] currentVertices = new CustomVertex.PositionNormalTextured[meshToEdit.VertexCount];
             DataStream dataStreamVerts = meshToEdit.LockVertexBuffer(LockFlags.None);
             dataStreamVerts.ReadRange<CustomVertex.PositionNormalTextured>(currentVertices, 0, meshToEdit.VertexCount);
+            meshToEdit.UnlockVertexBuffer();
 
 
             // The new index count stays at the original count, and the face count below is derived
