@@ -109,11 +109,16 @@ namespace TeltaZo.Platform
 			}
 		}
 
-		[OnDeserializing]
+		[OnDeserialized]
 		void OnDeserializingInit(StreamingContext sc)
 		{
 			if (MaterialDefinition != null)
 			{
+				if (MaterialInformation == null)
+				{
+					MaterialInformation = new IwMaterialDefinition("Unknown Material");
+				}
+
 				IwMaterialDefinition info = MaterialInformation;
 				info.DiffuseColor = MaterialDefinition.DiffuseColor;
 				MaterialInformation = info;
@@ -140,6 +145,11 @@ namespace TeltaZo.Platform
 
 			NVidiaShader shader = Effect as NVidiaShader;
 
+			if (MaterialInformation == null)
+			{
+				MaterialInformation = new IwMaterialDefinition("Unknown Material");
+			}
+
 			// Existing settings are kept, so calling this twice does not overwrite a loaded
 			// texture or colour.
 			if (shader == null || m_settings != null)
@@ -149,11 +159,6 @@ namespace TeltaZo.Platform
 
 			Settings = new GraphicEffectSettings(shader.DefaultSettings);
 			Settings.InitializeNonSerializedComponents(Effect);
-
-			if (MaterialInformation == null)
-			{
-				MaterialInformation = new IwMaterialDefinition("Unknown Material");
-			}
 
 			if (!MaterialInformation.DiffuseColor.HasValue)
 			{
