@@ -92,8 +92,8 @@ namespace TeltaZo.Platform
 		public void InitializeNonSerializedComponents(PlatformContext context)
 		{
 			// Children is null after deserialization when no child list was restored; the fields
-			// are then re-added, but this local stays null, so the per-child pass below is skipped
-			// for that call.
+			// are then re-added and this local is refreshed, so the per-child pass below still
+			// runs for that call.
 			ArrayList children = Children;
 			
 			if (children == null)
@@ -108,6 +108,7 @@ namespace TeltaZo.Platform
 				AddChild(BasicCyan);
 				AddChild(BasicYellow);
 				AddChild(ZebraMaterial);
+				children = Children;
 			}
 			
 			if (children != null)
