@@ -307,6 +307,10 @@ namespace TeltaZo.Platform
                         }
                        
                     }
+
+                    // link the two endpoints of this segment to each other
+                    adjacencies[endpointIndices[0]].Add(endpointIndices[1]);
+                    adjacencies[endpointIndices[1]].Add(endpointIndices[0]);
                 }
 
                 return sectionPoints;
