@@ -160,11 +160,15 @@ namespace TeltaZo.Platform
 
 		/// <summary>
 		/// Groups runs of equal ids into ranges, e.g. [5,5,5,7,5] gives 5:[0..2], 7:[3..3],
-		/// 5:[4..4] chained after the first. Ranges are appended to the existing tables.
+		/// 5:[4..4] chained after the first. The range tables are rebuilt from scratch.
 		/// </summary>
 		public void CompleteMapping()
 		{
 			int size = MeshIdToUniqueId.Size;
+
+			UniqueIdToMeshIdRangeIndex.ReSet();
+			RangeTable.ReSet();
+			RangeTable.Add(new MapRange(-1, -1, -1));
 
 			for (int filled = 0; filled < size; ++filled)
 			{
@@ -182,7 +186,10 @@ namespace TeltaZo.Platform
 					}
 				}
 
-				AddRange(uniqueId, filled, numDuplicates);
+				if (uniqueId != 0)
+				{
+					AddRange(uniqueId, filled, numDuplicates);
+				}
 
 				// Skips the run just recorded; the loop's own increment then moves to the next new
 				// id.

@@ -38,6 +38,8 @@ namespace TeltaZo.Platform.Tests
             Assert.Equal(7, mapper.GetCorrespondingUniqueID(3));
             Assert.Equal(0, mapper.GetCorrespondingUniqueID(9));
             Assert.Empty(mapper.GetCorrespondingMeshIDs(9));
+            mapper.AddMapping(7, 5);   // a later mapping rebuilds the lookup, with no repeats
+            Assert.Equal(new[] { 3, 5 }, mapper.GetCorrespondingMeshIDs(7).ToArray());
 
             var triangles = new TriangleMeshMapper(4);   // one entity per face
             int entity = triangles.GetCorrespondingUniqueID(2);
