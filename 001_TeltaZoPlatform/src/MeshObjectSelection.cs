@@ -74,13 +74,13 @@ namespace TeltaZo.Platform
         {
 
             // The selection is fetched with false, and the edit object is appended afterwards with
-            // Add, which does not check whether it is already in the array.
+            // AddUnique, so it is not counted twice when it is also selected.
             IwTArray<VPGAMeshObject> meshes = Global.OpenContext.ObjectExec.GetSingleTypeSelection<VPGAMeshObject>( false );
             VPGAMeshObject edit = Global.OpenContext.GraphicObjContainer.EditObject as VPGAMeshObject;
 
             if ( edit != null )
             {
-                meshes.Add(edit);
+                meshes.AddUnique(edit);
             }
 
 			return ( new MeshObjectSelection( meshes ) );
