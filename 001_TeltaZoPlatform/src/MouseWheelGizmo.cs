@@ -212,12 +212,12 @@ namespace TeltaZo.Platform {
 
             // setting the edited value according to the mouse wheel position.
             double deltaVal = diffY / PixelsPerOneUnit;
-            valueDelta += deltaVal;
+            if (displayUpDownArrows) valueDelta += deltaVal;
 
             // The value is always rebuilt from the value at drag start plus the accumulated delta,
             // not from the truncated current value. This way integer truncation does not swallow
             // small steps.
-            EditValue = originalEditValue + valueDelta;
+            if (displayUpDownArrows) EditValue = originalEditValue + valueDelta;
 
             // The command is only notified when the press landed on the wheel or ball, as decided
             // in OnBegin.
