@@ -208,7 +208,7 @@ namespace TeltaZo.Platform
 			if (displayScale)
 			{
 				//change the axes selection
-				if (hitEntry.subCacheIndex == 0)
+				if (displaySX && hitEntry.subCacheIndex == 0)
 				{
 					xScaleSelected = true;
 				}
