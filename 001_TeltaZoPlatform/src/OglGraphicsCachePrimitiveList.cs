@@ -12,6 +12,8 @@ namespace TeltaZo.Platform
 
         IwTArray<int> m_primitiveIndices;
 
+        IwTArray<bool> m_primitiveIsEdge;
+
         public IwTArray<IwVector3f> Points { get; set; }
 
         #endregion // Data Members
@@ -23,6 +25,7 @@ namespace TeltaZo.Platform
             Mesh = new OpenGLMesh();
             Points = new IwTArray<IwVector3f>();
             m_primitiveIndices = new IwTArray<int>();
+            m_primitiveIsEdge = new IwTArray<bool>();
         }
 
         #endregion Constructors
@@ -63,6 +66,7 @@ namespace TeltaZo.Platform
             
             Mesh.AddVertex(pos, c, isTemporary);
             Points.Add(pos);
+            m_primitiveIsEdge.Add(false);
         }
 
         public void CreatePrimitiveGroup(int primitiveCount)
@@ -104,6 +108,7 @@ namespace TeltaZo.Platform
             // Both endpoints are stored so Pick can walk the segments in pairs.
             Points.Add(startPos);
             Points.Add(endPos);
+            m_primitiveIsEdge.Add(true);
         }
 
         public override void AddLine(IwVector3d start, IwVector3d end)
@@ -176,6 +181,7 @@ namespace TeltaZo.Platform
             Mesh.Reset(4);
             Points.Clear();
             m_primitiveIndices.Clear();
+            m_primitiveIsEdge.Clear();
         }
         
         public void Draw(float[] worldTransform, GraphicObject graphObject)
@@ -235,11 +241,12 @@ namespace TeltaZo.Platform
             double dMinDist = IwMath.BigDouble;
             IwPolyEdge anEdge = new IwPolyEdge(dEltol);
             double dCurveParam = 0.0;
-            // Points holds edge endpoints in pairs, so edge k sits at indices 2k and 2k+1 and i /
-            // 2 is the edge number. This holds only while no lone points from AddPoint are mixed
-            // in, since those add one entry each.
-            for (int i = 0; i < Points.Size - 1; i += 2)
+            // Points holds edge endpoints in pairs and lone points as one entry each; p is the
+            // primitive number and i its first entry in Points. Lone points are not tested.
+            for (int p = 0, i = 0; p < m_primitiveIsEdge.Size; i += m_primitiveIsEdge[p] ? 2 : 1, ++p)
             {
+                if (!m_primitiveIsEdge[p])
+                    continue;
                 var start2 = new IwVector3d(Points[i]);
                 var end2 = new IwVector3d(Points[i + 1]);
 
@@ -270,7 +277,7 @@ namespace TeltaZo.Platform
                     // minimum so far.
                     if (dDSqr < dMinDist)
                     {
-                        int groupIndex = FindPrimitiveGroup(i / 2);
+                        int groupIndex = FindPrimitiveGroup(p);
                         if (null != PickablePrimitives)
                         {
                             // When a pickable mask exists, groups marked false are skipped and the
