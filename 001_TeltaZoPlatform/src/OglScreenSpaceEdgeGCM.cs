@@ -83,7 +83,7 @@ namespace TeltaZo.Platform
       var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
       typeSafeAttribs.AddMaterial(MeshPrimitiveType.MeshEdge,
                                   EdgeSubMaterialType.Standard,
-                                  new IwVector3d(baseColor.R, baseColor.G, baseColor.B));
+                                  new IwVector3d(baseColor.R / 255.0, baseColor.G / 255.0, baseColor.B / 255.0));
 
       typeSafeAttribs.AddMaterial(MeshPrimitiveType.MeshEdge,
                                   EdgeSubMaterialType.HighLighted,
@@ -683,7 +683,7 @@ namespace TeltaZo.Platform
 
       var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
 
-      for (var i = 0; i < Points.Size; ++i)
+      for (var i = 0; i < Points.Size / 2; ++i)
       {
         // int.MaxValue in an attribute entry marks a hidden edge. Such edges keep their value and
         // get no index entry.
