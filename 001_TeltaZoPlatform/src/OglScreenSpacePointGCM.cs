@@ -63,7 +63,7 @@ namespace TeltaZo.Platform
 
 
             aObject.AddMaterial(MeshPrimitiveType.MeshVertex, VertexSubMaterialType.Standard,
-                new IwVector3d(baseColor.R, baseColor.G, baseColor.B));
+                new IwVector3d(baseColor.R / 255.0, baseColor.G / 255.0, baseColor.B / 255.0));
             aObject.AddMaterial(MeshPrimitiveType.MeshVertex, VertexSubMaterialType.HighLighted,
                 cSubObjHighlight.ToVector3d());
             aObject.AddMaterial(MeshPrimitiveType.MeshVertex, VertexSubMaterialType.Hovered,
