@@ -145,9 +145,9 @@ namespace TeltaZo.Platform
         {
             if (Mesh != null)
             {
-                // The argument is ignored; Standard faces are always made visible. With no mesh
-                // the assert fires instead.
-                Mesh.SetMaterialVisibility((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard, true);
+                // Shows or hides the Standard faces as requested. With no mesh the assert fires
+                // instead.
+                Mesh.SetMaterialVisibility((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard, visibility);
                 return;
             }
             IwAssert.Fails();
@@ -404,7 +404,7 @@ namespace TeltaZo.Platform
         {
             LineIndices = indices;
             // Vertices from mesh2 are appended after mesh1's, so JoinWith shifts mesh2's indices
-            // by the face count of this mesh.
+            // by the vertex count of this mesh.
             Mesh.CopyVerticesIntoFrom(mesh1.Handle, (int)PrimitiveType.Triangles, false);
             Mesh.CopyVerticesIntoFrom(mesh2.Handle, (int)PrimitiveType.Triangles, true);
             Mesh.SetIndexSize((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard);                     //Set the standard Index Size correct
@@ -428,9 +428,8 @@ namespace TeltaZo.Platform
             int[] thisIndicesArr = LineIndices.GetDataArray();
             int thisIndicesSize = LineIndices.Size;
             // Used as the offset for the other mesh's indices. The offset must equal this mesh's
-            // vertex count, so this assumes one vertex per face index slot, which is how the
-            // vertices are laid out here.
-            int thisFaceCount = Mesh.GetFaceCount(false);
+            // vertex count.
+            int thisFaceCount = Mesh.GetVertexCount();
             IwTArray<int> newIndices = new IwTArray<int>(thisIndicesSize + otherMesh.LineIndices.Size, thisIndicesSize + otherMesh.LineIndices.Size);
             int[] newIndicesArr = newIndices.GetDataArray();
             int count = 0;
