@@ -212,12 +212,12 @@ namespace TeltaZo.Platform
             {
                 // Each reference geometry of a hit object maps back to that object, so a hit on
                 // the reference surface selects the object instead. A reference geometry shared by
-                // two hit objects repeats the key, and Dictionary.Add throws on that.
+                // two hit objects maps back to the first of them.
                 if (obj.IsVisible && obj.Pick((int)pt.X, (int)pt.Y, obj))
                 {
                     didHit = true;
 
-                    if (obj.ReferenceGeometry != null)
+                    if (obj.ReferenceGeometry != null && !RefToSubdMap.ContainsKey(obj.ReferenceGeometry))
                         RefToSubdMap.Add(obj.ReferenceGeometry, obj);
                 }
             }
