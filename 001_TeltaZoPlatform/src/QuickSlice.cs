@@ -87,13 +87,24 @@ namespace TeltaZo.Platform
 					if (IwGU.LinePlaneIntersect(startPoint, dir, planePnt, planeNormal, out edgeParam, out valid))
 					{
 						// Keeps only crossings with edge parameter in [0,1], within the edge
-						// itself; both ends are kept, so a plane through a shared vertex is found
-						// on each edge that meets there.
+						// itself; both ends are kept, and a plane through a shared vertex is
+						// recorded once, on the first edge that meets there.
 						if (!(edgeParam > 1) && !(edgeParam < 0))
 						{
 							IwVector3d intersectionPnt = startPoint + edgeParam * dir;
-							intersectionPoints.Add(intersectionPnt);
-							intersectionPolyedges.Add(polyedge);
+							bool alreadyFound = false;
+							for (int j = 0; j < intersectionPoints.GetSize(); j++)
+							{
+								if (intersectionPoints[j].DistanceBetween(intersectionPnt) <= IwMath.EffectiveZeroSquareRoot)
+								{
+									alreadyFound = true;
+								}
+							}
+							if (!alreadyFound)
+							{
+								intersectionPoints.Add(intersectionPnt);
+								intersectionPolyedges.Add(polyedge);
+							}
 						}
 					}
 				}
