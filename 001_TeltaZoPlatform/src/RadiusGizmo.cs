@@ -220,7 +220,7 @@ namespace TeltaZo.Platform
         /// <summary>
         /// Builds the circle that is drawn: the current Radius plus one thousandth of a world-space
         /// pixel, on the XY plane, over the angle span. The circle made by CreateCanonical is
-        /// overwritten straight away and is never disposed.
+        /// disposed straight away and replaced.
         /// </summary>
         public IwBSCircle CreateRotationCircleA()
         {
@@ -235,6 +235,7 @@ namespace TeltaZo.Platform
                                                                     new IwVector3d(0.0, 1.0, 0.0));
             IwBSCircle radiusA;
             IwBSCircle.CreateCanonical(circlePlacement, onePixelSizeInWorldCoordinates / 1.3, out radiusA);
+            radiusA.Dispose();
 
             radiusA = new IwBSCircle(new IwVector3d(0.0, 0.0, 0.0),
                                     IwVector3d.UnitX, IwVector3d.UnitY,
@@ -475,6 +476,7 @@ namespace TeltaZo.Platform
             IwTArray<IwVector3d> tessellatedPts = new IwTArray<IwVector3d>(64);
 
             rotationCircle.Tessellate(rotationCircle.NaturalInterval, 0.0, 8.0, 1, null, tessellatedPts);
+            rotationCircle.Dispose();
 
             // The thickness gets smaller as world pixel size grows. Example: with OnePixelSize
             // 0.2, the thickness is 3 - 1 = 2.
