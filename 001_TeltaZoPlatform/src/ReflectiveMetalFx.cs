@@ -226,9 +226,9 @@ namespace TeltaZo.Platform
             // take effect on the next draw.
             m_dxEffect.SetTexture(ColorTexture, colorTexture);
             m_dxEffect.SetTexture(CubeEnvMap, cubeTexture);
-            // The Color4 is built from the raw byte channels of the surface colour, with no
-            // division by 256, unlike the sphere and cylinder SetColor methods.
-            Color4 surfColor = new Color4(m_surfaceColor.R, m_surfaceColor.G, m_surfaceColor.B);
+            // The Color4 is built from the byte channels of the surface colour, scaled to the
+            // 0 to 1 range.
+            Color4 surfColor = new Color4(m_surfaceColor.R / 255f, m_surfaceColor.G / 255f, m_surfaceColor.B / 255f);
             m_dxEffect.SetValue<Color4>(SurfColor, surfColor);
             m_dxEffect.SetValue<float>(SpecExpon, specularPower);
             m_dxEffect.SetValue<float>(Kd, m_diffuseFromDirt);
