@@ -434,6 +434,7 @@ namespace TeltaZo.Platform
                 IwTArray<IwVector3d> tessellatedPolyline = new IwTArray<IwVector3d>(64);
                 circ.GetTessellatedPointsForDrawing(15, 0, tessellatedPolyline);
                 plist.AddPolyLine(tessellatedPolyline);
+                circ.Dispose();
                 circ = CreateRotationCircleB();
                 // The same point array is passed again for arc B without being cleared.
                 circ.GetTessellatedPointsForDrawing(15, 0, tessellatedPolyline);
