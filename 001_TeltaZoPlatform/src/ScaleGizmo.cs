@@ -69,7 +69,7 @@ namespace TeltaZo.Platform
             }
         }
         private double m_lastRadius = 5.0;
-        public bool needsUpdate; // check if gizmo needs update
+        public bool needsUpdate = true; // check if gizmo needs update
         public bool zScaleSelected; // if scale on z axis is selected
 
         /// <summary>
@@ -396,8 +396,8 @@ namespace TeltaZo.Platform
                 // check if gizmo needs update
                 if (needsUpdate)
                 {
-                    // Rebuilt after the cache draw, only when the radius has changed. The flag is
-                    // cleared so later frames reuse the mesh.
+                    // Rebuilt after the cache draw on the first render and whenever the radius has
+                    // changed. The flag is cleared so later frames reuse the mesh.
                     CreateGizmoMesh();
                     needsUpdate = false;
                 }
