@@ -179,11 +179,10 @@ namespace TeltaZo.Platform
                 // as it sorts through all the intersections. We eliminate this case, and instead
                 // do the approach that is used when NO intersection is found, finding the "nearest"
                 // point.
-                planeIsBehind = false;
+                planeIsBehind = true;
                 // When the view ray is perpendicular to the plane normal, it runs parallel to the
-                // plane. Intersection is then skipped and planeIsBehind stays false, so the
-                // ray-parameter branch below uses raySegmentParam 0 and snapPoint becomes
-                // rayStart.
+                // plane. Intersection is then skipped and planeIsBehind stays true, so the
+                // drop branch below is used, as when no intersection is found.
                 if (false == rayVector.IsPerpendicularTo(mySetupMatrix.ZAxis))
                 {
                     planeIsBehind = false;
