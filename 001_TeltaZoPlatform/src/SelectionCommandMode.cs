@@ -572,9 +572,9 @@ namespace TeltaZo.Platform
     /// </summary>
     protected void SelectInvert()
     {
-      // Inverts a new empty selection, not the current one, so the result is whatever Invert does
-      // on an empty selection.
-      AbstractTopologySelection selection = AbstractTopologySelection.CreateSelection(Executive, CurrentSubObjectType);
+      // Inverts a copy of the current selection when it matches this mode's type, otherwise a new
+      // empty selection.
+      AbstractTopologySelection selection = GetWorkingSelection();
       selection.Invert();
 
       SendSelection(selection);
