@@ -784,8 +784,8 @@ namespace TeltaZo.Platform
 					}
 				}
 
-				// With no lamina edges, m_gizmoEdge may stay null. InitGizmos and the snap calls
-				// dereference it without a check.
+				// With no lamina edges, m_gizmoEdge may stay null. InitGizmos then reports that the
+				// mode could not start.
 				Viewport.FindPolyEdgeClosestToScreenCenter(lamEdges, out m_gizmoEdge);
 
 				base.BeginMode(workingCommand);
@@ -969,6 +969,12 @@ namespace TeltaZo.Platform
 			{
 				if (SubDExec.CurrentSelection == null)
 				{
+					return;
+				}
+
+				if (m_gizmoEdge == null)
+				{
+					ErrorStartingMode = true;
 					return;
 				}
 
@@ -3250,9 +3256,12 @@ namespace TeltaZo.Platform
 				   SubDExec.GetBrepConstraintsOfSelection();
 				if (constraints == null || constraints.Size < 1)
 				{
-					// EndMode does not return from this method. With no constraints, the next line
-					// still indexes an empty or null list.
+					// EndMode does not return from this method, so the method returns here and
+					// reports that the mode could not start; the manager then takes it off the stack.
 					EndMode();
+					ErrorStartingMode = true;
+					PropChangeNotificationDisabled = false;
+					return;
 				}
 
 				BrepConstraintAttribute constraint = constraints[0];
@@ -3618,9 +3627,8 @@ namespace TeltaZo.Platform
 			}
 
 			/// <summary>
-			/// With no constraints, EndMode does not stop execution, and the indexer below fails.
-			/// If the first constraint is not a circle, m_circleToEdit stays null and the loop
-			/// dereferences it.
+			/// With no constraints, or when the first constraint is not a circle, the mode is
+			/// ended and reports that it could not start; the manager then takes it off the stack.
 			/// </summary>
 			public override void BeginMode(AbstractCommand workingCommand)
 			{
@@ -3629,10 +3637,19 @@ namespace TeltaZo.Platform
 				if (constraints == null || constraints.Size < 1)
 				{
 					EndMode();
+					ErrorStartingMode = true;
+					return;
 				}
 
 				BrepConstraintAttribute constraint = constraints[0];
 				
+				if (!(constraint.CurveConstraint is IwCircle))
+				{
+					EndMode();
+					ErrorStartingMode = true;
+					return;
+				}
+
 				if (constraint.CurveConstraint is IwCircle)
 				{
 					m_constraintToEdit = constraint;
