@@ -18,7 +18,7 @@ namespace TeltaZo.Platform.Tests
         [InlineData("8 - 3 - 2", 3)]   // subtraction chain
         [InlineData("-5+1", -4)]       // leading minus
         [InlineData("(2+3)*4", 20)]    // parentheses
-        [InlineData("8/4/2", 4)]       // the factor chain nests to the right
+        [InlineData("8/4/2", 1)]       // the factor chain is worked out left to right
         [InlineData("sin(30)", 0.5)]   // functions take degrees
         [InlineData("sqr(16)", 4)]     // sqr is the square root
         [InlineData("int(-2.7)", -2)]  // int truncates toward zero

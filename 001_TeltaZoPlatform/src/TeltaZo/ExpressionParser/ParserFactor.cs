@@ -21,8 +21,8 @@ namespace TeltaZo.ExpressionParser
             Token lookAhead = tokenizer.LookAhead();
             if (lookAhead == Token.Divide || lookAhead == Token.Multiply)
             {
-                // The rest of the chain is parsed as a nested factor, so a / b / c is worked out
-                // as a / (b / c): 8 / 4 / 2 gives 4, not 1.
+                // The rest of the chain is parsed as a nested factor, and Evaluate walks it left to
+                // right, so a / b / c is worked out as (a / b) / c: 8 / 4 / 2 gives 1.
                 m_factor = new ParserFactor();
                 m_lookAheadOp = tokenizer.MoveToNextToken();
                 m_factor.Parse(tokenizer);
@@ -32,18 +32,23 @@ namespace TeltaZo.ExpressionParser
         public override double Evaluate(Tokenizer tokenizer)
         {
             double retVal = m_op.Evaluate(tokenizer);
-            if (m_lookAheadOp == Token.Divide)
+            ParserFactor node = this;
+            while (node.m_lookAheadOp == Token.Divide || node.m_lookAheadOp == Token.Multiply)
             {
-                double exponent = m_factor.Evaluate(tokenizer);
-                // A divisor near zero flags an execution error, but the division still runs and
-                // can give infinity or NaN.
-                if (IwMath.IsZero(exponent))
-                    tokenizer.FlagExecutionError();
-                retVal = retVal / exponent;
-            }
-            else if (m_lookAheadOp == Token.Multiply)
-            {
-                retVal = retVal * m_factor.Evaluate(tokenizer);
+                if (node.m_lookAheadOp == Token.Divide)
+                {
+                    double exponent = node.m_factor.m_op.Evaluate(tokenizer);
+                    // A divisor near zero flags an execution error, but the division still runs and
+                    // can give infinity or NaN.
+                    if (IwMath.IsZero(exponent))
+                        tokenizer.FlagExecutionError();
+                    retVal = retVal / exponent;
+                }
+                else
+                {
+                    retVal = retVal * node.m_factor.m_op.Evaluate(tokenizer);
+                }
+                node = node.m_factor;
             }
             return retVal;
         }
