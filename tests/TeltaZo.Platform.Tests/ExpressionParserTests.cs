@@ -20,6 +20,7 @@ namespace TeltaZo.Platform.Tests
         [InlineData("(2+3)*4", 20)]    // parentheses
         [InlineData("8/4/2", 1)]       // the factor chain is worked out left to right
         [InlineData("sin(30)", 0.5)]   // functions take degrees
+        [InlineData("arcsin(0.5)", 30)] // inverse functions give degrees
         [InlineData("sqr(16)", 4)]     // sqr is the square root
         [InlineData("int(-2.7)", -2)]  // int truncates toward zero
         public void EvaluatesArithmeticAndFunctions(string text, double expected)

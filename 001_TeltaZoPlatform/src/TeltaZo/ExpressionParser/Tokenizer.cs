@@ -895,36 +895,31 @@ namespace TeltaZo.ExpressionParser
 
                 // Inverse Trig Functions
                 case Token.ArcSin:
-                    // The inverse functions convert their input from degrees to radians before
-                    // applying the inverse, and return their result in radians.
-                    radianVal = IwMath.DegreesToRadians(val);
-                    return IwMath.ArcSine(radianVal);
+                    // The inverse functions take a plain ratio as input and return their result
+                    // in degrees.
+                    return IwMath.RadiansToDegrees(IwMath.ArcSine(val));
 
                 case Token.ArcCos:
-                    radianVal = IwMath.DegreesToRadians(val);
-                    return IwMath.ArcCosine(radianVal);
+                    return IwMath.RadiansToDegrees(IwMath.ArcCosine(val));
 
                 case Token.Atn:
-                    radianVal = IwMath.DegreesToRadians(val);
-                    return Math.Atan(radianVal);
+                    return IwMath.RadiansToDegrees(Math.Atan(val));
 
                 case Token.ArcSec:
-                    radianVal = IwMath.DegreesToRadians(val);
-                    if (IwMath.IsZero(radianVal))
+                    if (IwMath.IsZero(val))
                     {
                         FlagExecutionError();
                     }
-                    return IwMath.ArcCosine(1.0 / radianVal);
+                    return IwMath.RadiansToDegrees(IwMath.ArcCosine(1.0 / val));
 
                 case Token.ArcCoTan:
                 {
-                    radianVal = IwMath.DegreesToRadians(val);
                     // Two times atan(1) equals pi/2, so this computes arccot(x) as pi/2 - atan(x).
                     double lhs = 2.0 * Math.Atan(1.0); // should be equal to PI/2
-                    double rhs = Math.Atan(radianVal);
+                    double rhs = Math.Atan(val);
                     double answer = lhs - rhs;
 
-                    return answer;
+                    return IwMath.RadiansToDegrees(answer);
                 }
 
                 // misc functions
