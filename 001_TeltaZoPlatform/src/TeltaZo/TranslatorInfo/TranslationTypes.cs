@@ -139,9 +139,10 @@ namespace TeltaZo.TranslatorInfo
             set
             {
                 m_status = value;
-                // The event names the property "Status", not "MyStatus", so listeners must filter
-                // on that string.
+                // The event is raised for "Status" and then for "MyStatus", so listeners may filter
+                // on either string.
                 this.onPropertyChanged(this, "Status");
+                this.onPropertyChanged(this, "MyStatus");
             }
         }
 
