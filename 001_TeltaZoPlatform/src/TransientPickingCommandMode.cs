@@ -84,6 +84,8 @@ namespace TeltaZo.Platform
             m_e = e;
             IInputElement IInputElement = sender as IInputElement;
             Point pt = e.GetPosition(IInputElement);
+            // Hits are cleared so the closest hit comes from this move only.
+            Global.ClearSelectionHits();
             // Create a copy of the graphic object container to perform the internal hit testing.
             ArrayList objectsToPick = Global.OpenContext.GraphicObjContainer.Children.Clone() as ArrayList;
             bool didHit = false;
