@@ -158,6 +158,7 @@ namespace TeltaZo.Platform
                 sb = sb.AppendFormat("{0:F5} Degrees", startAngleDeg);
                 fText.DrawString(null, sb.ToString(), CurrentX + 5, CurrentY + 5,
                    Global.PlatformSettings.TextColor.ToSystemDrawing());
+                fText.Dispose();
             }
             if (endAngleSelected)
             {
@@ -168,6 +169,7 @@ namespace TeltaZo.Platform
                 sb = sb.AppendFormat("{0:F5} Degrees", endAngleDeg);
                 fText.DrawString(null, sb.ToString(), CurrentX + 5, CurrentY + 5,
                    Global.PlatformSettings.TextColor.ToSystemDrawing());
+                fText.Dispose();
             }
             base.Render(viewport);
         }
@@ -281,6 +283,7 @@ namespace TeltaZo.Platform
             IwVector3d c1;
 
             circle.GetEnds(out c0, out c1);
+            circle.Dispose();
 
             
             // The drag is measured along the handle line (a straight tangent), not along the arc,
