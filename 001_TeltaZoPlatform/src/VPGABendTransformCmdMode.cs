@@ -354,7 +354,7 @@ namespace TeltaZo.Platform
                     {
                         p.screenX = SelectedPoints[0].screenX;
 
-                        Global.ActiveViewport.CreateNodeSpaceRay(p.screenX, pData.Y, SubDObject, out origin, out dir);
+                        Global.ActiveViewport.CreateWorldSpaceRay64(p.screenX, pData.Y, out origin, out dir);
                         double intersectDist;
                         bool infinite;
                         IwGU.LinePlaneIntersect(origin, dir, SubDObject.NodePlacement.Origin, -dir, out intersectDist, out infinite);
@@ -366,7 +366,7 @@ namespace TeltaZo.Platform
                     {
                         p.screenY = SelectedPoints[0].screenY;
 
-                        Global.ActiveViewport.CreateNodeSpaceRay(pData.X, p.screenY, SubDObject, out origin, out dir);
+                        Global.ActiveViewport.CreateWorldSpaceRay64(pData.X, p.screenY, out origin, out dir);
                         double intersectDist;
                         bool infinite;
                         IwGU.LinePlaneIntersect(origin, dir, SubDObject.NodePlacement.Origin, -dir, out intersectDist, out infinite);
