@@ -57,8 +57,12 @@ namespace TeltaZo.Platform
             IwExtent3d bbox = new IwExtent3d();
             // Tolerances below are percentages of the diagonal of this box, so a zero-size model
             // would make every tolerance zero.
-            BrepObject.Brep.CalculateBoundingBox(ref bbox, true);
-            double modelSize = bbox.GetSize().Length();
+            double modelSize = 0d;
+            if (BrepObject.Brep != null)
+            {
+                BrepObject.Brep.CalculateBoundingBox(ref bbox, true);
+                modelSize = bbox.GetSize().Length();
+            }
 
             //if the model was orignially null, as sometimes can happen, then
             //we want to also perform the bounding box calitcation 
