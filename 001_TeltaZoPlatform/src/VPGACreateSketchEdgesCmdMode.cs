@@ -339,6 +339,7 @@ namespace TeltaZo.Platform
         {
             IwMouseData mouseevt = platformData as IwMouseData;
             IwProjectionPlaneType pnt = IwProjectionPlaneType.NONE;
+            if (createSketchEdgeCommand.SketchInViewPlane) pnt = IwProjectionPlaneType.SCREEN;
 
             if (s_InMoveMode)
             {
