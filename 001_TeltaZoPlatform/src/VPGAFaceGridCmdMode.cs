@@ -54,7 +54,7 @@ namespace TeltaZo.Platform
         /// Merge radius for network points. A new point closer than this to an existing one reuses
         /// it instead of making another vertex.
         /// </summary>
-        double distForCurves = 0.0;
+        double distForCurves = IwMath.EffectiveZeroSquareRoot;
         protected bool alreadyClicked;
         bool debugMe;
         int mouseDownX;
@@ -844,10 +844,12 @@ namespace TeltaZo.Platform
                 SelectedPoints.ReSet();
                 return;
             }
-            // The curve is copied because currentCurve is disposed and rebuilt by the next
-            // freehand drag.
+            // The curve is copied, and the original is disposed, so a later release cannot add it
+            // again.
             IwBSplineCurve newCurve = new IwBSplineCurve(currentCurve);
             bSplineCurves.Add(newCurve);
+            currentCurve.Dispose();
+            currentCurve = null;
             SelectedPoints.ReSet();
             // The previous command result is undone first, so the grid is rebuilt from all the
             // curves instead of being stacked onto the old faces.
