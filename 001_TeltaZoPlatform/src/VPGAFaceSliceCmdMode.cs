@@ -427,7 +427,7 @@ namespace TeltaZo.Platform
 
 					// The view vector comes from the second point's ray. Point 0 may be a vertex
 					// created in MouseMove, which only copies the ray onto the points it builds.
-					if (this.SelectedPoints.Size > 0 && this.FindPlanarCutAndExtensionsToUpdateSelectionPoints(this.SelectedPoints[1].rayVector))
+					if (this.SelectedPoints.Size > 1 && this.FindPlanarCutAndExtensionsToUpdateSelectionPoints(this.SelectedPoints[1].rayVector))
 					{
 						this.SendCommand();
 					}
@@ -491,6 +491,7 @@ namespace TeltaZo.Platform
 					if (this.SelectedPoints.GetSize() == 1)
 					{
 						IwPolyFace curFace = selectedPoint.subObjectHit as IwPolyFace;
+						bFirstFaceClick = false;
 						if (curFace != null)
 						{
 							bFirstFaceClick = true;
