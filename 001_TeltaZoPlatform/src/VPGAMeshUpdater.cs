@@ -415,15 +415,15 @@ namespace TeltaZo.Platform
                                     allPointT.Add(normalVectors[fnData[t0]]);
                                 }
                                 trisT.Add(allPoints[fviData[t0]]);
-                                // Indices here continue one past the last index written, so they
-                                // stay sequential with the corners appended to trisT.
+                                // Indices here are the positions of the corners just appended to
+                                // trisT, so they stay sequential with them.
                                 if (normInts.GetSize() == 0)
                                 {
                                     normInts.Add(0);
                                 }
                                 else
                                 {
-                                    normInts.Add(normInts.GetLast() + 1);
+                                    normInts.Add(tris);
                                 }
                                 color_count++;
                                 tris++;
