@@ -406,6 +406,7 @@ namespace TeltaZo.Platform
                         else if (SelectedPoints[searchIndex].subObjectHit is IwPolyEdge)
                         {
                             edge = SelectedPoints[searchIndex].subObjectHit as IwPolyEdge;
+                            crossingEdge = null;
                             if (edge.IsLamina()) crossingEdge = edge;
                             if (edge.Radial != null && edge.Radial.IsLamina()) crossingEdge = edge.Radial;
                             if (crossingEdge != null)
@@ -424,6 +425,7 @@ namespace TeltaZo.Platform
                             {
                                 polyEdges = new IwTArray<IwPolyEdge>();
                                 vertex.GetStartingPolyEdges(polyEdges);
+                                crossingEdge = null;
                                 foreach (IwPolyEdge edgeV in polyEdges)
                                 {
                                     if (edgeV.IsLamina()) crossingEdge = edgeV;
@@ -464,7 +466,7 @@ namespace TeltaZo.Platform
                             face = SelectedPoints[searchIndex].subObjectHit as IwPolyFace;
                             if (lastFace != null && face != lastFace)
                             {
-                                if (FindSegmentCrossingPointOnFace(lastFace, SelectedPoints[searchIndex].point, SelectedPoints[searchIndex - 1].point,
+                                if (FindSegmentCrossingPointOnFace(lastFace, SelectedPoints[searchIndex + 1].point, SelectedPoints[searchIndex].point,
                                     out crossingEdge, out edgeParameterOfCross) && crossingEdge.IsLamina())
                                     break;
                                 else
@@ -474,6 +476,7 @@ namespace TeltaZo.Platform
                         else if (SelectedPoints[searchIndex].subObjectHit is IwPolyEdge)
                         {
                             edge = SelectedPoints[searchIndex].subObjectHit as IwPolyEdge;
+                            crossingEdge = null;
                             if (edge.IsLamina()) crossingEdge = edge;
                             if (edge.Radial != null && edge.Radial.IsLamina()) crossingEdge = edge.Radial;
                             if (crossingEdge != null)
@@ -491,6 +494,7 @@ namespace TeltaZo.Platform
                             {
                                 polyEdges = new IwTArray<IwPolyEdge>();
                                 vertex.GetStartingPolyEdges(polyEdges);
+                                crossingEdge = null;
                                 foreach (IwPolyEdge edgeV in polyEdges)
                                 {
                                     if (edgeV.IsLamina()) crossingEdge = edgeV;
@@ -794,6 +798,7 @@ namespace TeltaZo.Platform
                             if (temp_angle < snappingAngle)
                             {
                                 double minAngleAround = IwMath.BigDouble;
+                                polyEdges1.ReSet();
                                 poly.GetEndVertex().GetStartingPolyEdges(polyEdges1);
                                 for (int i = 0; i < polyEdges1.Size; i++)
                                 {
@@ -862,8 +867,9 @@ namespace TeltaZo.Platform
             }
             if (verR != null || leftEndEdge != null)//snap to Second way
             {
-                // polyEdges is not cleared after the first side, so this list also holds the edges
-                // gathered for the first side.
+                // polyEdges is cleared after the first side, so this list holds only the edges
+                // gathered for the second side.
+                polyEdges.ReSet();
                 if (verR != null)
                     verR.GetStartingPolyEdges(polyEdges);
                 else
@@ -902,6 +908,7 @@ namespace TeltaZo.Platform
                             if (temp_angle < snappingAngle)
                             {
                                 double minAngleAround = IwMath.BigDouble;
+                                polyEdges1.ReSet();
                                 poly.GetEndVertex().GetStartingPolyEdges(polyEdges1);
                                 for (int i = 0; i < polyEdges1.Size; i++)
                                 {
@@ -1375,7 +1382,7 @@ namespace TeltaZo.Platform
                             SnapEdgeBuilderToReferenceGeometry(ref faceBuilder.right);
                             faceBuilder.FixOrientationsAndValidate(SubDObject.SubDExec.ControlMesh);
                             if (!changedSubpoint)
-                                SnapRightOntoAdjacentEdges(SubDObject.SubDExec.ControlMesh, faceBuilder, SelectedPoints[1].point);
+                                SnapRightOntoAdjacentEdges(SubDObject.SubDExec.ControlMesh, faceBuilder, lastPnt.point);
                             else if (!faceBuilder.right.Start.IsSnapped() && !faceBuilder.right.End.IsSnapped())
                                 this.createPolyFaceCommand.faceBuilders.RemoveLast();
                         }
