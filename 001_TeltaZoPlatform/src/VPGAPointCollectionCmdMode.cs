@@ -333,11 +333,9 @@ namespace TeltaZo.Platform
                 endSame = false;
 
             SubDExecutive exec = SubDObject.SubDExec;
-            new SnapEdgesCmd(exec, edgeToModify, snapEdge, endSame);
-            // The snap command is only constructed here, while the send goes through
-            // s_TransformCommand. That means this depends on the transform command having been
-            // created beforehand, which happens in the Shift branch of ProcessControlKeys.
-            s_TransformCommand.Send();
+            SnapEdgesCmd snapCommand = new SnapEdgesCmd(exec, edgeToModify, snapEdge, endSame);
+            // The snap command is sent directly, so it does not depend on any transform command.
+            snapCommand.Send();
 
             // The object is invalidated before the update, so the mesh and control-net geometry
             // are sent again.
@@ -773,8 +771,8 @@ namespace TeltaZo.Platform
                 }
 
                 // The line drawn here uses pts, which stays empty when point drawing is skipped.
-                // GetFirst and GetLast then have no point to return.
-                if (AxisSnapped)
+                // It is drawn only when pts holds at least two points.
+                if (AxisSnapped && pts.Size > 1)
                 {
                     IwgfxInterface.DrawStaticLine(pts.GetFirst(), pts.GetLast(), new IwVector3d(0.0, 1.0, 1.0));
                 }
