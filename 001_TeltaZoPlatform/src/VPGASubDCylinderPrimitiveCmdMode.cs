@@ -441,6 +441,7 @@ namespace TeltaZo.Platform
         public override void InitGizmos()
         {
             gizmosInit = true;
+            LastTransform = SelectedPoints[0].placement;
             ZSegmentsGizmo = new MouseWheelGizmo("ZHeightSegments", Global.OpenContext.GizmoObjContainer, SubDObject, 20, UpdateZSegmentGizmo);
             NumSidesGizmo = new MouseWheelGizmo("NumberSides", Global.OpenContext.GizmoObjContainer, SubDObject, 20, UpdateNumSidesGizmo);
             ConSegGizmo = new MouseWheelGizmo("ConcentricSegments", Global.OpenContext.GizmoObjContainer, SubDObject, 20, UpdateConSegGizmo);
@@ -501,7 +502,7 @@ namespace TeltaZo.Platform
         }
 
         /// <summary>
-        /// This must run only while SelectedPoints[0] exists, because it reads that point's axes.
+        /// This uses the origin point's axes stored by InitGizmos.
         /// </summary>
         public void SnapGizmoPlacementToSelection()  //does the work
         {
@@ -509,7 +510,7 @@ namespace TeltaZo.Platform
             // The gizmo frame sits at the local origin with the picked axes. Each Snap method
             // copies it, moves the copy up by the height, and maps it through NodePlacement into
             // world space.
-            place = new IwAxis2Placement(IwVector3d.Zero, SelectedPoints[0].placement.XAxis, SelectedPoints[0].placement.YAxis);
+            place = new IwAxis2Placement(IwVector3d.Zero, LastTransform.XAxis, LastTransform.YAxis);
             SnapZHeightGizmoToSelection();
             SnapConSegGizmoToSelection();
 
