@@ -65,8 +65,9 @@ namespace TeltaZo.Platform
         public void OnCommandPropChange(Object sender, PropertyChangedEventArgs propChangeArg)
         {
             // Keeps the drawn circle in step with a radius edited in the property grid, so the
-            // picked area matches what the user sees.
+            // picked area matches what the user sees, and keeps the strength sent with each stroke.
             brush.Radius = m_SmoothCmd.Radius;
+            strength = m_SmoothCmd.Strength;
         }
 
         public override void MouseUp(Object platformData)
