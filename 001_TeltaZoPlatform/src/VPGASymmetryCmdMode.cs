@@ -610,6 +610,7 @@ namespace TeltaZo.Platform
                     {
                         m_selectedEdges.RemoveElement(hitEdge);
                     }
+                    m_edgeNodeNumberToIdMap.Clear();
                     // Null entries and wire edges are pruned, so only two usable edges report
                     // success.
                     for (int i = m_selectedEdges.Size - 1; i >= 0; i--)
@@ -753,6 +754,11 @@ namespace TeltaZo.Platform
                     SubDExec.Undo();
                     offset++;
                 }
+                if (FirstSentTransformCommand == null || !SubDExec.CommandStack.Commands.Contains(FirstSentTransformCommand))
+                {
+                    m_sentCommand = false;
+                    DeleteGizmos();
+                }
                 SendCommand();
             }
         }
@@ -774,6 +780,11 @@ namespace TeltaZo.Platform
                     }
                     SubDExec.Undo();
                     offset++;
+                }
+                if (FirstSentTransformCommand == null || !SubDExec.CommandStack.Commands.Contains(FirstSentTransformCommand))
+                {
+                    m_sentCommand = false;
+                    DeleteGizmos();
                 }
                 SendCommand();
             }
