@@ -497,14 +497,22 @@ namespace TeltaZo.Platform
 				currentCurve = null;
                 if (bSplineCurves.Size > 0)
                 {
-                    // The last curve is removed, then the command is undone and re-sent, and
-                    // surfaceCreated is updated from the result, which can re-enable drawing.
+                    // The last curve is removed, then the command is undone and re-sent only when
+                    // three or more curves remain; otherwise surfaceCreated is cleared, which
+                    // re-enables drawing.
                     bSplineCurves.RemoveLast();
                     // remove the command and execute it again in order to take away the unwanted 
                     // faces.
                     autoFillCmd.PublicUndoInternal();
-                    autoFillCmd.Send();
-                    surfaceCreated = autoFillCmd.surfaceCreated;
+                    // wrap around command require at least 3 curves
+                    bool enoughCurves = bSplineCurves.GetSize() > 2;
+                    if (enoughCurves)
+                    {
+                        autoFillCmd.pixelSize = pixelSize;
+                        autoFillCmd.SetParams(bSplineCurves, viewPoint, viewVector);
+                        autoFillCmd.Send();
+                    }
+                    surfaceCreated = enoughCurves && autoFillCmd.surfaceCreated;
                 }
 				SubDExec.OnMeshModified(GeomOperationTypes.ALL ^ GeomOperationTypes.SUBD_GEOM);
                 SubDObject.Invalidate(ValidationTypes.ALL ^ (ValidationTypes)32);
