@@ -118,8 +118,8 @@ namespace TeltaZo.Platform
             }
             base.SetMatrices(world, view, projection);
 
-            // The Color4 is built from the raw byte channels, with no division by 256.
-            Color4 diffuseColor = new Color4(m_surfaceColor.R, m_surfaceColor.G, m_surfaceColor.B);
+            // The Color4 is built from the byte channels scaled to the 0-1 range.
+            Color4 diffuseColor = new Color4(m_surfaceColor.R / 255f, m_surfaceColor.G / 255f, m_surfaceColor.B / 255f);
             m_dxEffect.SetValue<Color4>(WoodColor1, diffuseColor);
             m_dxEffect.SetValue<float>(Ks, specular);
             m_dxEffect.SetValue<float>(SpecExpon, specularPower);
