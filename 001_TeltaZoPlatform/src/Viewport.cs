@@ -351,6 +351,9 @@ namespace TeltaZo.Platform
             if (Global.OpenContext != null && Global.OpenContext.MaterialTemlateContainer != null)
                 this.ZebraMaterial = Global.OpenContext.MaterialTemlateContainer[BuiltinMaterialType.Zebra].Instantiate();
 
+            if (timer == null)
+                timer = new HiPerfTimer();
+
             if (GlobalFramework.UICallback != null)
                 m_SlimDXControl = GlobalFramework.UICallback.MakeGraphicsWindow();
         }
@@ -1765,6 +1768,12 @@ namespace TeltaZo.Platform
             if (Device == null)
                 Device = Global.Device;
 
+            if (Spinning == true)
+            {
+                StopSpinThread();
+                shouldResumeSpin = true;
+            }
+
             try
             {
                 System.Threading.Monitor.Enter(Device);
@@ -1853,6 +1862,11 @@ namespace TeltaZo.Platform
             finally
             {
                 System.Threading.Monitor.Exit(Device);
+                if (shouldResumeSpin == true)
+                {
+                    StartSpinThread();
+                    shouldResumeSpin = false;
+                }
             }
 
         }
