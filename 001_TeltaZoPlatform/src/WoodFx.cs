@@ -178,11 +178,11 @@ namespace TeltaZo.Platform
             // The handles must exist before base.SetMatrices and the value uploads that follow.
             base.SetMatrices(world, view, projection);
 
-            // The Color4 is built from the raw byte channels, with no division by 256.
-            Color4 diffuseColor = new Color4(m_surfaceColor.R, m_surfaceColor.G, m_surfaceColor.B);
+            // The Color4 is built from the byte channels scaled to the 0-1 range.
+            Color4 diffuseColor = new Color4(m_surfaceColor.R / 255.0f, m_surfaceColor.G / 255.0f, m_surfaceColor.B / 255.0f);
             m_dxEffect.SetValue<Color4>(WoodColor1, diffuseColor);
 
-            Color4 secondColor = new Color4(surfaceColor2.R, surfaceColor2.G, surfaceColor2.B);
+            Color4 secondColor = new Color4(surfaceColor2.R / 255.0f, surfaceColor2.G / 255.0f, surfaceColor2.B / 255.0f);
             m_dxEffect.SetValue<Color4>(WoodColor2, secondColor);
 
             // The field values are uploaded every frame; pOffset is never sent to the shader.
