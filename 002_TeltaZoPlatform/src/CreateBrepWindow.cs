@@ -249,6 +249,12 @@ namespace TeltaZo.Platform
             IwSubDConversionInterface.CreatePolyBrepPerShell(this.m_Mesh, separateMeshes);
             foreach (IwPolyBrep shell in separateMeshes)
             {
+                if (this.m_Worker.CancellationPending)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+
                 // need to make sure that error recovery stuff isn't used in this process - only for input cage
                 IwPolyBrep pBrep = new IwPolyBrep(shell, true, true);
                 pBrep.IDMappersGenerateUsingExistingUniqueIDs();
@@ -267,8 +273,8 @@ namespace TeltaZo.Platform
                 else
                 {
                     // This is a copy because the conversion takes the level by ref and may change
-                    // it. The field stays unchanged for the next shell.
-                    int iLevels = this.m_subLevels;
+                    // it. The property stays unchanged for the next shell.
+                    int iLevels = this.LevelsOfSubdivision;
 
                     // tag our faces for consistent ordering
                     IwTArray<IwPolyFace> reorderedFaces;
@@ -362,6 +368,16 @@ namespace TeltaZo.Platform
         // preserving the mesh to brep relationship if specified.
         public void workerDone(object sender, RunWorkerCompletedEventArgs e)
         {
+            // Nothing is added to the context when the work failed or was cancelled.
+            if (e.Error != null || e.Cancelled || this.m_Worker.CancellationPending)
+            {
+                if (e.Error != null && !e.Cancelled && !this.m_Worker.CancellationPending)
+                {
+                    this.Close();
+                }
+                return;
+            }
+
             // Specify our display thresholds
             DisplayParameters p = new DisplayParameters();
             // The same tessellation settings are used for every brep added below.
