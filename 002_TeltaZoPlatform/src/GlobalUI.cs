@@ -359,6 +359,8 @@ namespace TeltaZo.Platform
 
     public static void SetAppCursor(System.Windows.Input.Cursor cursor)
     {
+      if (Global.ActiveViewport == null)
+        return;
       if (Global.ActiveViewport.m_SlimDXControl == null)
         return;
       // The cursor is set on the active viewport's render control. The method returns silently
@@ -398,7 +400,9 @@ namespace TeltaZo.Platform
       {
         if (DebuggerWindow == null)
         {
-          DebuggerWindow = new TeltaZo.Platform.WPFDXWindow();
+          WPFDXWindow win = new TeltaZo.Platform.WPFDXWindow();
+          win.Closed += (s, a) => { if (object.ReferenceEquals(DebuggerWindow, win)) DebuggerWindow = null; };
+          DebuggerWindow = win;
         }
 
         if (center)
@@ -406,23 +410,28 @@ namespace TeltaZo.Platform
 
         Viewport origViewport = Global.ActiveViewport;
 
-        // Global.Device and the active viewport point at the debug window while it renders. The
-        // originals are put back after printing.
-        Global.Device = DebuggerWindow.Device;
-        Global.OpenContext.ViewportContainer.ActiveChild.ActiveChild = DebuggerWindow.Viewport;
+        try
+        {
+          // Global.Device and the active viewport point at the debug window while it renders. The
+          // originals are put back after printing.
+          Global.Device = DebuggerWindow.Device;
+          Global.OpenContext.ViewportContainer.ActiveChild.ActiveChild = DebuggerWindow.Viewport;
 
-        Global.CommandModeController.PushCommandMode(new ViewingCommandMode());
+          Global.CommandModeController.PushCommandMode(new ViewingCommandMode());
 
-        // Show returns at once. The window stays open after this method ends.
-        DebuggerWindow.Show();
+          // Show returns at once. The window stays open after this method ends.
+          DebuggerWindow.Show();
 
-        DebuggerWindow.Viewport.Render(false, null);
+          DebuggerWindow.Viewport.Render(false, null);
 
-        if (bPrintScreen)
-          DebuggerWindow.Viewport.PrintScreen();
-
-        Global.Device = origDevice;
-        Global.OpenContext.ViewportContainer.ActiveChild.ActiveChild = origViewport;
+          if (bPrintScreen)
+            DebuggerWindow.Viewport.PrintScreen();
+        }
+        finally
+        {
+          Global.Device = origDevice;
+          Global.OpenContext.ViewportContainer.ActiveChild.ActiveChild = origViewport;
+        }
       }
       catch (Exception e)
       {
