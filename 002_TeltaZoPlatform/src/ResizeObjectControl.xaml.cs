@@ -138,14 +138,26 @@ namespace TeltaZo.Platform
                 return 1.0;
             if (textBox.Text != "")
             {
-                double newXValue = Convert.ToDouble(textBox.Text);
-                if (newXValue < -IwMath.EffectiveZero)
-                    throw new OverflowException();
+                double newXValue;
+                try
+                {
+                    newXValue = Convert.ToDouble(textBox.Text);
+                    if (newXValue < -IwMath.EffectiveZero)
+                        throw new OverflowException();
+                }
+                catch (FormatException)
+                {
+                    return 1.0;
+                }
+                catch (OverflowException)
+                {
+                    return 1.0;
+                }
                 double scaleFactor = newXValue / currentValue;
 
                 if (uniformScale.IsChecked == true)
                 {
-                    // Uniform mode sets all three factors and rewrites all three boxes, including
+                    // Uniform mode sets all three factors and rewrites the two boxes other than
                     // the one being typed in. With 2, 3 and 4 current, typing 4 in X gives 4, 6
                     // and 8.
                     yScaleFactor = zScaleFactor = xScaleFactor = scaleFactor;
@@ -158,9 +170,12 @@ namespace TeltaZo.Platform
                     // Guards the rewrites so the TextChanged handlers do not recompute the
                     // factors.
                     ignoreTextChange = true;
-                    newXLength.Text = newYValue.ToString();
-                    newYLength.Text = newZValue.ToString();
-                    newZLength.Text = newWValue.ToString();
+                    if (textBox != newXLength)
+                        newXLength.Text = newYValue.ToString();
+                    if (textBox != newYLength)
+                        newYLength.Text = newZValue.ToString();
+                    if (textBox != newZLength)
+                        newZLength.Text = newWValue.ToString();
                     ignoreTextChange = false;
                     return scaleFactor;
                 }
