@@ -97,9 +97,9 @@ namespace TeltaZo.Platform
             m_initializedLoad = false;
             // The cast throws if action is not a SelectAction.
             SelectAction mode = (SelectAction)action;
-            // INITIALIZE starts a new list; any other action appends the object to the current
-            // one.
-            if (mode == SelectAction.INITIALIZE)
+            // INITIALIZE, or a list left by a sub-object load, starts a new list; any other
+            // action appends the object to the current one.
+            if (mode == SelectAction.INITIALIZE || m_objectLevelGrid.Children.Count != m_selectedObjects.Size)
             {
                 m_selectedObjects.Clear();
                 m_currentlySelectedIndex = -1;
@@ -382,16 +382,19 @@ namespace TeltaZo.Platform
         public void LoadSubObjectSelection(Object selectedFaces, Object selectedEdges,
             Object selectedVertices, bool forceExpand = false)
         {
-            m_selectedObjects.Clear();
             SelectedObject obj = null;
             if (Global.GetEditObject() != null)
             {
+                m_selectedObjects.Clear();
+                m_objectLevelGrid.RowDefinitions.Clear();
+                m_objectLevelGrid.ColumnDefinitions.Clear();
+                m_objectLevelGrid.Children.Clear();
                 obj = new SelectedObject(Global.GetEditObject());
                 m_currentlySelectedIndex = 0;
                 m_selectedObjects.Add(obj);
             }
-            // With no edit object the panel keeps its current content, but the previous object
-            // list has already been cleared.
+            // With no edit object the panel and the previous object list keep their current
+            // content.
             if (obj == null) { return; }
             m_firstLoad = true;
             m_initializedLoad = false;
