@@ -210,9 +210,9 @@ namespace TeltaZo.Platform
 		/// <param name="e">The ExecutedRoutedEventArgs</param>
 		public static void GeomFaceGroupWithAngle(object sender, ExecutedRoutedEventArgs e)
 		{
-            // The mode is pushed only when an abstract executive exists; otherwise the click does
-            // nothing.
-            if (AbsExecutive != null)
+            // The mode is pushed only when an abstract executive exists and the edit object is a
+            // SubD object; otherwise the click does nothing.
+            if (AbsExecutive != null && SubdObject != null)
                 SubdObject.CommandModeManager.PushCommandMode<VPGAFaceGroupWithAngleCmdMode>();
 		}
 
@@ -241,7 +241,7 @@ namespace TeltaZo.Platform
 		{
 			if (AbsExecutive == null) return;
 
-			VPGASubDObject geom = SubdObject;
+			AbstractGeomObject geom = GeomObject;
 			// The source object's placement is read before the extract runs, then given to every
 			// new object so the extracted pieces keep the source object's position and
 			// orientation.
@@ -299,7 +299,7 @@ namespace TeltaZo.Platform
 		{
 			if (AbsExecutive == null) return;
 
-			VPGASubDObject geom = SubdObject;
+			AbstractGeomObject geom = GeomObject;
 			// The placement is captured before the extract and delete command runs, for the same
 			// reason as in GeomExtract.
 			IwAxis2Placement objectPlacement = geom.NodePlacement;
