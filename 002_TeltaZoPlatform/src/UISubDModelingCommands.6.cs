@@ -60,12 +60,18 @@ namespace TeltaZo.Platform
             // pickedBrep is cleared on every pick, so it always holds exactly two meshes: index 0
             // is the edited SubD's control mesh and index 1 is the picked object's.
             savedBOCM.pickedBrep.Clear();
-            // A single pick ends the transient picking mode and returns control to the boolean
-            // mode.
+            // A single SubD pick ends the transient picking mode and returns control to the
+            // boolean mode.
             donePicking = true;
             VPGASubDObject tmpvpgao1 = SubdObject;                                                                 //the SubD What You Are Modifying
             savedBOCM.pickedBrep.Add(SubdExecutive.ControlMesh);                        //save the d brep
             VPGASubDObject obj1 = obj as VPGASubDObject;                                // the selected object
+            if (obj1 == null)
+            {
+                savedBOCM.pickedBrep.Clear();
+                donePicking = false;
+                return;
+            }
             savedBOCM.pickedBrep.Add(obj1.SubDExec.ControlMesh);                        // save the picked brep
             // pickedObjects keeps the same order as pickedBrep: the edited object comes first,
             // then the picked one.
@@ -594,7 +600,7 @@ namespace TeltaZo.Platform
             SurfaceBoundaryCmd cmd = new SurfaceBoundaryCmd(SubdExecutive);
             cmd.MaxReferenceMeshID = maxMeshId;
             PolyFaceSelection pfs = SubdExecutive.CurrentSelection as PolyFaceSelection;
-            PickIdSet pids = pfs.GetSelectedFaces();
+            PickIdSet pids = pfs != null ? pfs.GetSelectedFaces() : null;
             // One command class serves three uses. ClearBoundaries false adds boundaries.
             // ClearBoundaries true with ClearSelectedBoundaries false clears all of them. Both
             // true clears only the selected ones.
