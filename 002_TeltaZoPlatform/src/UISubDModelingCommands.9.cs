@@ -682,7 +682,7 @@ namespace TeltaZo.Platform
             {
                 if (subDMakeLinearCommand == null)
                     subDMakeLinearCommand = new RibbonCommand("SubDMakeLinearCommand", typeof(ActiproSoftware.Windows.Controls.Ribbon.Ribbon),
-                        CommandLabels.MakeCircular, null, "");
+                        CommandLabels.MakeLinear, null, "");
                 return subDMakeLinearCommand;
             }
         }

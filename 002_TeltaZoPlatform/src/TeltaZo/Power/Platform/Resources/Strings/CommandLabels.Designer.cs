@@ -1157,6 +1157,12 @@ namespace TeltaZo.Power.Platform.Resources.Strings {
             }
         }
 
+        public static string MakeLinear {
+            get {
+                return ResourceManager.GetString("MakeLinear", resourceCulture);
+            }
+        }
+
         public static string MakeQuad {
             get {
                 return ResourceManager.GetString("MakeQuad", resourceCulture);
