@@ -2406,7 +2406,8 @@ namespace TeltaZo.Platform
             string fileWithoutExtension = currfilename.Remove(tempIndex);
             //test for __#
             int indexUnderScore = fileWithoutExtension.LastIndexOf("__");
-            if( indexUnderScore > 0 )
+            int parsedIndex;
+            if( indexUnderScore > 0 && int.TryParse(fileWithoutExtension.Substring(indexUnderScore+2), out parsedIndex) )
             {
                 string subStrg = 
                     fileWithoutExtension.Substring(indexUnderScore+2);    //2 for __
@@ -2430,6 +2431,7 @@ namespace TeltaZo.Platform
                     "Warning", System.Windows.MessageBoxButton.OKCancel );
                 if (result == MessageBoxResult.Cancel)
                 {
+                    GlobalUI.SaveFileName = currfilename;
                     return;
                 }
             }
@@ -3409,6 +3411,7 @@ namespace TeltaZo.Platform
                     if (tempString.EndsWith(".pmodel"))
                     {
                         GlobalUI.SetAppCursor(System.Windows.Input.Cursors.Wait);
+                        PlatformContext previousContext = Global.OpenContext;
 
                         try
                         {
@@ -3416,17 +3419,25 @@ namespace TeltaZo.Platform
                                 System.IO.FileAccess.Read, System.IO.FileShare.Read);
                             try
                             {
-                                if (Global.OpenContext != null)
-                                {
-                                    Global.OpenContext.Dispose();
-                                }
                                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter german
                                     = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                                 TeltaZo.IwGeometry.HiPerfTimer timer = new TeltaZo.IwGeometry.HiPerfTimer();
                                 timer.Start();
                                 Object tObject = (Object)german.Deserialize(fis);
                                 timer.ShowAndReStart("Deserialize in Open Pmodel");
+                                if (!(tObject is PlatformContext))
+                                {
+                                    throw new System.IO.InvalidDataException("Unrecognized file format");
+                                }
+                                // The new viewports put their control in the workspace while they
+                                // were read, and disposing the old context clears it, so it is put back.
+                                object graphicsWindow = GlobalFramework.UICallback.GetGraphicsWindow();
+                                if (Global.OpenContext != null)
+                                {
+                                    Global.OpenContext.Dispose();
+                                }
                                 Global.OpenContext = tObject as PlatformContext;
+                                GlobalFramework.UICallback.SetGraphicsWindow(graphicsWindow);
                                 GraphicObject persistObject =
                                     Global.OpenContext.GraphicObjContainer.PersistentEditObject;
                                 if (persistObject != null)
@@ -3450,7 +3461,9 @@ namespace TeltaZo.Platform
                         catch
                         {
                             System.Windows.MessageBox.Show("Error opening file.");
-                            Global.OpenContext.GraphicObjContainer.EditObject = null;
+                            // A file that could not be read leaves the open document as it was.
+                            if (Global.OpenContext != previousContext)
+                                Global.OpenContext.GraphicObjContainer.EditObject = null;
                             throw;
                         }
                         finally
