@@ -285,7 +285,7 @@ namespace TeltaZo.Platform
         public override Stream GetResourceStream(string resourcePath)
         {
             Assembly assem = this.GetType().Assembly;
-            Stream stream = assem.GetManifestResourceStream("pack://application:,,,/Resources/bevel_16.png");
+            Stream stream = assem.GetManifestResourceStream(resourcePath);
             return stream;
         }
 
@@ -545,6 +545,7 @@ namespace TeltaZo.Platform
                         }
 
                         GlobalUI.SelectionPropertiesWindow.LoadSubObjectSelection(faces, edges, vertices, false);
+                        return;
                     }
                     else if (exec is BrepExecutive)
                     {
@@ -571,6 +572,7 @@ namespace TeltaZo.Platform
                         }
 
                         GlobalUI.SelectionPropertiesWindow.LoadSubObjectSelection(faces, edges, vertices, false);
+                        return;
                     }
                 }
             }
