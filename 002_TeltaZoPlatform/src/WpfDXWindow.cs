@@ -17,6 +17,7 @@ namespace TeltaZo.Platform
   {
     private Device device;
     private Direct3D direct3D;
+    private bool resetting;
 
     public DebugViewport Viewport { get; private set; }
 
@@ -75,8 +76,8 @@ namespace TeltaZo.Platform
       
      
       winFormsHost.Child = Viewport.DXPanel;
-      winFormsHost.KeyDown += new System.Windows.Input.KeyEventHandler(winFormsHost_KeyDown);
-      winFormsHost.KeyUp += new System.Windows.Input.KeyEventHandler(winFormsHost_KeyUp);
+      this.KeyDown += new System.Windows.Input.KeyEventHandler(winFormsHost_KeyDown);
+      this.KeyUp += new System.Windows.Input.KeyEventHandler(winFormsHost_KeyUp);
       winFormsHost.SizeChanged += new SizeChangedEventHandler(winFormsHost_SizeChanged);
       winFormsHost.MouseMove += new System.Windows.Input.MouseEventHandler(winFormsHost_MouseMove);
       winFormsHost.MouseEnter += new System.Windows.Input.MouseEventHandler(winFormsHost_MouseEnter);
@@ -181,16 +182,25 @@ namespace TeltaZo.Platform
 
     private void ResetDevice()
     {
-      if (Device != null)
+      // Messages are pumped while the device is lost, so a resize they bring is left to the
+      // reset already under way.
+      if (Device != null && !resetting)
       {
+        resetting = true;
         // Viewport resources are released first, because a Direct3D9 Reset fails while
         // default-pool resources still exist.
         OnLostDevice(Device, null);
+        Result cooperativeLevel;
         do
         {
-          Device.TestCooperativeLevel();
+          cooperativeLevel = Device.TestCooperativeLevel();
+          if (cooperativeLevel.Name.Equals("D3DERR_DEVICELOST"))
+          {
+            System.Windows.Forms.Application.DoEvents();
+            System.Threading.Thread.Sleep(1);
+          }
         }
-        while (!Result.Last.Name.Equals("S_OK"));
+        while (cooperativeLevel.Name.Equals("D3DERR_DEVICELOST"));
         // Uses the viewport's present parameters, so the sizes set in SizeChanged take effect
         // here.
         Device.Reset(new PresentParameters[] { Viewport.PresentParameters });
@@ -201,6 +211,7 @@ namespace TeltaZo.Platform
           Device.TestCooperativeLevel();
         }
         while (!Result.Last.Name.Equals("S_OK"));
+        resetting = false;
       }
     }
 
