@@ -1998,6 +1998,7 @@ namespace TeltaZo.Platform
             using (FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
               BinaryFormatter bf = new BinaryFormatter();
+              bf.Binder = new SubDExecutiveBinder();
               object obj = bf.Deserialize(fs);
               SubDExecutive sub = obj as SubDExecutive;
               VPGASubDObject pObj = Global.OpenContext.AddSubDObject(sub);
@@ -2025,6 +2026,7 @@ namespace TeltaZo.Platform
           MemoryMappedFile memMappedFile = MemoryMappedFile.OpenExisting(fileName);
           MemoryMappedViewStream memMappedViewStream = memMappedFile.CreateViewStream();
           BinaryFormatter binFormatter = new BinaryFormatter();
+          binFormatter.Binder = new SubDExecutiveBinder();
           object obj = binFormatter.Deserialize(memMappedViewStream);
           memMappedViewStream.Close();
           SubDExecutive sub = obj as SubDExecutive;
@@ -2042,6 +2044,35 @@ namespace TeltaZo.Platform
         }
       }
       nArg = nArg + 1;
+    }
+
+    private sealed class SubDExecutiveBinder : System.Runtime.Serialization.SerializationBinder
+    {
+      public override Type BindToType(string assemblyName, string typeName)
+      {
+        Type type = Type.GetType(typeName + ", " + assemblyName, false);
+        if (type != null && IsAllowed(type))
+          return type;
+        throw new System.Runtime.Serialization.SerializationException("Unexpected type: " + typeName);
+      }
+
+      private static bool IsAllowed(Type type)
+      {
+        while (type.IsArray)
+          type = type.GetElementType();
+        if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
+          type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid))
+          return true;
+        if (type.Assembly == typeof(SubDExecutive).Assembly)
+          return true;
+        string ns = type.Namespace ?? "";
+        if (ns.StartsWith("TeltaZo"))
+          return true;
+        // The framework's collections lie in mscorlib, System and System.Core (HashSet<T>).
+        string assembly = type.Assembly.GetName().Name;
+        return (ns == "System.Collections" || ns == "System.Collections.Generic") &&
+          (assembly == "mscorlib" || assembly == "System" || assembly == "System.Core");
+      }
     }
 
     private void SendExecutiveToMax()
