@@ -84,17 +84,17 @@ namespace TeltaZo.Platform
 
     private void OnApplyXClick(object sender, RoutedEventArgs e)
     {
-      MoveVertices(XBox.Value.Value, IwAxisType.X);
+      if (XBox.Value.HasValue) MoveVertices(XBox.Value.Value, IwAxisType.X);
     }
 
     private void OnApplyYClick(object sender, RoutedEventArgs e)
     {
-      MoveVertices(YBox.Value.Value, IwAxisType.Y);
+      if (YBox.Value.HasValue) MoveVertices(YBox.Value.Value, IwAxisType.Y);
     }
 
     private void OnApplyZClick(object sender, RoutedEventArgs e)
     {
-      MoveVertices(ZBox.Value.Value, IwAxisType.Z);
+      if (ZBox.Value.HasValue) MoveVertices(ZBox.Value.Value, IwAxisType.Z);
     }
 
     /// <summary>
