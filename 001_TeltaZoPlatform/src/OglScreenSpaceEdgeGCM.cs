@@ -161,10 +161,9 @@ namespace TeltaZo.Platform
     protected override void Dispose(bool disposing)
     {
       // The mesh is removed from the mesh manager only when disposing managed resources; setting
-      // it to null makes later calls find no mesh.
+      // it to null removes it and makes later calls find no mesh.
       if (disposing && Mesh != null)
       {
-        IndexedOpenGLMesh.RemoveMesh(Mesh.Handle, false);
         Mesh = null;
       }
     }

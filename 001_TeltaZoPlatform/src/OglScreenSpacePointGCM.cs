@@ -101,9 +101,8 @@ namespace TeltaZo.Platform
         {
             if (disposing && Mesh != null)
             {
-                // Frees the native mesh by handle and clears it, so later calls see a null Mesh
-                // and return early.
-                IndexedOpenGLMesh.RemoveMesh(this.Mesh.Handle, false);
+                // The Mesh setter frees the native mesh by handle and clears it, so later calls
+                // see a null Mesh and return early.
                 Mesh = null;
             }
         }

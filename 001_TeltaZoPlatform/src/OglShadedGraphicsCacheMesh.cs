@@ -78,9 +78,8 @@ namespace TeltaZo.Platform
             {
                 if (Mesh != null)
                 {
-                    // Releases the native buffers by handle, then clears the reference so a second
-                    // Dispose skips the release.
-                    IndexedOpenGLMesh.RemoveMesh(Mesh.Handle, false);
+                    // The Mesh setter releases the native buffers by handle and clears the
+                    // reference, so a second Dispose skips the release.
                     Mesh = null;
                 }
             }
