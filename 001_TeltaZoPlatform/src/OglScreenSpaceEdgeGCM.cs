@@ -590,10 +590,12 @@ namespace TeltaZo.Platform
         {
           if (thisAttributes[i] != int.MaxValue)
           {
-            newAttributes.Add(thisTypeSafeAttribs.Attributes[i]);
             var uniqueId = GetEdgeIDofMeshFace(i);
             if (!otherRemovedSet.Contains(uniqueId))
+            {
+              newAttributes.Add(thisTypeSafeAttribs.Attributes[i]);
               newGCM.Mapper.AddMapping(uniqueId, pointCount++);
+            }
           }
         }
 
@@ -610,10 +612,12 @@ namespace TeltaZo.Platform
         {
           if (thisAttributes[i] != int.MaxValue)
           {
-            newAttributes.Add(thisTypeSafeAttribs.Attributes[i]);
             var uniqueId = GetEdgeIDofMeshFace(i);
             if (!otherRemovedSet.Contains(uniqueId))
+            {
+              newAttributes.Add(thisTypeSafeAttribs.Attributes[i]);
               newGCM.Mapper.AddMapping(uniqueId, pointCount++);
+            }
           }
         }
         for (var i = otherHalfcylinders; i < otherEdgeGCM.NumCylinders; ++i)
@@ -634,11 +638,12 @@ namespace TeltaZo.Platform
         {
           if (thisAttributes[i] != int.MaxValue)
           {
-            newAttributes.Add(thisTypeSafeAttribs.Attributes[i]);
-
             var uniqueId = GetEdgeIDofMeshFace(i);
             if (!otherRemovedSet.Contains(uniqueId))
+            {
+              newAttributes.Add(thisTypeSafeAttribs.Attributes[i]);
               newGCM.Mapper.AddMapping(uniqueId, pointCount++);
+            }
           }
         }
 
