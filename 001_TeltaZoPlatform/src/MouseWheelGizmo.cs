@@ -383,11 +383,13 @@ namespace TeltaZo.Platform {
 
                 var circle = CreateRotationCircle(1f, offsetAlongAxis);
                 GetCircleMesh (wheel, circle, 25);
+                circle.Dispose();
 
 
 
                 circle = CreateRotationCircle(1, offsetAlongAxis2);
                 GetCircleMesh (wheel, circle, 25);
+                circle.Dispose();
 
 
                 wheel.GenerateMesh ();

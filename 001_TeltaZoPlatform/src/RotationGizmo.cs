@@ -364,6 +364,7 @@ namespace TeltaZo.Platform
             meshA.DrawAsArrows(true);
 
 
+            circA.Dispose();
             circA = CreateRotationCircleB();
 
             parms.ReSet();
@@ -389,8 +390,7 @@ namespace TeltaZo.Platform
             meshB.Scales.InsertAt(0, 0.0f);
             meshB.DrawAsArrows(true);
 
-            // Only the circle for arc B is disposed here. The circle for arc A was reassigned at
-            // line 319.
+            // Disposes the circle for arc B; the circle for arc A was disposed before reuse.
             circA.Dispose();
         }
 

@@ -485,6 +485,7 @@ namespace TeltaZo.Platform
             meshA.DrawAsArrows(false);
 
             // create B circle for mesh graphic
+            circle.Dispose();
             circle = CreateRotationCircleB();
             // The point array is reused for handle B, so it must be emptied first.
             tesslPtsA.ReSet();
@@ -564,6 +565,7 @@ namespace TeltaZo.Platform
                 circle.GetTessellatedPointsForDrawing(15.0, 0.0, tesslPts);
                 primitiveList.AddPolyLine(tesslPts);
 
+                circle.Dispose();
                 circle = CreateRotationCircleB(); // create circle b
                 // The same point array is passed again for the second arc.
                 circle.GetTessellatedPointsForDrawing(15.0, 0.0, tesslPts);
