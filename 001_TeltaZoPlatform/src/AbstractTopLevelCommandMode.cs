@@ -222,9 +222,9 @@ namespace TeltaZo.Platform
 			else
 			{
 				KeyConverter k = new KeyConverter();
-				// Any other key is appended by its converter name, so digits and punctuation
-				// arrive as key names rather than the characters typed.
-				keyboardString.Append(k.ConvertToString(e.Key));
+				// Keypad digits are appended as digits. Any other key is appended by its converter
+				// name, so punctuation arrives as key names rather than the characters typed.
+				keyboardString.Append(e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9 ? (e.Key - Key.NumPad0).ToString() : k.ConvertToString(e.Key));
 				Global.RepaintAllViews();
 			}
 		}
@@ -257,7 +257,7 @@ namespace TeltaZo.Platform
 			else
 			{
 				KeyConverter k = new KeyConverter();
-				keyboardString.Append(k.ConvertToString(e.Key));
+				keyboardString.Append(e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9 ? (e.Key - Key.NumPad0).ToString() : k.ConvertToString(e.Key));
 				Global.RepaintAllViews();
 			}
 		}

@@ -699,6 +699,7 @@ namespace TeltaZo.Platform
       {
         var tmpConvert = new KeyConverter();
         string tmpStr = tmpConvert.ConvertToString(e.Key);
+        if (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9) tmpStr = (e.Key - Key.NumPad0).ToString();
 
         if (e.Key == System.Windows.Input.Key.Return)
         {  // This will send the edit string to the control shaft!
