@@ -92,14 +92,14 @@ namespace TeltaZo.Platform
 		public static SketchObjectSelection Create()
         {
             // The edit object is appended after the selection query, so a sketch being edited is
-            // covered even when it is not selected. Add does not check whether it is already
+            // covered even when it is not selected. AddUnique leaves it out when it is already
             // present.
             IwTArray<VPGASketchObject> sketches = Global.OpenContext.ObjectExec.GetSingleTypeSelection<VPGASketchObject>( false );
             VPGASketchObject edit = Global.OpenContext.GraphicObjContainer.EditObject as VPGASketchObject;
 
             if ( edit != null)
             {
-                sketches.Add( edit );
+                sketches.AddUnique( edit );
             }
 
 			return ( new SketchObjectSelection( sketches ) );

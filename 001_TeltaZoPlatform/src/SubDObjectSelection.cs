@@ -46,7 +46,7 @@ public class SubDObjectSelection : AbstractObjectSelection
         // then left out.
         if (editObject != null)
         {
-            subs.Add(editObject);
+            subs.AddUnique(editObject);
         }
 
         return new SubDObjectSelection(subs);
