@@ -210,7 +210,7 @@ namespace TeltaZo.Platform
                     Point pt = e.GetPosition(IInputElement1);
                     if (obj.Pick((int)pt.X, (int)pt.Y, obj))
                     {
-                        if (obj.ReferenceGeometry != null)
+                        if (obj.ReferenceGeometry != null && !RefToSubdMap.ContainsKey(obj.ReferenceGeometry))
                             RefToSubdMap.Add(obj.ReferenceGeometry, obj);
                     }
                 }
