@@ -1591,6 +1591,7 @@ namespace TeltaZo.Platform
                 Device = Global.Device;
             if (Device == null || m_SlimDXControl == null)
                 return;
+            bool sceneOpen = false;
             try
             {
                 System.Threading.Monitor.Enter(Device);
@@ -1606,6 +1607,7 @@ namespace TeltaZo.Platform
                 Device.Clear(ClearFlags.ZBuffer | ClearFlags.Target, new Color4(color.ToSystemDrawing()), 1.0f, 0);
 
                 Device.BeginScene();
+                sceneOpen = true;
 
                 Device.SetRenderState(RenderState.FillMode, FillMode.Solid);
                 Device.SetRenderState(RenderState.CullMode, Cull.None);
@@ -1720,6 +1722,7 @@ namespace TeltaZo.Platform
                 ClearTemporaryGeometry();
 
                 Device.EndScene();
+                sceneOpen = false;
 
                 #region Save Back Buffer
                 Surface surface = Device.GetBackBuffer(0, 0);
@@ -1744,6 +1747,9 @@ namespace TeltaZo.Platform
             }
             catch (IwException)
             {
+                // Close a scene left open by the failed draw so the next frame can begin one.
+                if (sceneOpen)
+                    Device.EndScene();
             }
             catch (ArgumentException) //delete device.
             {
