@@ -785,9 +785,13 @@ namespace TeltaZo.Platform
                 return;
             }
 
-            // Only the first constraint of the selection is used, so the list must hold at least
-            // one entry.
-            BrepConstraintAttribute brepConstraintAtt = SubdObject.SubDExec.GetBrepConstraintsOfSelection()[0];
+            // Only the first constraint of the selection is used; with none, no mode is pushed.
+            IwTArray<BrepConstraintAttribute> constraints = SubdObject.SubDExec.GetBrepConstraintsOfSelection();
+            if (constraints == null || constraints.Size < 1)
+            {
+                return;
+            }
+            BrepConstraintAttribute brepConstraintAtt = constraints[0];
             if (brepConstraintAtt.CurveConstraint != null && 
                 brepConstraintAtt.CurveConstraint is IwCircle)
             {
