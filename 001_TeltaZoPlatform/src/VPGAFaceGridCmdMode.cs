@@ -905,14 +905,16 @@ namespace TeltaZo.Platform
             // Backspace undoes the current grid, drops the last curve in the mode and in the
             // command, and rebuilds from the curves that remain. m_onDelete is set only for the
             // length of this Send.
-            if (NativeMethods.IsKeyDown(WindowsKey.Back))
+            if (NativeMethods.IsKeyDown(WindowsKey.Back) && bSplineCurves.Size > 0)
             {
                 faceGridCmd.PublicUndoInternal();
                 faceGridCmd.m_onDelete = true;
                 bSplineCurves.RemoveLast();
                 currentCurve = null;
                 faceGridCmd.newCurves.RemoveLast();
-                faceGridCmd.Send();
+                // As in SendCommand, the grid is rebuilt only while curves remain.
+                if (bSplineCurves.Size > 0)
+                    faceGridCmd.Send();
                 SubDExec.OnMeshModified(GeomOperationTypes.CreateFace);
                 SubDObject.Invalidate(ValidationTypes.All & ~(ValidationTypes.Multilists | ValidationTypes.Instances));
                 GlobalFramework.UICallback.RepaintMainWindow();
