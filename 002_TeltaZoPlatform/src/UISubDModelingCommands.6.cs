@@ -96,9 +96,9 @@ namespace TeltaZo.Platform
         }
         public static void GeomInsert(object sender, ExecutedRoutedEventArgs e)
         {
-            // Insertion needs an executive to send TopoInsertCmd to, so nothing is pushed without
-            // one.
-            if (AbsExecutive != null)
+            // Insertion needs an executive to send TopoInsertCmd to and a SubD object to place the
+            // pick in, so nothing is pushed without them.
+            if (AbsExecutive != null && SubdObject != null)
 			   Global.CommandModeController.PushCommandMode(new TransientPickingCommandMode(GeomInsertAfterPick));
         }
         public static void GeomInsertAfterPick(Node go, out bool donePicking)
