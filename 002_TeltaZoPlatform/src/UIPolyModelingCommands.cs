@@ -742,7 +742,7 @@ namespace TeltaZo.Platform
             // The shader style is captured before the faces are deleted. It is needed to decide
             // which display window to close if the control mesh ends up empty.
             var originalStyle = subDObj.ShaderDisplayStyle;
-            var faces = sel.GetSelectedFaces();
+            var faces = sel != null ? sel.GetSelectedFaces() : null;
             // A null or empty face selection returns before anything is changed.
             if (faces == null)
                 return;
