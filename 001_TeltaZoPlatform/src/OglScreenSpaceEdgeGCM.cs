@@ -83,7 +83,7 @@ namespace TeltaZo.Platform
       var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
       typeSafeAttribs.AddMaterial(MeshPrimitiveType.MeshEdge,
                                   EdgeSubMaterialType.Standard,
-                                  new IwVector3d(baseColor.R, baseColor.G, baseColor.B));
+                                  new IwVector3d(baseColor.R / 255.0, baseColor.G / 255.0, baseColor.B / 255.0));
 
       typeSafeAttribs.AddMaterial(MeshPrimitiveType.MeshEdge,
                                   EdgeSubMaterialType.HighLighted,
@@ -161,10 +161,9 @@ namespace TeltaZo.Platform
     protected override void Dispose(bool disposing)
     {
       // The mesh is removed from the mesh manager only when disposing managed resources; setting
-      // it to null makes later calls find no mesh.
+      // it to null removes it and makes later calls find no mesh.
       if (disposing && Mesh != null)
       {
-        IndexedOpenGLMesh.RemoveMesh(Mesh.Handle, false);
         Mesh = null;
       }
     }
@@ -591,10 +590,12 @@ namespace TeltaZo.Platform
         {
           if (thisAttributes[i] != int.MaxValue)
           {
-            newAttributes.Add(thisTypeSafeAttribs.Attributes[i]);
             var uniqueId = GetEdgeIDofMeshFace(i);
             if (!otherRemovedSet.Contains(uniqueId))
+            {
+              newAttributes.Add(thisTypeSafeAttribs.Attributes[i]);
               newGCM.Mapper.AddMapping(uniqueId, pointCount++);
+            }
           }
         }
 
@@ -611,10 +612,12 @@ namespace TeltaZo.Platform
         {
           if (thisAttributes[i] != int.MaxValue)
           {
-            newAttributes.Add(thisTypeSafeAttribs.Attributes[i]);
             var uniqueId = GetEdgeIDofMeshFace(i);
             if (!otherRemovedSet.Contains(uniqueId))
+            {
+              newAttributes.Add(thisTypeSafeAttribs.Attributes[i]);
               newGCM.Mapper.AddMapping(uniqueId, pointCount++);
+            }
           }
         }
         for (var i = otherHalfcylinders; i < otherEdgeGCM.NumCylinders; ++i)
@@ -635,11 +638,12 @@ namespace TeltaZo.Platform
         {
           if (thisAttributes[i] != int.MaxValue)
           {
-            newAttributes.Add(thisTypeSafeAttribs.Attributes[i]);
-
             var uniqueId = GetEdgeIDofMeshFace(i);
             if (!otherRemovedSet.Contains(uniqueId))
+            {
+              newAttributes.Add(thisTypeSafeAttribs.Attributes[i]);
               newGCM.Mapper.AddMapping(uniqueId, pointCount++);
+            }
           }
         }
 
@@ -683,7 +687,7 @@ namespace TeltaZo.Platform
 
       var typeSafeAttribs = Attribs as GraphicsCacheMeshXX.TAttributeManager<EdgeSubMaterialType>;
 
-      for (var i = 0; i < Points.Size; ++i)
+      for (var i = 0; i < Points.Size / 2; ++i)
       {
         // int.MaxValue in an attribute entry marks a hidden edge. Such edges keep their value and
         // get no index entry.

@@ -364,6 +364,7 @@ namespace TeltaZo.Platform
             meshA.DrawAsArrows(true);
 
 
+            circA.Dispose();
             circA = CreateRotationCircleB();
 
             parms.ReSet();
@@ -389,8 +390,7 @@ namespace TeltaZo.Platform
             meshB.Scales.InsertAt(0, 0.0f);
             meshB.DrawAsArrows(true);
 
-            // Only the circle for arc B is disposed here. The circle for arc A was reassigned at
-            // line 319.
+            // Disposes the circle for arc B; the circle for arc A was disposed before reuse.
             circA.Dispose();
         }
 
@@ -434,6 +434,7 @@ namespace TeltaZo.Platform
                 IwTArray<IwVector3d> tessellatedPolyline = new IwTArray<IwVector3d>(64);
                 circ.GetTessellatedPointsForDrawing(15, 0, tessellatedPolyline);
                 plist.AddPolyLine(tessellatedPolyline);
+                circ.Dispose();
                 circ = CreateRotationCircleB();
                 // The same point array is passed again for arc B without being cleared.
                 circ.GetTessellatedPointsForDrawing(15, 0, tessellatedPolyline);

@@ -84,6 +84,8 @@ namespace TeltaZo.Platform
             m_e = e;
             IInputElement IInputElement = sender as IInputElement;
             Point pt = e.GetPosition(IInputElement);
+            // Hits are cleared so the closest hit comes from this move only.
+            Global.ClearSelectionHits();
             // Create a copy of the graphic object container to perform the internal hit testing.
             ArrayList objectsToPick = Global.OpenContext.GraphicObjContainer.Children.Clone() as ArrayList;
             bool didHit = false;
@@ -208,7 +210,7 @@ namespace TeltaZo.Platform
                     Point pt = e.GetPosition(IInputElement1);
                     if (obj.Pick((int)pt.X, (int)pt.Y, obj))
                     {
-                        if (obj.ReferenceGeometry != null)
+                        if (obj.ReferenceGeometry != null && !RefToSubdMap.ContainsKey(obj.ReferenceGeometry))
                             RefToSubdMap.Add(obj.ReferenceGeometry, obj);
                     }
                 }

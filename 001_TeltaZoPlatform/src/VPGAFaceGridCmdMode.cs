@@ -54,7 +54,7 @@ namespace TeltaZo.Platform
         /// Merge radius for network points. A new point closer than this to an existing one reuses
         /// it instead of making another vertex.
         /// </summary>
-        double distForCurves = 0.0;
+        double distForCurves = IwMath.EffectiveZeroSquareRoot;
         protected bool alreadyClicked;
         bool debugMe;
         int mouseDownX;
@@ -844,10 +844,12 @@ namespace TeltaZo.Platform
                 SelectedPoints.ReSet();
                 return;
             }
-            // The curve is copied because currentCurve is disposed and rebuilt by the next
-            // freehand drag.
+            // The curve is copied, and the original is disposed, so a later release cannot add it
+            // again.
             IwBSplineCurve newCurve = new IwBSplineCurve(currentCurve);
             bSplineCurves.Add(newCurve);
+            currentCurve.Dispose();
+            currentCurve = null;
             SelectedPoints.ReSet();
             // The previous command result is undone first, so the grid is rebuilt from all the
             // curves instead of being stacked onto the old faces.
@@ -903,14 +905,16 @@ namespace TeltaZo.Platform
             // Backspace undoes the current grid, drops the last curve in the mode and in the
             // command, and rebuilds from the curves that remain. m_onDelete is set only for the
             // length of this Send.
-            if (NativeMethods.IsKeyDown(WindowsKey.Back))
+            if (NativeMethods.IsKeyDown(WindowsKey.Back) && bSplineCurves.Size > 0)
             {
                 faceGridCmd.PublicUndoInternal();
                 faceGridCmd.m_onDelete = true;
                 bSplineCurves.RemoveLast();
                 currentCurve = null;
                 faceGridCmd.newCurves.RemoveLast();
-                faceGridCmd.Send();
+                // As in SendCommand, the grid is rebuilt only while curves remain.
+                if (bSplineCurves.Size > 0)
+                    faceGridCmd.Send();
                 SubDExec.OnMeshModified(GeomOperationTypes.CreateFace);
                 SubDObject.Invalidate(ValidationTypes.All & ~(ValidationTypes.Multilists | ValidationTypes.Instances));
                 GlobalFramework.UICallback.RepaintMainWindow();

@@ -351,6 +351,9 @@ namespace TeltaZo.Platform
             if (Global.OpenContext != null && Global.OpenContext.MaterialTemlateContainer != null)
                 this.ZebraMaterial = Global.OpenContext.MaterialTemlateContainer[BuiltinMaterialType.Zebra].Instantiate();
 
+            if (timer == null)
+                timer = new HiPerfTimer();
+
             if (GlobalFramework.UICallback != null)
                 m_SlimDXControl = GlobalFramework.UICallback.MakeGraphicsWindow();
         }
@@ -1588,6 +1591,7 @@ namespace TeltaZo.Platform
                 Device = Global.Device;
             if (Device == null || m_SlimDXControl == null)
                 return;
+            bool sceneOpen = false;
             try
             {
                 System.Threading.Monitor.Enter(Device);
@@ -1603,6 +1607,7 @@ namespace TeltaZo.Platform
                 Device.Clear(ClearFlags.ZBuffer | ClearFlags.Target, new Color4(color.ToSystemDrawing()), 1.0f, 0);
 
                 Device.BeginScene();
+                sceneOpen = true;
 
                 Device.SetRenderState(RenderState.FillMode, FillMode.Solid);
                 Device.SetRenderState(RenderState.CullMode, Cull.None);
@@ -1717,6 +1722,7 @@ namespace TeltaZo.Platform
                 ClearTemporaryGeometry();
 
                 Device.EndScene();
+                sceneOpen = false;
 
                 #region Save Back Buffer
                 Surface surface = Device.GetBackBuffer(0, 0);
@@ -1741,6 +1747,9 @@ namespace TeltaZo.Platform
             }
             catch (IwException)
             {
+                // Close a scene left open by the failed draw so the next frame can begin one.
+                if (sceneOpen)
+                    Device.EndScene();
             }
             catch (ArgumentException) //delete device.
             {
@@ -1764,6 +1773,12 @@ namespace TeltaZo.Platform
 
             if (Device == null)
                 Device = Global.Device;
+
+            if (Spinning == true)
+            {
+                StopSpinThread();
+                shouldResumeSpin = true;
+            }
 
             try
             {
@@ -1853,6 +1868,11 @@ namespace TeltaZo.Platform
             finally
             {
                 System.Threading.Monitor.Exit(Device);
+                if (shouldResumeSpin == true)
+                {
+                    StartSpinThread();
+                    shouldResumeSpin = false;
+                }
             }
 
         }
