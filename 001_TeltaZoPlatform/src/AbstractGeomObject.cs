@@ -884,18 +884,18 @@ namespace TeltaZo.Platform
                 }
 
                 // get geom caches to pick
-                AbsScreenSpaceEdgeGCM staticSsemCacheToPick, staticOpenMeshSsemCacheToPick;
-                AbsScreenSpacePointGCM staticTempVPGestalt, staticTempVPGestalt2;
-                AbsShadedGraphicsCacheMesh staticGcmToPick, staticGcmToPick2;
+                AbsScreenSpaceEdgeGCM staticEdgeGcmToPick, dynamicEdgeGcmToPick;
+                AbsScreenSpacePointGCM staticPointGcmToPick, dynamicPointGcmToPick;
+                AbsShadedGraphicsCacheMesh staticGcmToPick, dynamicGcmToPick;
                 // The first three outputs are the static caches and the last three are the dynamic
                 // ones. The second pass of each loop below only looks at the dynamic caches when
                 // this returns true.
-                bool pickingRequirementsMet = this.GetCachesToPick(out staticSsemCacheToPick, 
-                    out staticTempVPGestalt,
+                bool pickingRequirementsMet = this.GetCachesToPick(out staticEdgeGcmToPick, 
+                    out staticPointGcmToPick,
                     out staticGcmToPick, 
-                    out staticOpenMeshSsemCacheToPick, 
-                    out staticTempVPGestalt2,
-                    out staticGcmToPick2);
+                    out dynamicEdgeGcmToPick, 
+                    out dynamicPointGcmToPick,
+                    out dynamicGcmToPick);
 
                 // now we have done a bounding box test if we don't hit then we are done.
                 Global.ClearSelectionHits();
@@ -915,7 +915,7 @@ namespace TeltaZo.Platform
                         // check the static and dynamic (if they exist) caches
                         // we need to loop and check these against the 
                         // mouse position.
-                        AbsScreenSpacePointGCM gcmToPick = staticTempVPGestalt;
+                        AbsScreenSpacePointGCM gcmToPick = staticPointGcmToPick;
                         if (loopCounter == 1)
                         {
                             if (pickingRequirementsMet == false)
@@ -923,7 +923,7 @@ namespace TeltaZo.Platform
                                 break;
                             else
                                 // try the dyn cache
-                                gcmToPick = staticTempVPGestalt2;
+                                gcmToPick = dynamicPointGcmToPick;
                         }
 
                         // check the cache for a hit
@@ -963,13 +963,13 @@ namespace TeltaZo.Platform
                         // check the static and dynamic (if they exist) caches
                         // we need to loop and check these against the 
                         // mouse position.
-                        AbsScreenSpaceEdgeGCM gcmToPick = staticSsemCacheToPick;
+                        AbsScreenSpaceEdgeGCM gcmToPick = staticEdgeGcmToPick;
                         if (loopCounter == 1)
                         {
                             if (pickingRequirementsMet == false)
                                 break;
                             else
-                                gcmToPick = staticOpenMeshSsemCacheToPick;
+                                gcmToPick = dynamicEdgeGcmToPick;
                         }
 
                         Double pickMouseSize;
@@ -1027,7 +1027,7 @@ namespace TeltaZo.Platform
                             if (pickingRequirementsMet == false)
                                 break;
                             else
-                                gcmToPick = staticGcmToPick2;
+                                gcmToPick = dynamicGcmToPick;
                         }
 
                         Double shadedMouseSize;

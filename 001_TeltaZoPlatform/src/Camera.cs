@@ -392,17 +392,17 @@ namespace TeltaZo.Platform
 			if (m_sBigCirclePoints.Size == 0)
 			{//Calculate circle points and cache them
 				IwTArray<IwVector3d> controlPoints = new IwTArray<IwVector3d>(); //Points on (x,y) circle of radius m_dScreenArcBallRadius
-				IwTArray<double> paraOutliers = new IwTArray<double>();
-				IwBSplineCurve spell;
-				IwBSplineCurve.CreateCircleSegment(3, IwAxis2Placement.Identity, m_dScreenArcBallRadius.Value, 0, 360, IwNurbCircleParam.kIwNurbCircleParam_CircleParameter, out spell);
-				spell.Tessellate(spell.NaturalInterval, 0, 5, 0, paraOutliers, m_sSmallCirclePoints);
-				spell.Dispose();
+				IwTArray<double> circleParameters = new IwTArray<double>();
+				IwBSplineCurve circle;
+				IwBSplineCurve.CreateCircleSegment(3, IwAxis2Placement.Identity, m_dScreenArcBallRadius.Value, 0, 360, IwNurbCircleParam.kIwNurbCircleParam_CircleParameter, out circle);
+				circle.Tessellate(circle.NaturalInterval, 0, 5, 0, circleParameters, m_sSmallCirclePoints);
+				circle.Dispose();
 
 				// The outer circle has m_panRatio times the radius of the inner one and marks the
 				// pan ring's outer edge.
-				IwBSplineCurve.CreateCircleSegment(3, IwAxis2Placement.Identity, m_dScreenArcBallRadius.Value * m_panRatio, 0, 360, IwNurbCircleParam.kIwNurbCircleParam_CircleParameter, out spell);
-				spell.Tessellate(spell.NaturalInterval, 0, 5, 0, paraOutliers, m_sBigCirclePoints);
-				spell.Dispose();
+				IwBSplineCurve.CreateCircleSegment(3, IwAxis2Placement.Identity, m_dScreenArcBallRadius.Value * m_panRatio, 0, 360, IwNurbCircleParam.kIwNurbCircleParam_CircleParameter, out circle);
+				circle.Tessellate(circle.NaturalInterval, 0, 5, 0, circleParameters, m_sBigCirclePoints);
+				circle.Dispose();
 			}
 
 			IwTArray<IwVector3d> transformedPoints1 = new IwTArray<IwVector3d>();

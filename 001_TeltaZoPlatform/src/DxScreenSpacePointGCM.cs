@@ -587,9 +587,9 @@ namespace TeltaZo.Platform
         m_attributes.Unlock();
         int[] attsI = new int[atts.Length];
         
-        for (int satan = 0; satan < atts.Length; ++satan)
+        for (int i = 0; i < atts.Length; ++i)
         {
-          attsI[satan] = atts[satan] == int.MaxValue ? int.MaxValue : (int)atts[satan];
+          attsI[i] = atts[i] == int.MaxValue ? int.MaxValue : (int)atts[i];
         }
 
         return attsI;

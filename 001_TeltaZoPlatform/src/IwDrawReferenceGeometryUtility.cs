@@ -589,7 +589,7 @@ namespace TeltaZo.Platform
 
 
             IwTArray<int> nonClosedGrpIndices = new IwTArray<int>();
-            IwTArray<FaceIntersectionSegment> nonClosedPapers = new IwTArray<FaceIntersectionSegment>();
+            IwTArray<FaceIntersectionSegment> nonClosedChords = new IwTArray<FaceIntersectionSegment>();
 
             for (int i = 0; i < isGroupClosed.Size; i++)
             {
@@ -608,7 +608,7 @@ namespace TeltaZo.Platform
                     FaceIntersectionSegment ff = new FaceIntersectionSegment();
                     ff.startPoint = startPt;
                     ff.endPoint = endPt;
-                    nonClosedPapers.Add(ff);
+                    nonClosedChords.Add(ff);
 
                 }
 
@@ -622,11 +622,11 @@ namespace TeltaZo.Platform
             }
 
             double minDistance = IwMath.BigDouble;
-            int nCPCount = nonClosedPapers.Size;
+            int nCPCount = nonClosedChords.Size;
             for (int i = 0; i < nCPCount; i++)
             {
-                IwVector3d currentStart = nonClosedPapers[i].startPoint;
-                IwVector3d cuurentEnd = nonClosedPapers[i].endPoint;
+                IwVector3d currentStart = nonClosedChords[i].startPoint;
+                IwVector3d cuurentEnd = nonClosedChords[i].endPoint;
                 double cureentDistance = currentStart.DistanceBetween(cuurentEnd);
 
                 if (cureentDistance < minDistance)
@@ -667,7 +667,7 @@ namespace TeltaZo.Platform
                     FindConnectedIsctSegsFlow(
                         dToleranceForCrossingHoles,
                         iiIndex,
-                        nonClosedPapers,
+                        nonClosedChords,
                         used1,
                         nonClosedOutList,
                         nonClosedflips,

@@ -204,11 +204,11 @@ namespace TeltaZo.Platform
                     // If the entire thing is behind (normal case):
                     // The preferred result in this case is "drop" to the extents:
                     // First, get the XY vector
-                    IwVector2d dropSmarty
+                    IwVector2d planeCoordinates
                         = IwGU.PlaneDropPoint(mySetupMatrix, rayStart);
 
-                    snapPoint = dropSmarty * mySetupMatrix.XAxis +
-                        dropSmarty * mySetupMatrix.YAxis;
+                    snapPoint = planeCoordinates * mySetupMatrix.XAxis +
+                        planeCoordinates * mySetupMatrix.YAxis;
                 }
                 else
                 {

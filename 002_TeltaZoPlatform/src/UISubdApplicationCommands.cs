@@ -1308,7 +1308,7 @@ namespace TeltaZo.Platform
         private static void selectionRibbonCmd_Execute(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
             AbstractGeomObject geomObject = Global.OpenContext.GraphicObjContainer.EditObject as AbstractGeomObject;
-            VPGASubDObject sundialObject = geomObject as VPGASubDObject;
+            VPGASubDObject subDObject = geomObject as VPGASubDObject;
 
             if (geomObject != null)
             {
@@ -1348,10 +1348,10 @@ namespace TeltaZo.Platform
                     if (e.Command == FaceSelectionRibbonCmd)
                     {
                         subObjectMode.SubObjectSelectionModeType = SubObjectType.FaceType;
-                        if (sundialObject != null)
+                        if (subDObject != null)
                         {
                             if( clearBaseSelection )
-                                sundialObject.SubDExec.CurrentSelection = new PolyFaceSelection( sundialObject.SubDExec, 0 );
+                                subDObject.SubDExec.CurrentSelection = new PolyFaceSelection( subDObject.SubDExec, 0 );
                         }
                         if (geomObject.HideFaces)
                         {
@@ -1361,10 +1361,10 @@ namespace TeltaZo.Platform
                     else if (e.Command == EdgeSelectionRibbonCmd)
                     {
                         subObjectMode.SubObjectSelectionModeType = SubObjectType.EdgeType;
-                        if (sundialObject != null)
+                        if (subDObject != null)
                         {
                             if( clearBaseSelection )
-                                sundialObject.SubDExec.CurrentSelection = new PolyEdgeSelection( sundialObject.SubDExec, 0 );
+                                subDObject.SubDExec.CurrentSelection = new PolyEdgeSelection( subDObject.SubDExec, 0 );
                         }
                         if (geomObject.HideEdges)
                         {
@@ -1374,10 +1374,10 @@ namespace TeltaZo.Platform
                     else if (e.Command == VertexSelectionRibbonCmd)
                     {
                         subObjectMode.SubObjectSelectionModeType = SubObjectType.VertexType;
-                        if (sundialObject != null)
+                        if (subDObject != null)
                         {
                             if( clearBaseSelection )
-                                sundialObject.SubDExec.CurrentSelection = new PolyVertexSelection( sundialObject.SubDExec, 0 );
+                                subDObject.SubDExec.CurrentSelection = new PolyVertexSelection( subDObject.SubDExec, 0 );
                         }
                         if (geomObject.HideVertices)
                         {
@@ -1392,10 +1392,10 @@ namespace TeltaZo.Platform
                     {
                         subObjectMode.SubObjectSelectionModeType = SubObjectType.EdgeType;
                         subObjectMode.CurrentSubObjectOptions = SubObjectOptions.Loop;
-                        if (sundialObject != null)
+                        if (subDObject != null)
                         {
                             if( clearBaseSelection )
-                                sundialObject.SubDExec.CurrentSelection = new PolyEdgeSelection( sundialObject.SubDExec, 0 );
+                                subDObject.SubDExec.CurrentSelection = new PolyEdgeSelection( subDObject.SubDExec, 0 );
                         }
                         if (geomObject.HideEdges)
                         {
@@ -1406,10 +1406,10 @@ namespace TeltaZo.Platform
                     {
                         subObjectMode.SubObjectSelectionModeType = SubObjectType.EdgeType;
                         subObjectMode.CurrentSubObjectOptions = SubObjectOptions.Ring;
-                        if (sundialObject != null)
+                        if (subDObject != null)
                         {
                             if( clearBaseSelection )
-                                sundialObject.SubDExec.CurrentSelection = new PolyEdgeSelection( sundialObject.SubDExec, 0 );
+                                subDObject.SubDExec.CurrentSelection = new PolyEdgeSelection( subDObject.SubDExec, 0 );
                         }
                         if (geomObject.HideEdges)
                         {
@@ -1420,10 +1420,10 @@ namespace TeltaZo.Platform
                     {
                         subObjectMode.SubObjectSelectionModeType = SubObjectType.FaceType;
                         subObjectMode.CurrentSubObjectOptions = SubObjectOptions.Ring;
-                        if (sundialObject != null)
+                        if (subDObject != null)
                         {
                             if( clearBaseSelection )
-                                sundialObject.SubDExec.CurrentSelection = new PolyFaceSelection( sundialObject.SubDExec, 0 );
+                                subDObject.SubDExec.CurrentSelection = new PolyFaceSelection( subDObject.SubDExec, 0 );
                         }
                         if (geomObject.HideFaces)
                         {
@@ -1434,10 +1434,10 @@ namespace TeltaZo.Platform
                     {
                         subObjectMode.SubObjectSelectionModeType = SubObjectType.FaceType;
                         subObjectMode.ConnectedMode = true;
-                        if (sundialObject != null)
+                        if (subDObject != null)
                         {
                             if( clearBaseSelection )
-                                sundialObject.SubDExec.CurrentSelection = new PolyFaceSelection( sundialObject.SubDExec, 0 );
+                                subDObject.SubDExec.CurrentSelection = new PolyFaceSelection( subDObject.SubDExec, 0 );
                         }
                         if (geomObject.HideFaces)
                         {
@@ -2966,9 +2966,9 @@ namespace TeltaZo.Platform
 									System.IO.FileAccess.Read, System.IO.FileShare.Read);
 								try
 								{
-									System.Runtime.Serialization.Formatters.Binary.BinaryFormatter german
+									System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter
 										= new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-									object deserializedObject = (object)german.Deserialize(fis);
+									object deserializedObject = (object)formatter.Deserialize(fis);
 									IwTArray<object> tarr = deserializedObject as IwTArray<object>;
 									SubDExecutive executive = null;
 									if (tarr != null)
@@ -3419,11 +3419,11 @@ namespace TeltaZo.Platform
                                 System.IO.FileAccess.Read, System.IO.FileShare.Read);
                             try
                             {
-                                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter german
+                                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter
                                     = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                                 TeltaZo.IwGeometry.HiPerfTimer timer = new TeltaZo.IwGeometry.HiPerfTimer();
                                 timer.Start();
-                                Object tObject = (Object)german.Deserialize(fis);
+                                Object tObject = (Object)formatter.Deserialize(fis);
                                 timer.ShowAndReStart("Deserialize in Open Pmodel");
                                 if (!(tObject is PlatformContext))
                                 {
