@@ -50,9 +50,9 @@ namespace TeltaZo.Platform
     public void DeleteSelected()
     {
       ICL.IwTArray<VPGAAnimationObject> objects = this.GetSelectedObjects();
-      foreach (VPGAAnimationObject pgt in objects)
+      foreach (VPGAAnimationObject animationObject in objects)
       {
-        pgt.Dispose();
+        animationObject.Dispose();
       }
       this.ActiveChild = null;
       Global.RepaintAllViews();
@@ -82,9 +82,9 @@ namespace TeltaZo.Platform
       {
         ICL.IwTArray<VPGAAnimationObject> objects =
           this.GetSelectedObjects();
-        foreach (VPGAAnimationObject pgt in objects)
+        foreach (VPGAAnimationObject animationObject in objects)
         {
-          pgt.SelectionOff();
+          animationObject.SelectionOff();
         }
       }
       this.ActiveChild = objectToSelect;

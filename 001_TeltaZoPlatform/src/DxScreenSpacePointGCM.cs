@@ -170,17 +170,17 @@ namespace TeltaZo.Platform
         int matID = -1;
         for (int i = 0; i < numMaterials; i++)
         {
-          MaterialInstance miu = Materials[i];
+          MaterialInstance material = Materials[i];
 
-          for (int j = 0; j < miu.SubMaterialVisibility.Length; j++)
+          for (int j = 0; j < material.SubMaterialVisibility.Length; j++)
           {
             matID++;
 
-            if (miu.SubMaterialVisibility[j])
+            if (material.SubMaterialVisibility[j])
             {
-              miu.BaseMaterial.Load(worldMatrix.GetSlimDXMatrix(), view, projection, false);
+              material.BaseMaterial.Load(worldMatrix.GetSlimDXMatrix(), view, projection, false);
 
-              var anEffect = miu.BaseMaterial.Effect as InstancedVariableRadiusSphereFx;
+              var anEffect = material.BaseMaterial.Effect as InstancedVariableRadiusSphereFx;
 
               anEffect.SetMaterialID(matID);
               anEffect.SetColorPicker(j);
@@ -404,13 +404,13 @@ namespace TeltaZo.Platform
 
       if (m_attributes == null)
       {
-        int burp = NumSpheres;
-        if (burp < 2)
+        int attributeCount = NumSpheres;
+        if (attributeCount < 2)
         {
-          burp = 2;
+          attributeCount = 2;
         }
 
-        m_attributes = new VertexBuffer(Global.Device, burp * CustomVertex.AttributeVertex.StrideSize, Usage.Dynamic, CustomVertex.AttributeVertex.Format, poolType);
+        m_attributes = new VertexBuffer(Global.Device, attributeCount * CustomVertex.AttributeVertex.StrideSize, Usage.Dynamic, CustomVertex.AttributeVertex.Format, poolType);
 
         // The contents of a freshly created attribute buffer are not defined, so every entry,
         // hidden ones included, is zeroed before first use.
@@ -738,11 +738,11 @@ namespace TeltaZo.Platform
         }
       }
 
-      MaterialInstance miu = Materials[0];
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.Standard] = numAvail > 0;
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.ConstrainedToReference] = anyConstrainedRef;
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.HighLighted] = m_anySelected;
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.Hovered] = m_anyHovered;
+      MaterialInstance material = Materials[0];
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.Standard] = numAvail > 0;
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.ConstrainedToReference] = anyConstrainedRef;
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.HighLighted] = m_anySelected;
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.Hovered] = m_anyHovered;
 
       buffer.Position = 0;
       buffer.WriteRange(atts);
@@ -800,11 +800,11 @@ namespace TeltaZo.Platform
         }
       }
 
-      MaterialInstance miu = Materials[0];
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.Standard] = numAvail > 0;
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.ConstrainedToReference] = anyConstrainedRef;
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.HighLighted] = m_anySelected;
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.Hovered] = m_anyHovered;
+      MaterialInstance material = Materials[0];
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.Standard] = numAvail > 0;
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.ConstrainedToReference] = anyConstrainedRef;
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.HighLighted] = m_anySelected;
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.Hovered] = m_anyHovered;
 
       buffer.Position = 0;
       buffer.WriteRange(atts);
@@ -890,12 +890,12 @@ namespace TeltaZo.Platform
 
       // A sub-material is drawn only if at least one point uses it, which avoids draw passes that
       // would render nothing.
-      MaterialInstance miu = Materials[0];
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.Standard] = numAvail > 0;
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.ConstrainedToReference] = numAvailStandAlone > 0;
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.Singularity] = numAvailSingularity > 0;
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.HighLighted] = numAvailSelected > 0;
-      miu.SubMaterialVisibility[(int)VertexSubMaterialType.Hovered] = numAvailHovered > 0;
+      MaterialInstance material = Materials[0];
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.Standard] = numAvail > 0;
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.ConstrainedToReference] = numAvailStandAlone > 0;
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.Singularity] = numAvailSingularity > 0;
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.HighLighted] = numAvailSelected > 0;
+      material.SubMaterialVisibility[(int)VertexSubMaterialType.Hovered] = numAvailHovered > 0;
 
       buffer.Position = 0;
       buffer.WriteRange(atts);

@@ -84,8 +84,8 @@ namespace TeltaZo.Platform
                 float tu;
                 int faceIndex;
                 IntersectInformation[] intersectInfo;
-                Ray thing = new Ray(rayStart, rayStep);
-                success = DxMesh.Intersects(thing, out tu, out faceIndex, out intersectInfo);
+                Ray ray = new Ray(rayStart, rayStep);
+                success = DxMesh.Intersects(ray, out tu, out faceIndex, out intersectInfo);
 
                 if (success)
                 {

@@ -615,14 +615,14 @@ namespace TeltaZo.Platform{
             // Shaft length is 1.6 times Radius and the arrowhead 0.4 times Radius, so the whole
             // arrow spans 2 * Radius along local Z. Pick radius and character length come from the
             // settings, not from the screen scale.
-            double magic = Radius * 0.8 * 2.0;
+            double shaftLength = Radius * 0.8 * 2.0;
             double radius = pickRadius;
             double charLen = pickRadius + pickRadius;
             double arrowLen = Radius * 0.2 * 2.0;
 
             if (displayTranslate)
             {
-                zTrans.Add3DVector(IwVector3d.Zero, IwVector3d.UnitZ, magic, radius, arrowLen, charLen);
+                zTrans.Add3DVector(IwVector3d.Zero, IwVector3d.UnitZ, shaftLength, radius, arrowLen, charLen);
                 zTrans.DrawAsArrows(false);
             }
         }

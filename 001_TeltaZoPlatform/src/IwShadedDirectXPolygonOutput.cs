@@ -110,7 +110,7 @@ namespace TeltaZo.Platform
         }
 
         /// <summary>
-        /// Looks up the current thread and returns the associated m_currentMeshData
+        /// Looks up the current thread and returns the associated meshData
         /// </summary>
         /// <returns></returns>
         public DxThreadShadedMeshData GetOrCreateMyThreadMeshData()
@@ -616,19 +616,19 @@ namespace TeltaZo.Platform
                 IwAssert.Fails();
             }
 
-            DxThreadShadedMeshData m_currentMeshData = GetOrCreateMyThreadMeshData();
+            DxThreadShadedMeshData meshData = GetOrCreateMyThreadMeshData();
 
             // This runs before any vertex of this polygon is added, so the local indices 0..3 are
             // shifted past the vertices already held for this thread. If AddVertex came first, the
             // offset would include this polygon's own vertices.
-            m_currentMeshData.OffsetIndices();
+            meshData.OffsetIndices();
 
             for (int index = 0; index < numVertices; ++index)
             {
                 // Configure vertices and normals buffers.
-                m_currentMeshData.AddVertex(aPolygonPoints[index].GetSlimDXVector3(), aPolygonNormals[index].GetSlimDXVector3(), aPolygonUVPoints[index].GetSlimDXVector2());
+                meshData.AddVertex(aPolygonPoints[index].GetSlimDXVector3(), aPolygonNormals[index].GetSlimDXVector3(), aPolygonUVPoints[index].GetSlimDXVector2());
 
-                m_currentMeshData.AddIndex(index);
+                meshData.AddIndex(index);
             }
 
             // If the polygon is a quad, we need to add some extra indices the draw the second triangle.
@@ -637,8 +637,8 @@ namespace TeltaZo.Platform
                 // A quad arrives as four vertices 0,1,2,3 and the loop above already added indices
                 // 0,1,2 and 3. The two extra indices make the second triangle 3,0,2, so a quad
                 // yields six indices. For example, 3,0,2 becomes 7,4,6 when the offset is 4.
-                m_currentMeshData.AddIndex(0);
-                m_currentMeshData.AddIndex(2);
+                meshData.AddIndex(0);
+                meshData.AddIndex(2);
             }
         }
     }

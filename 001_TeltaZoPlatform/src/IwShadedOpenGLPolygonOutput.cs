@@ -381,20 +381,20 @@ namespace TeltaZo.Platform
             else
                 IwAssert.Fails();
             
-            ThreadShadedMeshData mine = GetOrCreateMyThreadMeshData();
+            ThreadShadedMeshData meshData = GetOrCreateMyThreadMeshData();
             // Offset is taken before adding vertices so local indices 0 to 3 map to this polygon's
             // vertices.
-            mine.OffsetIndices();
+            meshData.OffsetIndices();
             for (int i = 0; i < kPoints; ++i)
             {
-                mine.AddVertex((IwVector3f)aPolygonPoints[i], (IwVector3f)aPolygonNormals[i]);
-                mine.AddIndex(i);
+                meshData.AddVertex((IwVector3f)aPolygonPoints[i], (IwVector3f)aPolygonNormals[i]);
+                meshData.AddIndex(i);
             }
             if (kPoints == 4)
             {
                 // A quad 0,1,2,3 becomes triangles 0,1,2 and 3,0,2, giving six indices.
-                mine.AddIndex(0);
-                mine.AddIndex(2);
+                meshData.AddIndex(0);
+                meshData.AddIndex(2);
             }
         }
     }

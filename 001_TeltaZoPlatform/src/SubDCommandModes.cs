@@ -4445,20 +4445,20 @@ namespace TeltaZo.Platform
                 IwPolyModelerFunctions.ComputeFaceGroupsVertexMoves(polyFaces,
                     vmd, edgeMoveValues, null);
 
-                IwTArray<IwPolyVertex> edges = new IwTArray<IwPolyVertex>();
-                edges.Add(edge.StartVertex);
-                edges.Add(edge.EndVertex);
+                IwTArray<IwPolyVertex> edgeVertices = new IwTArray<IwPolyVertex>();
+                edgeVertices.Add(edge.StartVertex);
+                edgeVertices.Add(edge.EndVertex);
 
                 // we want the avg of these normals
                 IwVector3d normal = new IwVector3d();
 
-                // now go through edges and save off edge move values
+                // now go through edgeVertices and save off edge move values
                 Dictionary<IwPolyEdge, IwVector3d> edgeMoveValuesSel =
                     new Dictionary<IwPolyEdge, IwVector3d>();
 
-                for (int i = 0; i < edges.Size; i++)
+                for (int i = 0; i < edgeVertices.Size; i++)
                 {
-                    IwPolyVertex vertex = edges[i];
+                    IwPolyVertex vertex = edgeVertices[i];
 
                     foreach (IwPolyEdge pe in edgeMoveValues.Keys)
                     {

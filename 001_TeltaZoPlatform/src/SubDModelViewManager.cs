@@ -672,14 +672,14 @@ namespace TeltaZo.Platform
         {
             ClearMesh(m_hDynamicControlMesh);
             IwPolyBrep controlMesh = SubDObj.SubDExec.ControlMesh;
-            IwTArray<IwPolyFace> aFaysArray = new IwTArray<IwPolyFace>();
+            IwTArray<IwPolyFace> aDynamicFaces = new IwTArray<IwPolyFace>();
             // ReSharper disable once LoopCanBeConvertedToQuery
-            foreach (int figgleFaggleKey in m_aDynamicFaceIds.Values)
+            foreach (int faceId in m_aDynamicFaceIds.Values)
             {
-                IwPolyFace figFag = controlMesh.FaceIdMapper.ObjectArray[figgleFaggleKey];
-                if (figFag != null)
+                IwPolyFace face = controlMesh.FaceIdMapper.ObjectArray[faceId];
+                if (face != null)
                 {
-                    aFaysArray.Add(figFag);
+                    aDynamicFaces.Add(face);
                 }
                 else
                 {
@@ -687,14 +687,14 @@ namespace TeltaZo.Platform
                 }
             }
 
-            CreateMesh(ActivateMesh(m_hDynamicControlMesh), controlMesh, aFaysArray, false);
+            CreateMesh(ActivateMesh(m_hDynamicControlMesh), controlMesh, aDynamicFaces, false);
             m_forceControlMeshStaticUpdate = false;
         }
 
         private void UpdateDynamicSubdMesh(bool bNeedResplit)
         {
             
-            IwTArray<IwPolyFace> aFaysFaced = new IwTArray<IwPolyFace>();
+            IwTArray<IwPolyFace> aSplitFaceSeeds = new IwTArray<IwPolyFace>();
             // Wider than the one ring used for splitting: subdividing the split faces correctly
             // needs more surrounding control faces for context. For example, level-3 subdivision
             // of one edited face reads three rings of neighbours.
@@ -706,14 +706,13 @@ namespace TeltaZo.Platform
             {
                 IwPolyBrep controlMesh = SubDObj.SubDExec.ControlMesh;
                 int nSplitFaceCount = m_splitFaceIds.Count;
-                aFaysFaced.SetSize(nSplitFaceCount);
+                aSplitFaceSeeds.SetSize(nSplitFaceCount);
                 for (int i = 0; i < nSplitFaceCount; i++)
                 {
-                    IwPolyFace bleh = controlMesh.IDMappersGetPolyFace(m_splitFaceIds.Values[i]);
-                    aFaysFaced[i] = bleh;
+                    aSplitFaceSeeds[i] = controlMesh.IDMappersGetPolyFace(m_splitFaceIds.Values[i]);
                 }
                 // Ring expand as required to compute dynamic subd surface
-                IwTArray<IwPolyFace> aSplitFaces = IwPolyBrep.RingExpandFaceGroup(controlMesh, aFaysFaced, nLevel);
+                IwTArray<IwPolyFace> aSplitFaces = IwPolyBrep.RingExpandFaceGroup(controlMesh, aSplitFaceSeeds, nLevel);
                 if (HasVertBrepConstraintWithBrepReferenceGeometry(SubDObj.SubDExec))
                 {
                     const int nTweakOffset = 1;
@@ -733,7 +732,7 @@ namespace TeltaZo.Platform
                         true);
 
                     IwSSExec.UpdateTweakTableFromStartLevel(tweakDistance, 0, nTweakFalloff, nTweakFalloff + 1, nTweakOffset,
-                        controlMesh, SubDObj.SubDExec.SymmetryPlane, aFaysFaced, aSplitFaces,
+                        controlMesh, SubDObj.SubDExec.SymmetryPlane, aSplitFaceSeeds, aSplitFaces,
                         SubDObj.SubDExec.BrepConstraintTweaker, convergePoints);
                 }
 
@@ -741,7 +740,7 @@ namespace TeltaZo.Platform
                 using (IwSubdivisionTweaker subdivisionTweaker = SubDObj.SubDExec.GetCombinedTweakers())
                 {
                     dynamicSubDResult = IwSSExec.SubdivideControlMesh(SubdivisionLevel, SubDObj.SubDExec.SubdivisionSurfaceType,
-                        controlMesh, SubDObj.SubDExec.SymmetryPlane, false, aFaysFaced, aSplitFaces,
+                        controlMesh, SubDObj.SubDExec.SymmetryPlane, false, aSplitFaceSeeds, aSplitFaces,
                         subdivisionTweaker);
                 }
             }
@@ -994,7 +993,6 @@ namespace TeltaZo.Platform
                 ClearMesh(m_hStaticSubDMesh);
                 if (SubDObj.DisplayMode == DisplayMode.SubDCage || SubDObj.DisplayMode == DisplayMode.SubDMesh)
                 {
-                    IwPolyBrep controlMeshThing = SubDObj.SubDExec.ControlMesh;
                     try
                     {
                         // The distance shader needs at least level 3; this raises the model's own
@@ -1007,7 +1005,7 @@ namespace TeltaZo.Platform
                         using (IwSubdivisionTweaker subdivisionTweaker = SubDObj.SubDExec.GetCombinedTweakers())
                         {
                             IwSSBrep subdModelMesh = IwSSExec.SubdivideControlMesh(SubDObj.SubdivisionLevel,
-                                SubDObj.SubDExec.SubdivisionSurfaceType, controlMeshThing, SubDObj.SubDExec.SymmetryPlane,
+                                SubDObj.SubDExec.SubdivisionSurfaceType, controlMesh, SubDObj.SubDExec.SymmetryPlane,
                                 false, null, null, subdivisionTweaker);
                             CreateMesh(ActivateMesh(m_hStaticSubDMesh), subdModelMesh);
                             m_forceSubdMeshStaticUpdate = false;

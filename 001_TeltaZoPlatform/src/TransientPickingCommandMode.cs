@@ -223,14 +223,11 @@ namespace TeltaZo.Platform
                 GlobalFramework.UICallback.DisplayError("Unable to pick object to insert");
                 return;
             }
-            GraphicObject hitObj = closestHit.hitNode;
-
-            Node this_Object = hitObj;
             Global.RepaintAllViews();
             bool DidObjectinsert;
             // The callback reports through its out parameter whether insertion finished. If not,
             // the mode stays active for another pick.
-            UpdateInsertedObjectsEvent(this_Object, out DidObjectinsert);
+            UpdateInsertedObjectsEvent(closestHit.hitNode, out DidObjectinsert);
 
             if (DidObjectinsert)
             {

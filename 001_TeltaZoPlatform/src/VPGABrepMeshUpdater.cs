@@ -153,18 +153,18 @@ namespace TeltaZo.Platform
             }
 
             AbsScreenSpaceEdgeGCM crosshatchGCM = null;
-            AbsShadedGraphicsCacheMesh vertexGCM = null;
+            AbsShadedGraphicsCacheMesh sectionGCM = null;
             // Sections are built from whatever meshes this mesh type produced, so some inputs may
             // be null here.
             if (BrepObject.ShowSections)
             {
                 crosshatchGCM = PlatformContext.CreateCrossSectionMesh(shadedGCM, wireframeGCM, pointsGCM,
-                    true, out vertexGCM, BrepObject);
+                    true, out sectionGCM, BrepObject);
             }
 
             // All results are assigned together under this id, including nulls for meshes not
             // built by this type.
-            BrepObject.AssignMeshCollection(hMeshToCreate, shadedGCM, wireframeGCM, pointsGCM, crosshatchGCM, vertexGCM);
+            BrepObject.AssignMeshCollection(hMeshToCreate, shadedGCM, wireframeGCM, pointsGCM, crosshatchGCM, sectionGCM);
         }
 
         /// <summary>

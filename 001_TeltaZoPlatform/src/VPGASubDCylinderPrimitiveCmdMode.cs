@@ -450,18 +450,17 @@ namespace TeltaZo.Platform
             SnapGizmoPlacementToSelection();
         }
 
-        public int UpdateMouseWheelGizmo(MouseWheelGizmo gizmo, int scopeLimit)
+        public int UpdateMouseWheelGizmo(MouseWheelGizmo gizmo, int minimum)
         {
             // Wheel values below the floor are clamped up to it and written back to the gizmo, so
             // the handle never shows a count the command rejected.
-            if (gizmo.EditValue >= scopeLimit)
+            if (gizmo.EditValue >= minimum)
             {
                 return (int)gizmo.EditValue;
             }
-            int limitWheel = (int)scopeLimit;
-            gizmo.EditValue = scopeLimit;
+            gizmo.EditValue = minimum;
 
-            return limitWheel;
+            return minimum;
 
         }
 

@@ -334,8 +334,8 @@ namespace TeltaZo.Platform
     {
       // The selection command mode is notified even when win is null, so it is told of the change
       // whether or not a grid window exists.
-      VPGASubObjectSelectionCmdMode sme = Global.GetSelectionCmdMode();
-      sme.PropertyChangedEvent();
+      VPGASubObjectSelectionCmdMode selectionMode = Global.GetSelectionCmdMode();
+      selectionMode.PropertyChangedEvent();
 
       if (win != null)
       {

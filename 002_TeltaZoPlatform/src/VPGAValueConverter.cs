@@ -70,12 +70,12 @@ namespace TeltaZo.Platform
                                        System.Globalization.CultureInfo culture
             ) 
             {
-                double pnsInChars = 0;
+                double valueInUnits = 0;
                 if(value is Distance)
-                    pnsInChars=((Distance)value).DistanceInUnits;
+                    valueInUnits=((Distance)value).DistanceInUnits;
                 if(value is Angle)
-                    pnsInChars = ((Angle)value).InDegrees();
-                return pnsInChars; 
+                    valueInUnits = ((Angle)value).InDegrees();
+                return valueInUnits; 
             }
 
         public override object ConvertBack(
@@ -87,15 +87,15 @@ namespace TeltaZo.Platform
             {
             // value must be a boxed double. Target types other than Distance and Angle return
             // null.
-            double pnsInChars = (double)value;
+            double valueInUnits = (double)value;
             object retObject=null;
             if(targetType==typeof(Distance))
                 {
-                retObject=new Distance(pnsInChars);
+                retObject=new Distance(valueInUnits);
                 }
             else if(targetType==typeof(Angle))
                 {
-                    retObject=new Angle(AngleUnits.Degrees,pnsInChars);
+                    retObject=new Angle(AngleUnits.Degrees,valueInUnits);
                     }
             return retObject; 
             }
