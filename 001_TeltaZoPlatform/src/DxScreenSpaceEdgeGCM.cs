@@ -15,7 +15,7 @@ namespace TeltaZo.Platform
     public DxScreenSpaceEdgeGCM(IwColor baseColor, GraphicsCacheObjType cacheType = GraphicsCacheObjType.Unknown, bool shadingEnabled = true)
       : base(baseColor, cacheType, shadingEnabled)
     {
-      // NOTE -bug#6478 overwrite this so we use instance for GPU selection on air cylinders
+      // NOTE - overwrite this so we use instance for GPU selection on air cylinders
       var material = new Material(BuiltinEffect.InstancedVariableRadiusCylinder.ToString(), Global.OpenContext, Global.OpenContext.EffectContainer[BuiltinEffect.InstancedVariableRadiusCylinder]);
       Materials[0] = new MaterialInstance(material, 8);
       Materials[0].SubMaterialVisibility[0] = true;

@@ -956,7 +956,7 @@ namespace TeltaZo.Platform {
 
 
         /// <summary>
-        /// Creates a PseudoBox (#32 bounding-box) from the pixel positions given.
+        /// Creates a PseudoBox (bounding-box) from the pixel positions given.
         /// View volume is placed in nodespace of the object.
         /// Generally used in RubberBand Selection.
         /// </summary>
@@ -964,7 +964,7 @@ namespace TeltaZo.Platform {
         /// <param name="y">Pixel y coordinate where the diagonal starts.  This must be less than max pixel height</param>
         /// <param name="x2">Pixel x coordinate where the diagonal ends.  This must be less than max pixel width</param>
         /// <param name="y2">Pixel y coordinate where the diagonal ends.  This must be less than max pixel height</param>
-        /// <returns>Bounding-box ( #32 PseudoBox ) of these coordinates in the shape of a segment of the ViewVolume</returns>
+        /// <returns>Bounding-box ( PseudoBox ) of these coordinates in the shape of a segment of the ViewVolume</returns>
         public virtual IwPseudoBox CreateNodeSpacePseudoBox(Int32 x, Int32 y, Int32 x2, Int32 y2) {
             // The corners are ordered so either drag direction works. A zero-width or zero-height
             // drag is widened to 1 pixel, so a click at x = x2 = 40 spans 40 to 41. This keeps the
@@ -1043,7 +1043,7 @@ namespace TeltaZo.Platform {
             return pb;
         }
         /// <summary>
-        /// Creates a PseudoBox (#32 bounding-box) from the pixel positions given.
+        /// Creates a PseudoBox (bounding-box) from the pixel positions given.
         /// View volume is placed in worldspace.
         /// Generally used in RubberBand Selection.
         /// </summary>
@@ -1051,7 +1051,7 @@ namespace TeltaZo.Platform {
         /// <param name="y">Pixel y coordinate where the diagonal starts.  This must be less than max pixel height</param>
         /// <param name="x2">Pixel x coordinate where the diagonal ends.  This must be less than max pixel width</param>
         /// <param name="y2">Pixel y coordinate where the diagonal ends.  This must be less than max pixel height</param>
-        /// <returns>Bounding-box ( #32 PseudoBox ) of these coordinates in the shape of a segment of the ViewVolume</returns>
+        /// <returns>Bounding-box ( PseudoBox ) of these coordinates in the shape of a segment of the ViewVolume</returns>
         public virtual IwPseudoBox CreateWorldSpacePseudoBox(Int32 x, Int32 y, Int32 x2, Int32 y2) {
             // Same ordering and 1-pixel widening as the node-space version.
             int minX = Math.Min(x, x2);

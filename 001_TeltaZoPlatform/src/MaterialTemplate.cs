@@ -39,7 +39,7 @@ namespace TeltaZo.Platform
 		/// There are no restrictions on how the template determines its effect template.
 		/// </summary>
 		/// <param name="templateName">A unique identifier for the templateName</param>
-		/// <param name="effect">An AnNVidiaShaderDev instance template. This effect must have the techniques for Shading (Clip, nonClip, and FaceSelect)</param>
+		/// <param name="effect">An NVidiaShader instance template. This effect must have the techniques for Shading (Clip, nonClip, and FaceSelect)</param>
 		public void AddMaterialTemplate(PlatformContext context, string templateName, NVidiaShader effect)
 		{
 			MaterialTemplate template = new MaterialTemplate(context, templateName, effect);

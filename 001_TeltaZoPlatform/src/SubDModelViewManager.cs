@@ -379,7 +379,7 @@ namespace TeltaZo.Platform
             }
             m_inDynamicMode = true;
 
-            // Stage #1: Filter the changed face ids to not include any already updatable faces
+            // Filter the changed face ids to not include any already updatable faces
             //           A new updatable dynamic face set list will be generated. 
             //           Also, a list of connected modified faces / supplemental list update set is created which 
             //           includes modified faces and all of the modified faces' immediate neighbors.

@@ -263,7 +263,7 @@ namespace TeltaZo.Platform
                 // so instead consider what could make conversion fail at this step - cage should already be verified by the ribbon switch dialog - 
                 // and given that the window is modal we should be fine to just count on the cage being correct for processing logic here
 
-                // step 1 - planar
+                // planar
                 if (this.OneToOnePlanar)
                 {
                     // The planar path uses no subdivision level, no tweakers and no crease

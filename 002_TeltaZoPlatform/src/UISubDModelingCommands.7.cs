@@ -255,7 +255,7 @@ namespace TeltaZo.Platform
         }
 
         /// <summary>
-        /// Gets the remove all BrtP Tweak Command
+        /// Gets the remove all Brep Tweak Command
         /// </summary>
         public static RibbonCommand BrepTweakRemoveAllCommand
        {

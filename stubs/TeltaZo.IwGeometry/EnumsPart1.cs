@@ -1,4 +1,4 @@
-// Stand-in for TeltaZo.IwGeometry (outside geometry kernel): enums used by the part-1 types.
+// Stand-in for TeltaZo.IwGeometry (outside geometry kernel): the enum of the spatial tree (IwTree).
 namespace TeltaZo.IwGeometry
 {
     /// <summary>What a spatial-tree entry's bounds describe.</summary>

@@ -1,4 +1,4 @@
-// Shared test support. Under Mono, Global cannot initialise here (see /work/scratch/untestable-jobs.md),
+// Shared test support. Under Mono, Global cannot initialise here (see README.md, "Jobs followed through the code, not run here"),
 // so the tests drive the platform classes that work without it.
 using TeltaZo.IwGeometry;
 using TeltaZo.Poly;
