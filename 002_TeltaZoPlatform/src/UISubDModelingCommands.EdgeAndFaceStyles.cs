@@ -11,13 +11,13 @@ namespace TeltaZo.Platform
 
     /// <summary>
     /// Edge and face styles and the auto fillet of the edited SubD object. The backing fields are
-    /// in UISubDModelingCommands.cs, the bindings in UISubDModelingCommands.2.cs.
+    /// in UISubDModelingCommands.cs, the bindings in UISubDModelingCommands.CommandBindings.cs.
     /// </summary>
     public partial class UISubDModelingCommands
     {
         /// <summary>
         /// The boolean mode waiting for its pick: set by BooleanCmdOperation, read by
-        /// InsertNodeForBooleanOperation (UISubDModelingCommands.6.cs).
+        /// InsertNodeForBooleanOperation (UISubDModelingCommands.BooleanHistoryAndSewing.cs).
         /// </summary>
         static BooleanOperationCommandMode savedBOCM;
 
@@ -127,7 +127,7 @@ namespace TeltaZo.Platform
         }
 
         /// <summary>
-        /// Bound to SubDMakePlanarCommand (UISubDModelingCommands.2.cs): gives the selected faces
+        /// Bound to SubDMakePlanarCommand (UISubDModelingCommands.CommandBindings.cs): gives the selected faces
         /// the planar style.
         /// </summary>
         public static void SubDMakeFacePlanar(Object sender, ExecutedRoutedEventArgs e)
