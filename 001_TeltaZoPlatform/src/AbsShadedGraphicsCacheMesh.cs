@@ -185,7 +185,7 @@ namespace TeltaZo.Platform
             }
 
             CacheTree.attributes = attributes;
-            CacheTree.points = (IwVector3f[])vertices;
+            CacheTree.points = vertices;
             
             // if I prercookime all my aligned bounding boxes this shoujld be quicker
             IwExtent3d[] bounds = new IwExtent3d[attributes.Length];

@@ -71,18 +71,18 @@ namespace TeltaZo.Platform
             // entry, which the naming rule in ExplodeAssembly counts on.
             if( instName != null && instName.Length > 0 )
             {
-                instNames.Add( (string) instName );
+                instNames.Add( instName );
             }
             else
             {
                 instNames.Add( "Unknown Name" );
             }
 
-            string assemName = ( pAssem != (IwAssembly)null ) ? pAssem.GetName() : null;
+            string assemName = ( pAssem != null ) ? pAssem.GetName() : null;
 
             if( assemName != null && assemName.Length > 0 )
             {
-                assemNames.Add( (string) assemName );
+                assemNames.Add( assemName );
             }
             else
             {
@@ -98,7 +98,7 @@ namespace TeltaZo.Platform
 
             // An instance with no assembly is still named and counted but has nothing to descend
             // into.
-            if( pAssem != (IwAssembly)null )
+            if( pAssem != null )
             {
                 ExplodeAssembly( pAssem, pInst, product );
             }
@@ -208,7 +208,7 @@ namespace TeltaZo.Platform
                 {
                     ExplodeInstance( (IwAssemblyInstance)pObj, parentTransform );
                 }
-                else if( ( pObj as IwAssembly ) != (IwAssembly)null )
+                else if( ( pObj as IwAssembly ) != null )
                 {
                     // A directly nested assembly has no placement of its own, so it keeps the
                     // current transform and owning instance.

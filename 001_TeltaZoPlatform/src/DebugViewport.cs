@@ -225,7 +225,7 @@ namespace TeltaZo.Platform
                             Device.SetRenderState<ShadeMode>(RenderState.ShadeMode, SlimDX.Direct3D9.ShadeMode.Gouraud);
                             // Point size 4 is the frame default. The gizmo pass raises it to 6 and
                             // sets it back to 4 afterwards.
-                            Device.SetRenderState(RenderState.PointSize, (float)4.0f);
+                            Device.SetRenderState(RenderState.PointSize, 4.0f);
                         Device.SetRenderState(RenderState.AlphaBlendEnable, true);
                         {
                             // setup the view and projection matrix

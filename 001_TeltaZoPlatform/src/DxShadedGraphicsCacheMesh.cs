@@ -314,7 +314,7 @@ namespace TeltaZo.Platform
 
                 // The exact type is compared, so subclasses of VPGASubDObject do not get the zebra
                 // material.
-                bool zebraSubd = (((object)graphicNode).GetType() == typeof(VPGASubDObject) &&                                   
+                bool zebraSubd = (graphicNode.GetType() == typeof(VPGASubDObject) &&                                   
                        (graphicNode as VPGASubDObject).ShaderDisplayStyle == ShaderDisplayStyle.Zebra);
 
                 if (zebraSubd)

@@ -820,8 +820,7 @@ namespace TeltaZo.Platform {
         /// <returns></returns>
         public virtual bool Pick(SubObjectType subObjType, Int32 x, Int32 y) {
             IwSubObjectFilterType pickingFilter;
-            SubObjectType myType = subObjType;
-            switch (myType) {
+            switch (subObjType) {
                 case (SubObjectType.Object):
                     pickingFilter = IwSubObjectFilterType.Object;
                     break;
@@ -947,7 +946,7 @@ namespace TeltaZo.Platform {
                 }
 
                 Boolean subObjOut = false;
-                return this.m_GraphicCache.Pick(screenX, screenY, (GraphicObject)objectToHilight, myXform, subObjOut);
+                return this.m_GraphicCache.Pick(screenX, screenY, objectToHilight, myXform, subObjOut);
             }
             finally {
                 Global.ReSetCurrentWorldTransform();

@@ -332,7 +332,7 @@ public class IwMeshClassReferenceGeometryContainer : IwReferenceGeometryContaine
 
         CacheVertexPrimitive initialPointVertex = new CacheVertexPrimitive(null, initialPoint);
         // With the count control at 1 this multiplies by 6; for example, 0.15 becomes 0.9.
-        ptDist /= ((Double)maxRange0CountControl / 6.0); 
+        ptDist /= (maxRange0CountControl / 6.0); 
 
         IwSolutionArray solnArray = new IwSolutionArray(4);
         double dMaxSearchRad = IwMath.BigDouble;

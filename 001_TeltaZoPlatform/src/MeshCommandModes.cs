@@ -216,7 +216,7 @@ namespace TeltaZo.Platform
                 IwSolutionArray solutions = new IwSolutionArray(8);
                 IwGraphicsCacheSolver solver = new IwGraphicsCacheSolver(
                     IwSolverOperationType.GraphicsCacheSolve_FaceIntersections,
-                    IwSolutionRequestedType.GCLocalSolSearch_Cons, mergeTol, (double)0.0, m_FacePlaneVectors, solutions);
+                    IwSolutionRequestedType.GCLocalSolSearch_Cons, mergeTol, 0.0, m_FacePlaneVectors, solutions);
 
                 // local solver FF to search the trees  - actual storage is the graphics cache solver - m_cacheSolver
                 IwGCLSPointFace localSolver = new IwGCLSPointFace(solver, false);

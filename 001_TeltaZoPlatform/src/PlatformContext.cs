@@ -1659,9 +1659,8 @@ namespace TeltaZo.Platform
                     IwTArray<double> pts = new IwTArray<double>();
                     curve.GetKnots(pts);
 
-                    foreach (double dknot in pts)
+                    foreach (double knot in pts)
                     {
-                        double knot = (double)dknot;
                         IwVector3d point;
                         curve.EvaluatePoint(knot, out point);
 

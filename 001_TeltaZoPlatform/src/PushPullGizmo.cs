@@ -350,7 +350,7 @@ namespace TeltaZo.Platform
                 GraphicCache.Draw(viewport, this);
 
                 //draw "keyboard" entered edit value text
-                Global.Device.SetTransform(TransformState.View, SlimDX.Matrix.Translation(0, 0, (float)c) * parentAccumulatedAndDragMatrix);
+                Global.Device.SetTransform(TransformState.View, SlimDX.Matrix.Translation(0, 0, c) * parentAccumulatedAndDragMatrix);
 
                 if (this.zTransformSelected == true)
                 {
@@ -366,23 +366,23 @@ namespace TeltaZo.Platform
 
                 if (GizmoCommandMode.MinimalEditingGizmos == false)
                 {
-                    Global.Device.SetTransform(TransformState.View, SlimDX.Matrix.Translation(0, 0, (float)c) * parentAccumulatedAndDragMatrix);
+                    Global.Device.SetTransform(TransformState.View, SlimDX.Matrix.Translation(0, 0, c) * parentAccumulatedAndDragMatrix);
                     // D3DX cylinders are centered on their origin along z, so moving by c (half
                     // the length) makes the stem start at the gizmo origin. A negative length is
                     // made positive because the translation already carries the sign.
-                    SlimDX.Direct3D9.Mesh myCylinderMesh = Mesh.CreateCylinder(Global.Device, (float)thickness, (float)thickness, Math.Abs((float)myEditValueRadius), 10, 1);
+                    SlimDX.Direct3D9.Mesh myCylinderMesh = Mesh.CreateCylinder(Global.Device, thickness, thickness, Math.Abs(myEditValueRadius), 10, 1);
                     viewport.DrawMesh(Global.ActiveViewport.ScreenSpaceEffect, myCylinderMesh,
                         Global.Device.GetTransform(TransformState.View).GetIwMatrix(),
                         color);
 
-                    Global.Device.SetTransform(TransformState.View, SlimDX.Matrix.Translation(0, 0, (float)myAxisLength) * parentAccumulatedAndDragMatrix);
+                    Global.Device.SetTransform(TransformState.View, SlimDX.Matrix.Translation(0, 0, myAxisLength) * parentAccumulatedAndDragMatrix);
                     Mesh myConeMesh = null;
                     // A negative value swaps the cone's radii, so the point faces the negative
                     // direction.
                     if (editValue < 0)
-                        myConeMesh = Mesh.CreateCylinder(Global.Device, (float)0, (float)coneRadius, Math.Abs((float)d), 10, 1);
+                        myConeMesh = Mesh.CreateCylinder(Global.Device, (float)0, coneRadius, Math.Abs(d), 10, 1);
                     else
-                        myConeMesh = Mesh.CreateCylinder(Global.Device, (float)coneRadius, (float)0, Math.Abs((float)d), 10, 1);
+                        myConeMesh = Mesh.CreateCylinder(Global.Device, coneRadius, (float)0, Math.Abs(d), 10, 1);
                     
                     viewport.DrawMesh(Global.ActiveViewport.ScreenSpaceEffect, myConeMesh,
                         Global.Device.GetTransform(TransformState.View).GetIwMatrix(),
@@ -392,7 +392,7 @@ namespace TeltaZo.Platform
                     myConeMesh.Dispose();
                     myCylinderMesh.Dispose();
                 }
-                Mesh mySphere = Mesh.CreateSphere(Global.Device, (float)coneRadius, 10, 10);
+                Mesh mySphere = Mesh.CreateSphere(Global.Device, coneRadius, 10, 10);
                 Global.Device.SetTransform(TransformState.View, SlimDX.Matrix.Translation(0, 0, (float)0) * parentAccumulatedAndDragMatrix);
 
                 viewport.DrawMesh(Global.ActiveViewport.ScreenSpaceEffect, mySphere,

@@ -72,8 +72,7 @@ namespace TeltaZo.Platform
 			intersectionPolyedges.ReSet();
 
 			IwTArray<IwPolyEdge> polyEdges = new IwTArray<IwPolyEdge>();
-			IwPolyFace face = pFace;
-			face.GetPolyEdges(polyEdges);
+			pFace.GetPolyEdges(polyEdges);
 			for (int i = 0; i < polyEdges.GetSize(); i++)
 			{
 				IwPolyEdge polyedge = polyEdges[i];
@@ -174,9 +173,9 @@ namespace TeltaZo.Platform
 			{
 				planeNormal.Unitize();
 			}
-			IwTArray<IwPolyEdge> interisethingEdges = new IwTArray<IwPolyEdge>();
+			IwTArray<IwPolyEdge> intersectingEdges = new IwTArray<IwPolyEdge>();
 			IwTArray<IwVector3d> intersectionPoints = new IwTArray<IwVector3d>();
-			PolyFaceInfinitePlaneIntersec(face, planePoint, planeNormal, intersectionPoints, interisethingEdges);
+			PolyFaceInfinitePlaneIntersec(face, planePoint, planeNormal, intersectionPoints, intersectingEdges);
 			// Zero or one crossing means the plane misses the face or only touches it at a vertex,
 			// so the face is not sliced.
 			if (intersectionPoints.GetSize() <= 1)

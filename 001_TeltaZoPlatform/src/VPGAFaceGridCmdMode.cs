@@ -794,10 +794,8 @@ namespace TeltaZo.Platform
             IwMouseData mouse = platformData as IwMouseData;
             int newCurrentX = mouse.X;
             int newCurrentY = mouse.Y;
-            int lastCurrentX = lastScreenX;
-            int lastCurrentY = lastScreenY;
-            int diffCurrent1 = System.Math.Abs(newCurrentX - lastCurrentX);
-            int diffCurrent2 = System.Math.Abs(newCurrentY - lastCurrentY);
+            int diffCurrent1 = System.Math.Abs(newCurrentX - lastScreenX);
+            int diffCurrent2 = System.Math.Abs(newCurrentY - lastScreenY);
             // A release within 5 pixels, summed over X and Y, of the last recorded move position
             // is treated as no stroke, and the picks are discarded.
             if ((diffCurrent1 + diffCurrent2) < 5)

@@ -431,10 +431,7 @@ namespace TeltaZo.Platform
 		{
 			IDictionaryEnumerator enumProps = itm.Resources.GetEnumerator();
 			enumProps.MoveNext();
-			object key = enumProps.Key;
-			object value = enumProps.Value;
-			VPGAExportBrep brepNode = (VPGAExportBrep)value;
-			return brepNode;
+			return (VPGAExportBrep)enumProps.Value;
 		}
 		#endregion
 

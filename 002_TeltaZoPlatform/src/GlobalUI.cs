@@ -346,15 +346,13 @@ namespace TeltaZo.Platform
 
     public static void DisplayError(string aStartText)
     {
-      string msg = aStartText;
       // Windows Forms message box with no owner window, captioned "ERROR".
-      System.Windows.Forms.MessageBox.Show(msg, "ERROR");
+      System.Windows.Forms.MessageBox.Show(aStartText, "ERROR");
     }
 
     public static void DisplayError(string aStartText, string windowCaption)
     {
-      string msg = aStartText;
-      System.Windows.Forms.MessageBox.Show(msg, windowCaption);
+      System.Windows.Forms.MessageBox.Show(aStartText, windowCaption);
     }
 
     public static void SetAppCursor(System.Windows.Input.Cursor cursor)

@@ -295,11 +295,7 @@ namespace TeltaZo.Platform
                 
                 IDictionaryEnumerator en = itm.Resources.GetEnumerator();
                 en.MoveNext();
-                // ReSharper disable once UnusedVariable
-                Object type = en.Key;
-                Object item = en.Value;
-                Power.Node tvElem = (Power.Node)item;
-                return tvElem;
+                return (Power.Node)en.Value;
                 }
     }
 }

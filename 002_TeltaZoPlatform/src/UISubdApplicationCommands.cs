@@ -2968,7 +2968,7 @@ namespace TeltaZo.Platform
 								{
 									System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter
 										= new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-									object deserializedObject = (object)formatter.Deserialize(fis);
+									object deserializedObject = formatter.Deserialize(fis);
 									IwTArray<object> tarr = deserializedObject as IwTArray<object>;
 									SubDExecutive executive = null;
 									if (tarr != null)
@@ -3423,7 +3423,7 @@ namespace TeltaZo.Platform
                                     = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                                 TeltaZo.IwGeometry.HiPerfTimer timer = new TeltaZo.IwGeometry.HiPerfTimer();
                                 timer.Start();
-                                Object tObject = (Object)formatter.Deserialize(fis);
+                                Object tObject = formatter.Deserialize(fis);
                                 timer.ShowAndReStart("Deserialize in Open Pmodel");
                                 if (!(tObject is PlatformContext))
                                 {
