@@ -1113,7 +1113,7 @@ namespace TeltaZo.Platform
                     numHighlightHoveredEdges++;
                   }
                   // Now find the constraint edges
-                  else if ((hasBrepConstraint && edge.FindAttribute(325) != null) || (edge.Radial != null && edge.Radial.FindAttribute(325) != null)) {
+                  else if ((hasBrepConstraint && edge.FindAttribute(SubdivisionLibrary.AttributeType.BrepConstraint) != null) || (edge.Radial != null && edge.Radial.FindAttribute(SubdivisionLibrary.AttributeType.BrepConstraint) != null)) {
                     subMaterial = EdgeSubMaterialType.Crease;
                     numCreaseEdges++;
                   }

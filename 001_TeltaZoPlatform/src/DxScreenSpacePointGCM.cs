@@ -866,7 +866,7 @@ namespace TeltaZo.Platform
           }
           else
           {
-            if (hasBrepConstraint && (curVertex.FindAttribute(325) != null || curVertex.FindAttribute(328) != null))
+            if (hasBrepConstraint && (curVertex.FindAttribute(SubdivisionLibrary.AttributeType.BrepConstraint) != null || curVertex.FindAttribute(328) != null))
             {
               curSubMat = VertexSubMaterialType.Standalone;
               numAvailStandAlone++;

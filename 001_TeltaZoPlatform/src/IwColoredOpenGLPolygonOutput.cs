@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Threading;
 using TeltaZo.IwGeometry;
+using TeltaZo.OpenGLInterface;
+using TeltaZo.SubdivisionLibrary;
 
 namespace TeltaZo.Platform
 {
@@ -36,8 +38,8 @@ namespace TeltaZo.Platform
 
 			IndexedOpenGLMesh iMesh = new IndexedOpenGLMesh(false);
             iMesh.AddTriangles(points);
-			iMesh.SetIndexSize(2, 0);
-            iMesh.AddIndices(2, 0, indices);
+			iMesh.SetIndexSize((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard);
+            iMesh.AddIndices((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard, indices);
 
             return iMesh;
         }
@@ -93,8 +95,8 @@ namespace TeltaZo.Platform
 
 			var iMesh = new IndexedOpenGLMesh(false);
             iMesh.AddColoredTriangles(points, colors);
-			iMesh.SetIndexSize(2, 0);
-			iMesh.AddIndices(2,0, indexArray);
+			iMesh.SetIndexSize((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard);
+			iMesh.AddIndices((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard, indexArray);
 			CurrentMesh = iMesh;
 		}
 	}

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using TeltaZo.IwGeometry;
+using TeltaZo.OpenGLInterface;
+using TeltaZo.SubdivisionLibrary;
 
 namespace TeltaZo.Platform
 {
@@ -180,8 +182,8 @@ namespace TeltaZo.Platform
                 {
 					IndexedOpenGLMesh  iMesh = new IndexedOpenGLMesh(false);
 					iMesh.AddTriangles(data.vertexBuffer, data.normalBuffer);
-					iMesh.SetIndexSize(2, 0);
-					iMesh.AddIndices(2, 0, data.indexBuffer);
+					iMesh.SetIndexSize((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard);
+					iMesh.AddIndices((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard, data.indexBuffer);
 
 					OglShadedGraphicsCacheMesh mesh = new OglShadedGraphicsCacheMesh(iMesh, (IwColor)System.Windows.Media.Colors.Beige, GraphicsCacheObjType.Faces, true);
                     mesh.Mapper = mapper;
@@ -393,8 +395,8 @@ namespace TeltaZo.Platform
                 {
 					IndexedOpenGLMesh iMesh = new IndexedOpenGLMesh(false);
 					iMesh.AddTriangles(data.vertexBuffer, data.normalBuffer);
-					iMesh.SetIndexSize(2, 0);
-					iMesh.AddIndices(2, 0, data.indexBuffer);
+					iMesh.SetIndexSize((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard);
+					iMesh.AddIndices((int)PrimitiveType.Triangles, (int)FaceSubMaterialType.Standard, data.indexBuffer);
 
 					OglShadedGraphicsCacheMesh mesh = new OglShadedGraphicsCacheMesh(iMesh, (IwColor)System.Windows.Media.Colors.Beige, GraphicsCacheObjType.Faces, true);
                     mesh.Mapper = mapper;

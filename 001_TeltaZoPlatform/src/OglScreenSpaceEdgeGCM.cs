@@ -1017,11 +1017,11 @@ namespace TeltaZo.Platform
                 {
                   double creaseWeight = 0;
 
-                  // Under a brep constraint, an edge or its radial partner carrying attribute 325
+                  // Under a brep constraint, an edge or its radial partner carrying the BrepConstraint attribute
                   // is drawn as a full crease before any lamina or crease-weight test.
                   if (hasBrepConstraint &&
-                      (brepEdge.FindAttribute(325) != null ||
-                      (brepEdge.Radial != null && brepEdge.Radial.FindAttribute(325) != null)))
+                      (brepEdge.FindAttribute(AttributeType.BrepConstraint) != null ||
+                      (brepEdge.Radial != null && brepEdge.Radial.FindAttribute(AttributeType.BrepConstraint) != null)))
 
                   {
                     matType = EdgeSubMaterialType.Crease;

@@ -2275,7 +2275,7 @@ namespace TeltaZo.Platform
                     return FaceSubDAttr.DirectRead(rDB, attributeID, (IwAttributeBehaviorType)attributeBehavior);
                 case 327:
                     return VertexSubDAttr.DirectRead(rDB, attributeID, (IwAttributeBehaviorType)attributeBehavior);
-                case 325:
+                case AttributeType.BrepConstraint:
                     return BrepConstraintAttribute.DirectRead(rDB, attributeID, (IwAttributeBehaviorType)attributeBehavior);
                 case 329:
                     return BrepTangencyOverrideAttribute.DirectRead(rDB, attributeID, (IwAttributeBehaviorType)attributeBehavior);

@@ -3273,9 +3273,9 @@ namespace TeltaZo.Platform
 				this.WorkingCommand.vertexMovements.Clear();
 				foreach (IwPolyVertex vertex in vertices)
 				{
-					// 325 is the attribute id used to look up a vertex's constraint; the same id
+					// BrepConstraint is the attribute id used to look up a vertex's constraint; the same id
 					// is used in the circle mode.
-					BrepConstraintAttribute attr = vertex.FindAttribute(325) as
+					BrepConstraintAttribute attr = vertex.FindAttribute(AttributeType.BrepConstraint) as
 						BrepConstraintAttribute;
 
 
@@ -3664,7 +3664,7 @@ namespace TeltaZo.Platform
 				this.WorkingCommand.vertexMovements.Clear();
 				foreach (IwPolyVertex vertex in vertices)
 				{
-					BrepConstraintAttribute attr = vertex.FindAttribute(325) as
+					BrepConstraintAttribute attr = vertex.FindAttribute(AttributeType.BrepConstraint) as
 						BrepConstraintAttribute;
 
 

@@ -410,11 +410,11 @@ namespace TeltaZo.Platform
                 if (polyFace.UserLong1 > 1000)
                      polyFace.UserLong1 = 0;
 
-                // The attribute is looked up by key 325 and cast with "as", so a missing attribute
+                // The attribute is looked up by the BrepConstraint key and cast with "as", so a missing attribute
                 // or one of another type gives null and the face keeps the 0 set above. A face
                 // still carrying a brep constraint is tagged again as 1000 plus its surface face
                 // ID; for example, SurfaceFaceID 7 gives 1007.
-                var brepAttribute = polyFace.FindAttribute(325) as BrepConstraintAttribute;
+                var brepAttribute = polyFace.FindAttribute(AttributeType.BrepConstraint) as BrepConstraintAttribute;
                 if(brepAttribute != null)
                         polyFace.UserLong1 = 1000 + brepAttribute.SurfaceFaceID;
             }  

@@ -288,7 +288,7 @@ namespace TeltaZo.IwGeometry
 
         public override void EvaluatePoint(double t, out IwVector3d point)
         {
-            double a = t * Math.PI / 180.0;
+            double a = IwMath.DegreesToRadians(t);
             point = m_center + m_radius * Math.Cos(a) * m_xAxis + m_radius * Math.Sin(a) * m_yAxis;
         }
 
@@ -349,7 +349,7 @@ namespace TeltaZo.IwGeometry
 
         public override void EvaluatePoint(double t, out IwVector3d point)
         {
-            double a = t * Math.PI / 180.0;
+            double a = IwMath.DegreesToRadians(t);
             point = m_placement.TransformPoint(new IwVector3d(Radius * Math.Cos(a), Radius * Math.Sin(a), 0.0));
         }
 
@@ -357,7 +357,7 @@ namespace TeltaZo.IwGeometry
         public void DropPoint(IwVector3d point, double tolerance, out bool found, out double t, out double distance)
         {
             IwVector3d local = m_placement.InvertPoint3d(point);
-            double a = Math.Atan2(local.y, local.x) * 180.0 / Math.PI;
+            double a = IwMath.RadiansToDegrees(Math.Atan2(local.y, local.x));
             t = a < 0.0 ? a + 360.0 : a;
             EvaluatePoint(t, out IwVector3d closest);
             distance = closest.DistanceBetween(point);

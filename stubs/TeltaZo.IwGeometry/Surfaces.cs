@@ -127,7 +127,7 @@ namespace TeltaZo.IwGeometry
 
         public override void EvaluatePoint(IwVector2d uv, out IwVector3d point)
         {
-            double a = uv.x * Math.PI / 180.0;
+            double a = IwMath.DegreesToRadians(uv.x);
             double h = Height;
             double r = h != 0.0 ? BottomRadius + (TopRadius - BottomRadius) * (uv.y - m_uvDomain.Min.y) / h : BottomRadius;
             point = m_placement.TransformPoint(new IwVector3d(r * Math.Cos(a), r * Math.Sin(a), uv.y));
@@ -136,7 +136,7 @@ namespace TeltaZo.IwGeometry
         public void DropPoint(IwVector3d point, out IwVector2d uv)
         {
             IwVector3d local = m_placement.InvertPoint3d(point);
-            double a = Math.Atan2(local.y, local.x) * 180.0 / Math.PI;
+            double a = IwMath.RadiansToDegrees(Math.Atan2(local.y, local.x));
             uv = new IwVector2d(a < 0.0 ? a + 360.0 : a, local.z);
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for TeltaZo.Power (outside scene-graph framework): lengths and angles with their units.
 using System;
+using TeltaZo.IwGeometry;
 
 namespace TeltaZo.Power
 {
@@ -93,7 +94,7 @@ namespace TeltaZo.Power
 
         public double InDegrees()
         {
-            return m_unit == AngleUnits.Degrees ? m_value : m_value * 180.0 / Math.PI;
+            return m_unit == AngleUnits.Degrees ? m_value : IwMath.RadiansToDegrees(m_value);
         }
     }
 }

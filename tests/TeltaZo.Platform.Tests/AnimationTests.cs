@@ -11,7 +11,7 @@ namespace TeltaZo.Platform.Tests
     {
         private static double AngleFromX(IwObjectInWorld node)
         {
-            return Math.Acos(node.NodePlacement.XAxis.Dot(IwVector3d.UnitX)) * 180.0 / Math.PI;
+            return IwMath.RadiansToDegrees(Math.Acos(node.NodePlacement.XAxis.Dot(IwVector3d.UnitX)));
         }
 
         [Fact]
