@@ -126,15 +126,7 @@ namespace TeltaZo.Platform
         /// </summary>
         public override void SendCommand()
         {
-            // wrap around command require at least 3 curves
-            if (bSplineCurves.GetSize() > 2)
-            {
-                // The pixel size is captured during MouseMove while points are being placed, and
-                // it must be set before Send.
-                autoFillCmd.pixelSize = pixelSize;
-                autoFillCmd.SetParams(bSplineCurves, viewPoint, viewVector);
-                autoFillCmd.Send();
-            }
+            SendWithEnoughCurves();
 
             // Every geometry operation type except SUBD_GEOM is flagged as modified.
             SubDExec.OnMeshModified(GeomOperationTypes.ALL ^ GeomOperationTypes.SUBD_GEOM);
@@ -147,6 +139,24 @@ namespace TeltaZo.Platform
                 surfaceCreated = true;
             }
             Global.RepaintAllViews();
+        }
+
+        /// <summary>
+        /// Sends the wrap-around command when there are three or more curves; returns whether it
+        /// was sent.
+        /// </summary>
+        private bool SendWithEnoughCurves()
+        {
+            // wrap around command require at least 3 curves
+            if (bSplineCurves.GetSize() <= 2)
+                return false;
+
+            // The pixel size is captured during MouseMove while points are being placed, and it
+            // must be set before Send.
+            autoFillCmd.pixelSize = pixelSize;
+            autoFillCmd.SetParams(bSplineCurves, viewPoint, viewVector);
+            autoFillCmd.Send();
+            return true;
         }
 
         public override void EndMode()
@@ -504,15 +514,7 @@ namespace TeltaZo.Platform
                     // remove the command and execute it again in order to take away the unwanted 
                     // faces.
                     autoFillCmd.PublicUndoInternal();
-                    // wrap around command require at least 3 curves
-                    bool enoughCurves = bSplineCurves.GetSize() > 2;
-                    if (enoughCurves)
-                    {
-                        autoFillCmd.pixelSize = pixelSize;
-                        autoFillCmd.SetParams(bSplineCurves, viewPoint, viewVector);
-                        autoFillCmd.Send();
-                    }
-                    surfaceCreated = enoughCurves && autoFillCmd.surfaceCreated;
+                    surfaceCreated = SendWithEnoughCurves() && autoFillCmd.surfaceCreated;
                 }
 				SubDExec.OnMeshModified(GeomOperationTypes.ALL ^ GeomOperationTypes.SUBD_GEOM);
                 SubDObject.Invalidate(ValidationTypes.ALL ^ (ValidationTypes)32);
