@@ -369,12 +369,13 @@ namespace TeltaZo.Platform
         public void workerDone(object sender, RunWorkerCompletedEventArgs e)
         {
             // Nothing is added to the context when the work failed or was cancelled.
-            if (e.Error != null || e.Cancelled || this.m_Worker.CancellationPending)
+            if (e.Cancelled || this.m_Worker.CancellationPending)
             {
-                if (e.Error != null && !e.Cancelled && !this.m_Worker.CancellationPending)
-                {
-                    this.Close();
-                }
+                return;
+            }
+            if (e.Error != null)
+            {
+                this.Close();
                 return;
             }
 
