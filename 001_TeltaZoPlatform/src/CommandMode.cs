@@ -179,8 +179,8 @@ namespace TeltaZo.Platform
       // start it up
       newMode.BeginMode(workingCommand);
       // A mode that fails to start is removed from the stack again. The command it was given, if
-      // any, is also undone and dropped from the executive's command stack, and the mode underneath is
-      // restarted.
+      // any, is also undone and dropped from the executive's command stack, and the mode
+      // underneath is restarted.
       if (newMode.ErrorStartingMode)
       {
         // kill it and restore the current mode

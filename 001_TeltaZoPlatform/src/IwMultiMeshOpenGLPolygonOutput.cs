@@ -55,9 +55,9 @@ namespace TeltaZo.Platform
             int maxMeshId = 0;
 			IwFaceGraphicsCacheAttribute lastFgc = null;
 
-			// The first pass sizes buffers and records the last visible cache: index, vertex and normal counts over all visible
-			// caches, plus two wire points per visible edge entry. These are capacities, and the
-			// dedup and length filter usually accept fewer segments.
+			// The first pass sizes buffers and records the last visible cache: index, vertex and
+			// normal counts over all visible caches, plus two wire points per visible edge entry.
+			// These are capacities, and the dedup and length filter usually accept fewer segments.
 			foreach( IwFaceGraphicsCacheAttribute fgc in fgcArray)
 			{
 				if (fgc == null || fgc.m_bHidden) continue;
