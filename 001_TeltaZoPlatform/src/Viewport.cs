@@ -692,6 +692,7 @@ namespace TeltaZo.Platform
             {
                 loadStream = System.IO.File.OpenRead(loadFileName);
                 BinaryFormatter bin = new BinaryFormatter();
+                bin.Binder = new CameraBinder();
                 Camera = (Camera)bin.Deserialize(loadStream);
             }
             catch
@@ -2216,6 +2217,26 @@ namespace TeltaZo.Platform
                 swapChain.Dispose();
             }
             swapChain = null;
+        }
+
+        /// <summary>
+        /// A camera file holds the platform's and the kernel's own types, enums, primitives and the
+        /// framework's collections; LoadCamera refuses any other type.
+        /// </summary>
+        private sealed class CameraBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, false);
+                Type element = type;
+                while (element != null && element.IsArray)
+                    element = element.GetElementType();
+                string ns = element == null ? "" : element.Namespace ?? "";
+                if (element != null && (element.IsPrimitive || element.IsEnum || element == typeof(string) ||
+                    ns.StartsWith("TeltaZo") || ns == "System.Collections" || ns == "System.Collections.Generic"))
+                    return type;
+                throw new SerializationException("Unexpected type: " + typeName);
+            }
         }
     }
 }
