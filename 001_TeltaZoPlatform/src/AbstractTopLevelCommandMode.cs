@@ -201,16 +201,14 @@ namespace TeltaZo.Platform
 		public virtual void KeyDown(Object sender, KeyEventArgs e)
 		{
 			Console.WriteLine("KeyPress -sender={0}, event={1}", sender, e);
-			// Enter submits and clears the buffer; since the next test is a separate if, Enter
-			// also reaches the else branch and its key name is appended to the freshly cleared
-			// buffer.
+			// Enter submits and clears the buffer.
 			if (e.Key == Key.Enter)
 			{
 				EnterString(keyboardString.ToString());
 				keyboardString.Clear();
 				Global.RepaintAllViews();
 			}
-			if (e.Key == Key.Back)
+			else if (e.Key == Key.Back)
 			{
 				if (keyboardString.Length > 0)
 				{
@@ -222,9 +220,26 @@ namespace TeltaZo.Platform
 			else
 			{
 				KeyConverter k = new KeyConverter();
-				// Keypad digits are appended as digits. Any other key is appended by its converter
-				// name, so punctuation arrives as key names rather than the characters typed.
-				keyboardString.Append(e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9 ? (e.Key - Key.NumPad0).ToString() : k.ConvertToString(e.Key));
+				// Keypad digits are appended as digits, and the period, comma and minus keys as
+				// their characters. Any other key is appended by its converter name.
+				string keyText = k.ConvertToString(e.Key);
+				if (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
+				{
+					keyText = (e.Key - Key.NumPad0).ToString();
+				}
+				else if (e.Key == Key.OemPeriod || e.Key == Key.Decimal)
+				{
+					keyText = ".";
+				}
+				else if (e.Key == Key.OemComma)
+				{
+					keyText = ",";
+				}
+				else if (e.Key == Key.OemMinus || e.Key == Key.Subtract)
+				{
+					keyText = "-";
+				}
+				keyboardString.Append(keyText);
 				Global.RepaintAllViews();
 			}
 		}
@@ -234,32 +249,11 @@ namespace TeltaZo.Platform
 		}
 
 		/// <summary>
-		/// Repeats the KeyDown handling, so each key press can affect the buffer on both press and
-		/// release.
+		/// The buffer is edited on KeyDown only, so a release leaves it as it is.
 		/// </summary>
 		public virtual void KeyUp(Object sender, KeyEventArgs e)
 		{
 			Console.WriteLine("KeyUp - sender={0}, event={1}", sender, e);
-			if (e.Key == Key.Enter)
-			{
-				EnterString(keyboardString.ToString());
-				keyboardString.Clear();
-				Global.RepaintAllViews();
-			}
-			if (e.Key == Key.Back)
-			{
-				if (keyboardString.Length > 0)
-				{
-					keyboardString.Remove(keyboardString.Length - 1, 1);
-				}
-				Global.RepaintAllViews();
-			}
-			else
-			{
-				KeyConverter k = new KeyConverter();
-				keyboardString.Append(e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9 ? (e.Key - Key.NumPad0).ToString() : k.ConvertToString(e.Key));
-				Global.RepaintAllViews();
-			}
 		}
 
 		public virtual void KeyUp(Power.WindowsInterface.WindowsKey e)
