@@ -182,12 +182,6 @@ namespace TeltaZo.Platform{
                 UpdateExtrudeGizmoEvent(DisplayNode, this);
 
             Invalidate(ValidationTypes.GizmoContainer);
-
-            // The callback runs a second time after invalidation so it sees the gizmo after the
-            // container has been invalidated; its return value is ignored here, unlike in OnMove.
-            if (UpdateExtrudeGizmoEvent != null)
-                UpdateExtrudeGizmoEvent(DisplayNode, this);
-
         }
 
 
