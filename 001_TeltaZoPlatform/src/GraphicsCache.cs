@@ -356,7 +356,17 @@ namespace TeltaZo.Platform
         {
             foreach (var mesh in MeshCaches)
             {
-                SetAttributeBuffersTo(attr);
+                // Every face of each DirectX mesh gets attr, as ResetAttributeBuffer writes 0.
+                if (mesh.DxMesh == null)
+                {
+                    continue;
+                }
+                var attribBuffer = mesh.DxMesh.LockAttributeBuffer(LockFlags.None);
+                for (int i = 0; i < mesh.DxMesh.FaceCount; i++)
+                {
+                    attribBuffer.Write(attr);
+                }
+                mesh.DxMesh.UnlockAttributeBuffer();
             }
         }
         //	--------------------------
