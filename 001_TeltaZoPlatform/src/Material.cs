@@ -150,15 +150,18 @@ namespace TeltaZo.Platform
 				MaterialInformation = new IwMaterialDefinition("Unknown Material");
 			}
 
-			// Existing settings are kept, so calling this twice does not overwrite a loaded
-			// texture or colour.
-			if (shader == null || m_settings != null)
+			if (shader == null)
 			{
 				return;
 			}
 
-			Settings = new GraphicEffectSettings(shader.DefaultSettings);
-			Settings.InitializeNonSerializedComponents(Effect);
+			// Existing settings are kept, so calling this twice does not overwrite a loaded
+			// texture; the definition's colour below is pushed into them again.
+			if (m_settings == null)
+			{
+				Settings = new GraphicEffectSettings(shader.DefaultSettings);
+				Settings.InitializeNonSerializedComponents(Effect);
+			}
 
 			if (!MaterialInformation.DiffuseColor.HasValue)
 			{
