@@ -161,10 +161,9 @@ namespace TeltaZo.Platform
 
             foreach (GraphicNode node in nodes)
             {
-                // This assumes a selection exists. If nothing was selected before,
-                // CurrentObjectSelection is null and this throws. Hidden nodes are never added,
+                // With no selection yet, nothing counts as selected. Hidden nodes are never added,
                 // but hidden selected nodes are still deselected. The gizmo is not rebuilt here.
-                if (CurrentObjectSelection.IsSelected(node.UniqueId))
+                if (IsSelected(node))
                 {
                     node.SelectionOff();
                 }
@@ -180,8 +179,12 @@ namespace TeltaZo.Platform
         /// </summary>
         public void HideSelection()
         {
-            // A null result, when there has never been a selection, makes the loop throw.
+            // The result is null when there has never been a selection; nothing is hidden then.
             IwTArray<GraphicNode> nodes = GetSelectedGraphicNodes();
+            if (nodes == null)
+            {
+                return;
+            }
 
             foreach (GraphicNode node in nodes)
             {
@@ -613,13 +616,11 @@ namespace TeltaZo.Platform
                     foreach (GraphicNode node2 in nodes)
                     {
                         IwAxis2Placement temp = node2.NodePlacement;
-                        // The flag is static and is cleared after the first node, so only the
-                        // first selected node gets its scale saved when a drag starts. The other
-                        // nodes reuse the OldNodeScale they already had.
+                        // The flag is static and is cleared after all nodes, so each selected node
+                        // gets its scale saved when a drag starts.
                         if (s_firstTransform)
                         {
                             node2.OldNodeScale = node2.NodePlacement.Scale;
-                            s_firstTransform = false;
                         }
                         // Restoring the saved scale before applying the delta keeps repeated
                         // updates during one drag from compounding the scale.
@@ -627,6 +628,7 @@ namespace TeltaZo.Platform
                         
                         node2.NodePlacement = temp.TransformAxis2Placement(transformGizmo.DeltaLocalPlacement);
                     }
+                    s_firstTransform = false;
 
                     GlobalFramework.UICallback.RefreshSelectionInformation();
                 }
