@@ -485,7 +485,10 @@ namespace TeltaZo.Platform
                 m_splitFaceIds = new SortedList<int, int>(m_aDynamicFaceIds);
                 for (int i = 0; i < aSplitFaces.GetSize(); i++)
                 {
-                    m_splitFaceIds.Add(m_splitFaceIds.Count, aSplitFaces[i].UniqueId);
+                    if (!m_splitFaceIds.ContainsValue(aSplitFaces[i].UniqueId))
+                    {
+                        m_splitFaceIds.Add(m_splitFaceIds.Count, aSplitFaces[i].UniqueId);
+                    }
                 }
             }
             else 
@@ -648,7 +651,7 @@ namespace TeltaZo.Platform
                 SplitMeshes(m_hStaticControlMesh, allIds, m_hDynamicControlMesh, m_hRestoreControlMesh);
                 // The id set recorded here is the one the matching join later uses to know which
                 // faces sit in the dynamic control mesh.
-                m_aOldDynamicFaceIds = new SortedList<int, int>(m_splitFaceIds);
+                m_aOldDynamicFaceIds = new SortedList<int, int>(m_aDynamicFaceIds);
             }
             if (pOptions.UpdateSubdivisionMeshes)
             {
