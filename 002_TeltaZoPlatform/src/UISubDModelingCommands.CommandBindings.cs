@@ -133,7 +133,7 @@ namespace TeltaZo.Platform {
 
       commandBindings.Add(new CommandBinding(SetMaterialIdsCommand, SetMaterialIds, CanExecuteSelectedSubDFaceCommand));
 
-      commandBindings.Add(new CommandBinding(SubDMakePlanarCommand, SubDMakeFacePlanar, CanExecuteSelectedSubDFaceCommand));
+      commandBindings.Add(new CommandBinding(SubDMakeFacePlanarCommand, SubDMakeFacePlanar, CanExecuteSelectedSubDFaceCommand));
 
       commandBindings.Add(new CommandBinding(SubDMakeConicalCommand, SubDMakeConical, CanExecuteSelectedSubDFaceCommand));
 

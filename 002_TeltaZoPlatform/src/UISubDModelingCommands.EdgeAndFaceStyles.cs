@@ -115,6 +115,17 @@ namespace TeltaZo.Platform
             }
         }
 
+        public static RibbonCommand SubDMakeFacePlanarCommand
+        {
+            get
+            {
+                if (subDMakeFacePlanarCommand == null)
+                    subDMakeFacePlanarCommand = new RibbonCommand("SubDMakeFacePlanarCommand", typeof(ActiproSoftware.Windows.Controls.Ribbon.Ribbon),
+                        CommandLabels.MakeFacePlanar, null, "");
+                return subDMakeFacePlanarCommand;
+            }
+        }
+
         public static RibbonCommand SubDMakeTriangularCommand
         {
             get
@@ -127,7 +138,7 @@ namespace TeltaZo.Platform
         }
 
         /// <summary>
-        /// Bound to SubDMakePlanarCommand (UISubDModelingCommands.CommandBindings.cs): gives the selected faces
+        /// Bound to SubDMakeFacePlanarCommand (UISubDModelingCommands.CommandBindings.cs): gives the selected faces
         /// the planar style.
         /// </summary>
         public static void SubDMakeFacePlanar(Object sender, ExecutedRoutedEventArgs e)

@@ -420,7 +420,7 @@ namespace TeltaZo.Platform
       GlobalUI.RibbonWindowArtToPart.SDMTab.ConnectButton.Command = UISubDModelingCommands.SubDInsertLoopsCommand;
       GlobalUI.RibbonWindowArtToPart.SDMTab.MakeSmoothEdgeButton.Command = UISubDModelingCommands.SubDMakeSmoothEdgeCommand;
       GlobalUI.RibbonWindowArtToPart.SDMTab.MakeCreaseEdgeButton.Command = UISubDModelingCommands.SubDMakeCreaseEdgeCommand;
-      GlobalUI.RibbonWindowArtToPart.SDMTab.MakeFacesPlanarButton.Command = UISubDModelingCommands.SubDMakePlanarCommand;
+      GlobalUI.RibbonWindowArtToPart.SDMTab.MakeFacesPlanarButton.Command = UISubDModelingCommands.SubDMakeFacePlanarCommand;
       GlobalUI.RibbonWindowArtToPart.SDMTab.SetMaterialIdsButton.Command = UISubDModelingCommands.SetMaterialIdsCommand;
       GlobalUI.RibbonWindowArtToPart.SDMTab.MakeConicalButton.Command = UISubDModelingCommands.SubDMakeConicalCommand;
       GlobalUI.RibbonWindowArtToPart.SDMTab.MakeCircularButton.Command = UISubDModelingCommands.SubDMakeCircularCommand;
