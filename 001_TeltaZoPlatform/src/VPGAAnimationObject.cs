@@ -178,10 +178,22 @@ namespace TeltaZo.Platform
       Name = "Animation_" + NodeNumber.ToString();
     }
 
+    /// <summary>
+    /// The copy sits beside the source and plays the same paths with the same frame settings.
+    /// </summary>
     public VPGAAnimationObject(VPGAAnimationObject source, IP.CopyConstructorFlags flags)
-      : base((IP.Node)source)
+      : base(source.Parent)
     {
       Name = "Animation_" + NodeNumber.ToString();
+      m_animationPaths = new ICL.IwTArray<AnimationPath>(source.m_animationPaths);
+      m_playAnimation = source.m_playAnimation;
+      m_currentFrame = source.m_currentFrame;
+      m_AnimationCurvePoints = source.m_AnimationCurvePoints;
+      m_StartFrameOfClip = source.m_StartFrameOfClip;
+      m_NumberClipFrames = source.m_NumberClipFrames;
+      m_StartFrame = source.m_StartFrame;
+      m_EndFrame = source.m_EndFrame;
+      DragAnimateOn = source.DragAnimateOn;
     }
 
     public override string ToString()

@@ -35,6 +35,13 @@ namespace TeltaZo.Platform.Tests
             animation.CurrentFrame = 40;   // past the last key
             Scene.Near(150, AngleFromX(node), 1e-6);
 
+            // A copy sits beside its source and plays the same keys.
+            var copy = new VPGAAnimationObject(animation, default(CopyConstructorFlags));
+            Assert.Null(copy.Parent);
+            Assert.Equal(40, copy.CurrentFrame);
+            copy.CurrentFrame = 5;
+            Scene.Near(30, AngleFromX(node), 1e-6);
+
             // Rotations about different axes at one frame are kept apart.
             var sequence = new AnimationRotationSequence(10, IwVector3d.Zero, IwVector3d.UnitZ, 10);
             sequence.AddRotationDelta(IwVector3d.Zero, IwVector3d.UnitX, 20);
