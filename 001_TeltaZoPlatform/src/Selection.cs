@@ -207,8 +207,8 @@ namespace TeltaZo.Platform
                     IwVector2d planeCoordinates
                         = IwGU.PlaneDropPoint(mySetupMatrix, rayStart);
 
-                    snapPoint = planeCoordinates * mySetupMatrix.XAxis +
-                        planeCoordinates * mySetupMatrix.YAxis;
+                    snapPoint = mySetupMatrix.Origin + planeCoordinates.x * mySetupMatrix.XAxis +
+                        planeCoordinates.y * mySetupMatrix.YAxis;
                 }
                 else
                 {
