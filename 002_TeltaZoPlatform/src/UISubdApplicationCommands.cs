@@ -2566,7 +2566,7 @@ namespace TeltaZo.Platform
                     {
                         IwTArray<GraphicNode> selectedNodes = Global.OpenContext.ObjectExec.GetSelectedGraphicNodes();
                         allObjects.ReSet();
-                        foreach (GraphicNode node in selectedNodes)
+                        foreach (GraphicNode node in selectedNodes ?? new IwTArray<GraphicNode>())
                         {
                             GraphicObject selObject = node as GraphicObject;
                             if (selObject != null)
@@ -2648,6 +2648,8 @@ namespace TeltaZo.Platform
                     IwTArray<GraphicObject> allObjects = Global.OpenContext.GraphicObjContainer.GetAllObjects();
                     foreach (GraphicObject tempObject in allObjects)
                     {
+                        if (selectedOnly && !Global.OpenContext.ObjectExec.IsSelected(tempObject))
+                            continue;
                         VPGABrepObject brepObject = tempObject as VPGABrepObject;
                         if (brepObject != null)
                         {
@@ -2671,6 +2673,8 @@ namespace TeltaZo.Platform
                     IwTArray<GraphicObject> allObjects = Global.OpenContext.GraphicObjContainer.GetAllObjects();
                     foreach (GraphicObject tempObject in allObjects)
                     {
+                        if (selectedOnly && !Global.OpenContext.ObjectExec.IsSelected(tempObject))
+                            continue;
                         VPGASubDObject subDObject = tempObject as VPGASubDObject;
                         if (subDObject != null)
                         {
