@@ -97,6 +97,9 @@ namespace TeltaZo.Platform
                         SnapPoints.Remove(PrimDisplayLists[listNo][primitive.startVertex + verticesRemoved - 1].PositionDouble);
 
                         PrimDisplayLists[listNo].RemoveRange(primitive.startVertex, verticesRemoved);
+                        // The list changed, so DrawOverlay rebuilds its bytes even when as many
+                        // vertices are added back.
+                        s_displayListByteCacheSizes[listNo] = -1;
                         snapPointsRemoved += verticesRemoved;
                         PrimitiveLists[listNo].RemoveAt(primNo--);
                     }
