@@ -2382,7 +2382,7 @@ namespace TeltaZo.Platform
 				}
 				catch (System.Exception exception)
 				{
-					System.Console.WriteLine(exception.ToString());
+					displayStandardExceptionInfo(ref exception, "Could not save file ");
 				}
 			}
 		}
@@ -2511,7 +2511,7 @@ namespace TeltaZo.Platform
                 }
                 catch (System.Exception exception)
                 {
-                    System.Console.WriteLine(exception.ToString());
+                    displayStandardExceptionInfo(ref exception, "Could not save file ");
                 }
                 finally
                 {
@@ -2889,6 +2889,7 @@ namespace TeltaZo.Platform
 				}
 				else
 				{
+					GraphicObject editBefore = Global.OpenContext.GraphicObjContainer.EditObject;
 					try
 					{
 						GlobalUI.SetAppCursor(System.Windows.Input.Cursors.Wait);
@@ -2940,6 +2941,8 @@ namespace TeltaZo.Platform
 							{
 								IwAssert.Message("Error opening file.");
 								IwAssert.Fails();
+								System.Windows.MessageBox.Show("Error opening file.");
+								throw;
 							}
 							try
 							{
@@ -2956,8 +2959,12 @@ namespace TeltaZo.Platform
 							}
 							catch 
 							{
-								Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
-								Global.OpenContext.GraphicObjContainer.EditObject = null;
+								// Only an object this import made the edit object is taken out again.
+								if (Global.OpenContext.GraphicObjContainer.EditObject != editBefore)
+								{
+									Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
+									Global.OpenContext.GraphicObjContainer.EditObject = null;
+								}
 								throw;
 							}
 						}
@@ -3002,8 +3009,7 @@ namespace TeltaZo.Platform
 	                                    if (temp != null)
 	                                    {
 	                                        // Add Polygonal Object to ctrl array:
-	                                        Global.OpenContext.AddSubDObjectFromPolyBrep(temp.PolyBrep, false, false, null);
-	                                        VPGASubDObject referenceGeometry = Global.GetEditObject() as VPGASubDObject;
+	                                        VPGASubDObject referenceGeometry = Global.OpenContext.AddSubDObjectFromPolyBrep(temp.PolyBrep, false, false, null);
 
 	                                        if (referenceGeometry == null)
 	                                        {
@@ -3064,8 +3070,11 @@ namespace TeltaZo.Platform
 							catch
 							{
 								System.Windows.MessageBox.Show("Error opening file.");
-								Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
-								Global.OpenContext.GraphicObjContainer.EditObject = null;
+								if (Global.OpenContext.GraphicObjContainer.EditObject != editBefore)
+								{
+									Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
+									Global.OpenContext.GraphicObjContainer.EditObject = null;
+								}
 								throw;
 							}
 						}
@@ -3089,8 +3098,11 @@ namespace TeltaZo.Platform
 							catch
 							{
 								System.Windows.MessageBox.Show("Error opening file.");
-								Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
-								Global.OpenContext.GraphicObjContainer.EditObject = null;
+								if (Global.OpenContext.GraphicObjContainer.EditObject != editBefore)
+								{
+									Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
+									Global.OpenContext.GraphicObjContainer.EditObject = null;
+								}
 								throw;
 							}
 						}
@@ -3114,8 +3126,11 @@ namespace TeltaZo.Platform
 							catch
 							{
 								System.Windows.MessageBox.Show("Error opening file.");
-								Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
-								Global.OpenContext.GraphicObjContainer.EditObject = null;
+								if (Global.OpenContext.GraphicObjContainer.EditObject != editBefore)
+								{
+									Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
+									Global.OpenContext.GraphicObjContainer.EditObject = null;
+								}
 								throw;
 							}
 						}
@@ -3187,8 +3202,11 @@ namespace TeltaZo.Platform
 							catch
 							{
 								System.Windows.MessageBox.Show("Error opening file.");
-								Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
-								Global.OpenContext.GraphicObjContainer.EditObject = null;
+								if (Global.OpenContext.GraphicObjContainer.EditObject != editBefore)
+								{
+									Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
+									Global.OpenContext.GraphicObjContainer.EditObject = null;
+								}
 								throw;
 							}
 						}
