@@ -2803,6 +2803,19 @@ namespace TeltaZo.Platform
             OnImportExecute(sender, temp);
         }
 
+		/// <summary>
+		/// After a failed import, takes out the object that the import made the edit object. An
+		/// object that was already being edited before the import stays.
+		/// </summary>
+		private static void RemoveFailedImport(GraphicObject editBefore)
+		{
+			if (Global.OpenContext.GraphicObjContainer.EditObject != editBefore)
+			{
+				Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
+				Global.OpenContext.GraphicObjContainer.EditObject = null;
+			}
+		}
+
 		private static void OnImportExecute( object sender, ExecutedRoutedEventArgs e )
 		{
 			string tempString = "";
@@ -2959,12 +2972,7 @@ namespace TeltaZo.Platform
 							}
 							catch 
 							{
-								// Only an object this import made the edit object is taken out again.
-								if (Global.OpenContext.GraphicObjContainer.EditObject != editBefore)
-								{
-									Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
-									Global.OpenContext.GraphicObjContainer.EditObject = null;
-								}
+								RemoveFailedImport(editBefore);
 								throw;
 							}
 						}
@@ -3070,11 +3078,7 @@ namespace TeltaZo.Platform
 							catch
 							{
 								System.Windows.MessageBox.Show("Error opening file.");
-								if (Global.OpenContext.GraphicObjContainer.EditObject != editBefore)
-								{
-									Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
-									Global.OpenContext.GraphicObjContainer.EditObject = null;
-								}
+								RemoveFailedImport(editBefore);
 								throw;
 							}
 						}
@@ -3098,11 +3102,7 @@ namespace TeltaZo.Platform
 							catch
 							{
 								System.Windows.MessageBox.Show("Error opening file.");
-								if (Global.OpenContext.GraphicObjContainer.EditObject != editBefore)
-								{
-									Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
-									Global.OpenContext.GraphicObjContainer.EditObject = null;
-								}
+								RemoveFailedImport(editBefore);
 								throw;
 							}
 						}
@@ -3126,11 +3126,7 @@ namespace TeltaZo.Platform
 							catch
 							{
 								System.Windows.MessageBox.Show("Error opening file.");
-								if (Global.OpenContext.GraphicObjContainer.EditObject != editBefore)
-								{
-									Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
-									Global.OpenContext.GraphicObjContainer.EditObject = null;
-								}
+								RemoveFailedImport(editBefore);
 								throw;
 							}
 						}
@@ -3202,11 +3198,7 @@ namespace TeltaZo.Platform
 							catch
 							{
 								System.Windows.MessageBox.Show("Error opening file.");
-								if (Global.OpenContext.GraphicObjContainer.EditObject != editBefore)
-								{
-									Global.OpenContext.GraphicObjContainer.RemoveChild(Global.OpenContext.GraphicObjContainer.EditObject);
-									Global.OpenContext.GraphicObjContainer.EditObject = null;
-								}
+								RemoveFailedImport(editBefore);
 								throw;
 							}
 						}
